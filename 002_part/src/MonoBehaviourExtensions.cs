@@ -1,0 +1,27 @@
+using UnityEngine;
+
+public static class MonoBehaviourExtensions
+{
+    public static TComponent GetOrAddComponent<TComponent>(this MonoBehaviour behaviour) where TComponent : Component
+    {
+        var component = behaviour.GetComponent<TComponent>();
+        if (component == null)
+            component = behaviour.gameObject.AddComponent<TComponent>();
+        return component;
+    }
+
+    public static TComponent LoadChildPrefab<TComponent>(this MonoBehaviour behaviour, string name) where TComponent : Component
+    {
+        var prefab = Resources.Load<GameObject>(name);
+        if (prefab == null)
+        {
+            Debug.LogError("Failed to load prefab \"{0}\"", name);
+            return null;
+        }
+
+        var child = Object.Instantiate<GameObject>(prefab);
+        child.name = Path.GetFileName(name);
+        child.transform.SetParent(behaviour.transform);
+        return child.GetComponent<TComponent>();
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ChangedField
+{
+    public string Name;
+    public string Description;
+}

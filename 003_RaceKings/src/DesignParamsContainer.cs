@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class DesignParamsContainer : MonoBehaviour {
+
+	public DesignParams DesignParams = new DesignParams();
+	
+}

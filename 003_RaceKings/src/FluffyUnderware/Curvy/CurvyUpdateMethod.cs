@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace FluffyUnderware.Curvy
+{
+    public enum CurvyUpdateMethod
+    {
+        Update,
+        LateUpdate,
+        FixedUpdate
+    }
+}

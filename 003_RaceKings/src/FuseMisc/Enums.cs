@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace FuseMisc
+{
+    public enum FuseError
+    {
+        NONE, NOT_CONNECTED, REQUEST_FAILED, SERVER_ERROR, BAD_DATA, SESSION_FAILURE, INVALID_REQUEST, UNDEFINED
+    }
+
+    public enum Gender
+    {
+        UNKNOWN, MALE, FEMALE, UNDECIDED, WITHHELD
+    }
+
+    public enum IAPState
+    {
+        PURCHASED, CANCELED, REFUNDED
+    }
+}

@@ -1,0 +1,6 @@
+public enum IAPScreenMode
+{
+  Categories,
+  Gold,
+  Cash,
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Fabric.Answers;
+
+public class IntroScreen : UIScreen
+{
+    [SerializeField] private GameObject FirstRace;
+    [SerializeField] private GameObject SecondRace;
+
+    protected override void Start()
+    {
+        base.Start();
+
+        bool bPlayedRaceOne = ProfileManager.PlayerProfile.IsOnboardingFlagSet(eOnboardingFlag.PlayedFirstRace);
+        FirstRace.SetActive(false);
+        SecondRace.SetActive(bPlayedRaceOne);
+    }
+}

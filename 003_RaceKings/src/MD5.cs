@@ -1,0 +1,5 @@
+using System.Security.Cryptography;
+
+public class MD5 : Hasher<MD5CryptoServiceProvider>
+{
+}

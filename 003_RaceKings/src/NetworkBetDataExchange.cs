@@ -1,0 +1,10 @@
+public class StartBettingResults
+{
+    public eOpponentDecision Result;
+}
+
+public class OpponentBetActionResult
+{
+    public eOpponentBetAction Action;
+    public int Amount;
+}

@@ -1,0 +1,11 @@
+using Fabric;
+using UnityEngine;
+
+[ScriptOrderExecuteAfter(typeof (FabricManager))]
+public class PhaseTimerFabricManagerStop : MonoBehaviour
+{
+  private void Update()
+  {
+    PhaseTimer.UpdateStop("FabricManager");
+  }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PlaceholderTile : BaseTile
+{
+    protected override void ButtonAction()
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace RaceKings.CameraSequencer
+{
+    public enum ePlayState
+    {
+        Playing,
+        NotPlaying,
+        Paused
+    }
+}

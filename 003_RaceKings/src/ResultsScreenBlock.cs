@@ -1,0 +1,10 @@
+using System.Collections;
+using UnityEngine;
+
+public class ResultsScreenBlock : MonoBehaviour
+{
+    virtual public IEnumerator Run()
+    {
+        yield return new WaitForSeconds(2.0f);
+    }
+}

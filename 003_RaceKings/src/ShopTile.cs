@@ -1,0 +1,11 @@
+using Rewards;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ShopTile : BaseTile
+{
+	protected override void ButtonAction()
+	{
+		ScreenManager.NewScreen<IAPScreen>();
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class TakeEventTileScreenshots : MonoBehaviour
+{
+	public static bool Active = false;
+}

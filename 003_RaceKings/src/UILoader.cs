@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class UILoader : MonoBehaviour
+{
+	void Awake()
+	{
+		UI.Load();
+        UI.Instance.Enable(true);
+	}
+}

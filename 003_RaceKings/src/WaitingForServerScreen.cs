@@ -1,0 +1,6 @@
+using UnityEngine;
+using GameSparks.Core;
+
+public class WaitingForServerScreen : UIScreen
+{
+}

@@ -1,0 +1,7 @@
+public enum eFindOrCreateRaceResults
+{
+	NetworkError,
+	Cancelled,
+	NoMatch,
+	MatchFound
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Describes how the winner of a prize is determined
+/// </summary>
+[System.Serializable]
+public enum eRaceEventType
+{
+    Earnings,
+    Time
+}

@@ -1,0 +1,7 @@
+public enum eRaceMatchResult
+{
+	NetworkError,
+	Cancel,
+	NoMatch,
+	Success
+}

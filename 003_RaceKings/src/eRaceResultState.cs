@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public enum eRaceResultState
+{
+    WaitingForServerResponse,
+
+    WaitingForOpponentResponse,
+
+    Won,
+
+    WonOpponentFalseStart,
+
+    Lost,
+
+    LostFalseStart,
+
+    LostForfeit,
+
+    RaceVoid
+}

@@ -1,0 +1,8 @@
+public enum eRankRacePerformanceType
+{
+    Start,
+    Entry,
+    Exit,
+    Drift,
+    Corner
+}
