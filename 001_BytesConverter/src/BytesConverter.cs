@@ -22,6 +22,11 @@ namespace BytesConverter
             return bytes[index] != 0 ? true : false;
         }
 
+        public static Single ToSingle(Byte[] bytes, UInt32 index)
+        {
+            return BitConverter.Int32BitsToSingle(ToInt32(bytes, index));
+        }
+
         public static Int64 ToLong(Byte[] bytes, UInt32 index)
         {
             Int64 val = ToInt64(bytes, index);
@@ -71,6 +76,11 @@ namespace BytesConverter
             GetBytes(bytes, index, 4, v);
 
             return true;
+        }
+
+        public static Boolean Convert(Byte[] bytes, UInt32 index, Single value)
+        {
+            return Convert(bytes, index, BitConverter.SingleToInt32Bits(value));
         }
 
         public static Boolean Convert(Byte[] bytes, UInt32 index, Byte value)
