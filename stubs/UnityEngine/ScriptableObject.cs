@@ -1,0 +1,49 @@
+// Stand-in for Unity's UnityEngine.ScriptableObject (no Unity here): CreateInstance runs Awake and OnEnable as Unity does.
+using System;
+
+namespace UnityEngine
+{
+	public class ScriptableObject : Object
+	{
+		public static ScriptableObject CreateInstance(string className)
+		{
+			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				var t = asm.GetType(className);
+				if (t != null && typeof(ScriptableObject).IsAssignableFrom(t))
+					return CreateInstance(t);
+			}
+			Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
+			return null;
+		}
+
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			so.Created();
+			return so;
+		}
+
+		public static T CreateInstance<T>() where T : ScriptableObject
+		{
+			return (T)CreateInstance(typeof(T));
+		}
+
+		internal void Created()
+		{
+			s_registered.Add(this);
+			ScriptMessages.Call(this, "Awake");
+			ScriptMessages.Call(this, "OnEnable");
+		}
+
+		internal override void DestroyNow()
+		{
+			if (m_destroyed)
+				return;
+			ScriptMessages.Call(this, "OnDisable");
+			ScriptMessages.Call(this, "OnDestroy");
+			m_destroyed = true;
+			s_registered.Remove(this);
+		}
+	}
+}
