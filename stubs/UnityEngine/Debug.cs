@@ -22,7 +22,8 @@ namespace UnityEngine
 			if (type == LogType.Log)
 				Console.WriteLine(message);
 			else
-				Console.Error.WriteLine((type == LogType.Warning ? "Warning: " : type == LogType.Log ? "" : type + ": ") + message);
+				Console.Error.WriteLine((type == LogType.Warning ? "Warning: " : type == LogType.Exception ? "" : type + ": ") + message
+					+ (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace) ? "\n" + stackTrace : ""));
 			Application.RaiseLog(message, stackTrace ?? "", type);
 		}
 
@@ -70,6 +71,11 @@ namespace UnityEngine
 		public static void Assert(bool condition, object message, Object context)
 		{
 			Assert(condition, message);
+		}
+
+		public static void LogAssertion(object message)
+		{
+			Write(LogType.Assert, Str(message), null);
 		}
 
 		public static void AssertFormat(bool condition, string format, params object[] args)
