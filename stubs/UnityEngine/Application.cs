@@ -107,6 +107,30 @@ namespace UnityEngine
 			Quit();
 		}
 
+		public static void LoadLevel(string name)
+		{
+			SceneManagement.SceneManager.LoadScene(name);
+		}
+
+		public static void LoadLevel(int index)
+		{
+			SceneManagement.SceneManager.LoadScene(index);
+		}
+
+		public static AsyncOperation LoadLevelAsync(string levelName)
+		{
+			return SceneManagement.SceneManager.LoadSceneAsync(levelName);
+		}
+
+		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
+		{
+			return SceneManagement.SceneManager.LoadSceneAsync(levelName, SceneManagement.LoadSceneMode.Additive);
+		}
+
+		public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
+		public static int loadedLevel { get { return SceneManagement.SceneManager.GetActiveScene().buildIndex; } }
+		public static bool isLoadingLevel { get { return false; } }
+
 		public static void OpenURL(string url)
 		{
 		}

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -19,7 +20,8 @@ namespace UnityEngine
 			var go = original as GameObject ?? (original as Component)?.gameObject;
 			if (go == null)
 			{
-				var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+				var copy = (Object)RuntimeHelpers.GetUninitializedObject(original.GetType());
+				copy.NewInstanceId();
 				var map = new Dictionary<Object, Object> { { original, copy } };
 				CopyFields(original, copy, original.GetType(), map, true);
 				copy.name = original.name + "(Clone)";

@@ -45,6 +45,7 @@ namespace UnityEngine
 					ScriptMessages.Call(b, "LateUpdate");
 			Coroutine.Resume(Coroutine.Phase.EndOfFrame);
 			DestroyPending();
+			SceneManagement.SceneManager.ProcessPending();
 		}
 
 		public static void Run(int frames, float deltaTime)
@@ -69,6 +70,8 @@ namespace UnityEngine
 			s_fixedAccumulator = 0f;
 			Time.Reset();
 			PlayerPrefs.DeleteAll();
+			SceneManagement.SceneManager.Reset();
+			Application.ResetQuit();
 		}
 
 		// Behaviours whose Update runs this frame: alive, on an active GameObject and enabled.

@@ -8,12 +8,17 @@ namespace UnityEngine
 	public class Object
 	{
 		static int s_nextId;
-		readonly int m_instanceId;
-		string m_name;
+		int m_instanceId;
+		string m_name = "";
 		internal bool m_destroyed;
 		internal bool m_dontDestroyOnLoad;
 
 		public Object()
+		{
+			m_instanceId = --s_nextId;
+		}
+
+		internal void NewInstanceId()
 		{
 			m_instanceId = --s_nextId;
 		}

@@ -1,0 +1,144 @@
+// Stand-in for Unity's scene loading (no Unity here, no scene files): a load destroys the scene's objects, keeps DontDestroyOnLoad ones and sends OnLevelWasLoaded.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode
+	{
+		Single = 0,
+		Additive = 1
+	}
+
+	public struct Scene
+	{
+		internal string m_name;
+		internal int m_index;
+
+		public string name { get { return m_name; } }
+		public int buildIndex { get { return m_index; } }
+		public bool isLoaded { get { return m_name != null; } }
+		public bool IsValid() { return m_name != null; }
+
+		public GameObject[] GetRootGameObjects()
+		{
+			return GameObject.s_all.Where(g => g.transform.parent == null && !g.m_dontDestroyOnLoad).ToArray();
+		}
+	}
+
+	public static class SceneManager
+	{
+		static readonly List<string> s_names = new List<string>();
+		static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> s_pending = new List<(string, LoadSceneMode, AsyncOperation)>();
+		// The game starts in its first scene, Boot (what the start program stands for).
+		static Scene s_active = Named("Boot");
+
+		public static event Action<Scene, LoadSceneMode> sceneLoaded;
+		public static event Action<Scene> sceneUnloaded;
+		public static event Action<Scene, Scene> activeSceneChanged;
+
+		public static int sceneCount { get { return s_active.isLoaded ? 1 : 0; } }
+		public static int sceneCountInBuildSettings { get { return s_names.Count; } }
+
+		internal static Scene Named(string name)
+		{
+			int i = s_names.IndexOf(name);
+			if (i < 0)
+			{
+				s_names.Add(name);
+				i = s_names.Count - 1;
+			}
+			return new Scene { m_name = name, m_index = i };
+		}
+
+		public static Scene GetActiveScene()
+		{
+			return s_active;
+		}
+
+		public static bool SetActiveScene(Scene scene)
+		{
+			var old = s_active;
+			s_active = scene;
+			activeSceneChanged?.Invoke(old, scene);
+			return true;
+		}
+
+		public static Scene GetSceneByName(string name)
+		{
+			return s_active.name == name ? s_active : default(Scene);
+		}
+
+		public static void LoadScene(string sceneName)
+		{
+			LoadScene(sceneName, LoadSceneMode.Single);
+		}
+
+		public static void LoadScene(string sceneName, LoadSceneMode mode)
+		{
+			s_pending.Add((sceneName, mode, null));
+		}
+
+		public static void LoadScene(int sceneBuildIndex)
+		{
+			LoadScene(sceneBuildIndex < s_names.Count ? s_names[sceneBuildIndex] : "Scene" + sceneBuildIndex);
+		}
+
+		public static AsyncOperation LoadSceneAsync(string sceneName)
+		{
+			return LoadSceneAsync(sceneName, LoadSceneMode.Single);
+		}
+
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+		{
+			var op = new AsyncOperation();
+			op.progress = 0.9f;
+			s_pending.Add((sceneName, mode, op));
+			return op;
+		}
+
+		public static AsyncOperation UnloadSceneAsync(string sceneName)
+		{
+			var op = new AsyncOperation();
+			op.Complete();
+			return op;
+		}
+
+		// Called by EngineLoop at the end of a frame: performs the loads asked for during it.
+		internal static void ProcessPending()
+		{
+			foreach (var p in s_pending.ToArray())
+			{
+				if (p.op != null && !p.op.allowSceneActivation)
+					continue;
+				s_pending.Remove(p);
+				var old = s_active;
+				if (p.mode == LoadSceneMode.Single)
+				{
+					foreach (var go in GameObject.s_all.ToArray())
+						if (go.transform.parent == null && !go.m_dontDestroyOnLoad && Object.IsAlive(go))
+							go.DestroyNow();
+					if (old.isLoaded)
+						sceneUnloaded?.Invoke(old);
+				}
+				var scene = Named(p.name);
+				s_active = scene;
+				Time.timeSinceLevelLoad = 0f;
+				p.op?.Complete();
+				sceneLoaded?.Invoke(scene, p.mode);
+				if (p.mode == LoadSceneMode.Single)
+				{
+					activeSceneChanged?.Invoke(old, scene);
+					EngineLoop.SendToAll("OnLevelWasLoaded", scene.buildIndex, true);
+				}
+			}
+		}
+
+		internal static void Reset()
+		{
+			s_pending.Clear();
+			s_active = Named("Boot");
+		}
+	}
+}
