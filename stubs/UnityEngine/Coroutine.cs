@@ -125,7 +125,7 @@ namespace UnityEngine
 				case Coroutine c:
 					return c.m_done;
 				case AsyncOperation op:
-					return op.isDone && (phase != Phase.Immediate || op.m_completedAtOnce);
+					return op.isDone && phase == Phase.Update;
 				case WaitForEndOfFrame _:
 					return phase == Phase.EndOfFrame;
 				case WaitForFixedUpdate _:
@@ -224,7 +224,6 @@ namespace UnityEngine
 	{
 		bool m_isDone;
 		Action<AsyncOperation> m_completed;
-		internal bool m_completedAtOnce;
 
 		public bool isDone { get { return m_isDone; } }
 		public float progress { get; internal set; }
@@ -247,7 +246,6 @@ namespace UnityEngine
 		internal void Complete()
 		{
 			m_isDone = true;
-			m_completedAtOnce = true;
 			progress = 1f;
 			var handler = m_completed;
 			m_completed = null;
