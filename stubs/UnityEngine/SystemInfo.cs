@@ -59,5 +59,7 @@ namespace UnityEngine
 		public static bool supportsGyroscope { get { return false; } }
 		public static bool supportsAccelerometer { get { return false; } }
 		public static bool supportsVibration { get { return false; } }
+		public static bool SupportsTextureFormat(TextureFormat format) { return true; }
+		public static bool SupportsRenderTextureFormat(RenderTextureFormat format) { return true; }
 	}
 }

@@ -39,6 +39,7 @@ namespace UnityEngine
 		public string error { get { return NoNetwork; } }
 		public byte[] bytes { get { return new byte[0]; } }
 		public string text { get { return ""; } }
+		public AssetBundle assetBundle { get { return null; } }
 		public Dictionary<string, string> responseHeaders { get { return new Dictionary<string, string>(); } }
 		public override bool keepWaiting { get { return false; } }
 
