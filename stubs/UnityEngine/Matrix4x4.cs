@@ -13,19 +13,8 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-        {
-            m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
-            m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
-            m02 = column2.x; m12 = column2.y; m22 = column2.z; m32 = column2.w;
-            m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
-        }
-
-        public float this[int row, int column]
-        {
-            get => this[row + column * 4];
-            set => this[row + column * 4] = value;
-        }
+        float Get(int row, int column) => this[row + column * 4];
+        void Set(int row, int column, float value) => this[row + column * 4] = value;
 
         public float this[int index]
         {
@@ -53,20 +42,11 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 zero => new Matrix4x4();
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-
-        public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
 
         public void SetRow(int index, Vector4 row)
         {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
+            Set(index, 0, row.x); Set(index, 1, row.y); Set(index, 2, row.z); Set(index, 3, row.w);
         }
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
@@ -74,21 +54,13 @@ namespace UnityEngine
             Vector3 xAxis = q * new Vector3(s.x, 0f, 0f);
             Vector3 yAxis = q * new Vector3(0f, s.y, 0f);
             Vector3 zAxis = q * new Vector3(0f, 0f, s.z);
-            return new Matrix4x4(new Vector4(xAxis.x, xAxis.y, xAxis.z, 0f), new Vector4(yAxis.x, yAxis.y, yAxis.z, 0f),
-                                 new Vector4(zAxis.x, zAxis.y, zAxis.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
-        }
-
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float cot = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad / 2f);
-            float depth = zNear - zFar;
-            var m = new Matrix4x4();
-            m.m00 = cot / aspect;
-            m.m11 = cot;
-            m.m22 = (zFar + zNear) / depth;
-            m.m23 = 2f * zFar * zNear / depth;
-            m.m32 = -1f;
-            return m;
+            return new Matrix4x4
+            {
+                m00 = xAxis.x, m10 = xAxis.y, m20 = xAxis.z,
+                m01 = yAxis.x, m11 = yAxis.y, m21 = yAxis.z,
+                m02 = zAxis.x, m12 = zAxis.y, m22 = zAxis.z,
+                m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1f
+            };
         }
 
         public Vector3 MultiplyPoint(Vector3 point)
@@ -99,16 +71,6 @@ namespace UnityEngine
             float w = 1f / (m30 * point.x + m31 * point.y + m32 * point.z + m33);
             return new Vector3(x * w, y * w, z * w);
         }
-
-        public Vector3 MultiplyPoint3x4(Vector3 point) => new Vector3(
-            m00 * point.x + m01 * point.y + m02 * point.z + m03,
-            m10 * point.x + m11 * point.y + m12 * point.z + m13,
-            m20 * point.x + m21 * point.y + m22 * point.z + m23);
-
-        public Vector3 MultiplyVector(Vector3 vector) => new Vector3(
-            m00 * vector.x + m01 * vector.y + m02 * vector.z,
-            m10 * vector.x + m11 * vector.y + m12 * vector.z,
-            m20 * vector.x + m21 * vector.y + m22 * vector.z);
 
         public Matrix4x4 inverse
         {
@@ -134,7 +96,7 @@ namespace UnityEngine
                 inv[11] = -m[0] * m[5] * m[11] + m[0] * m[7] * m[9] + m[4] * m[1] * m[11] - m[4] * m[3] * m[9] - m[8] * m[1] * m[7] + m[8] * m[3] * m[5];
                 inv[15] = m[0] * m[5] * m[10] - m[0] * m[6] * m[9] - m[4] * m[1] * m[10] + m[4] * m[2] * m[9] + m[8] * m[1] * m[6] - m[8] * m[2] * m[5];
                 float det = m[0] * inv[0] + m[1] * inv[4] + m[2] * inv[8] + m[3] * inv[12];
-                if (det == 0f) return zero;
+                if (det == 0f) return new Matrix4x4();
                 var r = new Matrix4x4();
                 for (int i = 0; i < 16; i++) r[i] = inv[i] / det;
                 return r;
@@ -146,18 +108,11 @@ namespace UnityEngine
             var r = new Matrix4x4();
             for (int row = 0; row < 4; row++)
                 for (int col = 0; col < 4; col++)
-                    r[row, col] = lhs[row, 0] * rhs[0, col] + lhs[row, 1] * rhs[1, col] + lhs[row, 2] * rhs[2, col] + lhs[row, 3] * rhs[3, col];
+                    r.Set(row, col, lhs.Get(row, 0) * rhs.Get(0, col) + lhs.Get(row, 1) * rhs.Get(1, col) + lhs.Get(row, 2) * rhs.Get(2, col) + lhs.Get(row, 3) * rhs.Get(3, col));
             return r;
         }
 
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 v) => new Vector4(
-            lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-            lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-            lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-            lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) =>
-            lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1) && lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
+        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) => lhs.Equals(rhs);
         public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !(lhs == rhs);
 
         public bool Equals(Matrix4x4 other)
@@ -166,15 +121,20 @@ namespace UnityEngine
             return true;
         }
         public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
-        public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+        public override int GetHashCode()
+        {
+            int h = 0;
+            for (int i = 0; i < 16; i++) h = h * 31 + this[i].GetHashCode();
+            return h;
+        }
 
         public override string ToString()
         {
             var c = CultureInfo.InvariantCulture;
             var sb = new System.Text.StringBuilder();
             for (int row = 0; row < 4; row++)
-                sb.Append(this[row, 0].ToString("F5", c)).Append('\t').Append(this[row, 1].ToString("F5", c)).Append('\t')
-                  .Append(this[row, 2].ToString("F5", c)).Append('\t').Append(this[row, 3].ToString("F5", c)).Append('\n');
+                sb.Append(Get(row, 0).ToString("F5", c)).Append('\t').Append(Get(row, 1).ToString("F5", c)).Append('\t')
+                  .Append(Get(row, 2).ToString("F5", c)).Append('\t').Append(Get(row, 3).ToString("F5", c)).Append('\n');
             return sb.ToString();
         }
     }
