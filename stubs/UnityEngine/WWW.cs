@@ -40,6 +40,7 @@ namespace UnityEngine
 		public byte[] bytes { get { return new byte[0]; } }
 		public string text { get { return ""; } }
 		public AssetBundle assetBundle { get { return null; } }
+		public Texture2D texture { get { return null; } }
 		public Dictionary<string, string> responseHeaders { get { return new Dictionary<string, string>(); } }
 		public override bool keepWaiting { get { return false; } }
 
