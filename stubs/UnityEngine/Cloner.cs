@@ -99,47 +99,98 @@ namespace UnityEngine
 			return copy;
 		}
 
-		// Copies what Unity serializes (public or [SerializeField] fields) of game types, all fields of stand-in types.
+		// Copies what Unity serializes (public or [SerializeField] fields of serializable types) of game types, and every field of
+		// stand-in types; collections and serializable objects are copied, references into the copied tree are remapped.
 		static void CopyFields(object src, object dst, Type type, Dictionary<Object, Object> map, bool allFields)
 		{
-			for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(ScriptableObject); t = t.BaseType)
-			{
-				bool stub = t.Assembly == s_stubs;
-				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
-						continue;
-					if (!stub && !allFields && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true))
-						continue;
-					f.SetValue(dst, Remap(f.GetValue(src), map));
-				}
-			}
+			new Copier(map).Fields(src, dst, type, allFields);
 		}
 
-		static object Remap(object value, Dictionary<Object, Object> map)
+		sealed class Copier
 		{
-			switch (value)
+			readonly Dictionary<Object, Object> m_map;
+			readonly Dictionary<object, object> m_seen = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+
+			public Copier(Dictionary<Object, Object> map)
 			{
-				case null:
-					return null;
-				case Object o:
-					return map.TryGetValue(o, out var mapped) ? mapped : o;
-				case Array a when a.Rank == 1:
+				m_map = map;
+			}
+
+			public void Fields(object src, object dst, Type type, bool allFields)
+			{
+				for (var t = type; t != null && t != typeof(object) && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(ScriptableObject); t = t.BaseType)
 				{
-					var copy = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+					bool all = allFields || t.Assembly == s_stubs;
+					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						if (f.IsDefined(typeof(NonSerializedAttribute), false))
+							continue;
+						if (!all && (f.IsInitOnly || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))))
+							continue;
+						if (Copy(f.GetValue(src), all, out var value))
+							f.SetValue(dst, value);
+					}
+				}
+			}
+
+			// False when Unity would not serialize the value (the copy then keeps its own initial value).
+			bool Copy(object value, bool all, out object result)
+			{
+				result = value;
+				if (value == null)
+					return true;
+				if (value is Object o)
+				{
+					if (m_map.TryGetValue(o, out var mapped))
+						result = mapped;
+					return true;
+				}
+				var t = value.GetType();
+				if (value is Delegate || value is Type)
+					return all;
+				if (t.IsValueType || value is string)
+					return true;
+				if (m_seen.TryGetValue(value, out result))
+					return true;
+				if (value is Array a && a.Rank == 1)
+				{
+					var copy = Array.CreateInstance(t.GetElementType(), a.Length);
+					m_seen[value] = copy;
 					for (int i = 0; i < a.Length; i++)
-						copy.SetValue(Remap(a.GetValue(i), map), i);
-					return copy;
+						copy.SetValue(Copy(a.GetValue(i), all, out var e) ? e : null, i);
+					result = copy;
+					return true;
 				}
-				case IList list when value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>):
+				if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(List<>) || t.GetGenericTypeDefinition() == typeof(HashSet<>)
+					|| (all && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))))
 				{
-					var copy = (IList)Activator.CreateInstance(value.GetType());
-					foreach (var item in list)
-						copy.Add(Remap(item, map));
-					return copy;
+					var copy = Activator.CreateInstance(t);
+					m_seen[value] = copy;
+					if (copy is IDictionary dict)
+					{
+						foreach (DictionaryEntry entry in (IDictionary)value)
+							dict[Copy(entry.Key, all, out var k) ? k : entry.Key] = Copy(entry.Value, all, out var v) ? v : null;
+					}
+					else
+					{
+						var add = t.GetMethod("Add");
+						foreach (var item in (IEnumerable)value)
+							add.Invoke(copy, new[] { Copy(item, all, out var e) ? e : null });
+					}
+					result = copy;
+					return true;
 				}
-				default:
-					return value;
+				bool own = t.Assembly == s_stubs || !t.Assembly.GetName().Name.StartsWith("System") && t.Assembly != typeof(object).Assembly;
+				if (own && (all || t.IsSerializable))
+				{
+					var copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+						? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+					m_seen[value] = copy;
+					Fields(value, copy, t, all);
+					result = copy;
+					return true;
+				}
+				return all;
 			}
 		}
 	}
