@@ -92,13 +92,11 @@ namespace UnityEngine
 		public static string cloudProjectId { get { return ""; } }
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
-		public static bool isQuitting { get; private set; }
-
 		public static void Quit()
 		{
-			if (isQuitting)
+			if (EngineLoop.QuitRequested)
 				return;
-			isQuitting = true;
+			EngineLoop.QuitRequested = true;
 			EngineLoop.SendToAll("OnApplicationQuit", null, false);
 		}
 
@@ -133,11 +131,6 @@ namespace UnityEngine
 
 		public static void OpenURL(string url)
 		{
-		}
-
-		internal static void ResetQuit()
-		{
-			isQuitting = false;
 		}
 	}
 }

@@ -21,18 +21,23 @@ namespace UnityEngine
 			Time.Advance(deltaTime);
 
 			s_fixedAccumulator += Time.deltaTime;
+			float frameTime = Time.time, frameDelta = Time.deltaTime;
 			int steps = 0;
 			while (s_fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f && steps < 10)
 			{
 				s_fixedAccumulator -= Time.fixedDeltaTime;
 				steps++;
 				Time.fixedTime += Time.fixedDeltaTime;
+				Time.time = Time.fixedTime;
+				Time.deltaTime = Time.fixedDeltaTime;
 				StartPending();
 				foreach (var b in Live())
 					if (b.m_started)
 						ScriptMessages.Call(b, "FixedUpdate");
 				Coroutine.Resume(Coroutine.Phase.Fixed);
 			}
+			Time.time = frameTime;
+			Time.deltaTime = frameDelta;
 
 			StartPending();
 			foreach (var b in Live())
@@ -50,7 +55,7 @@ namespace UnityEngine
 
 		public static void Run(int frames, float deltaTime)
 		{
-			for (int i = 0; i < frames; i++)
+			for (int i = 0; i < frames && !QuitRequested; i++)
 				Frame(deltaTime);
 		}
 
@@ -71,7 +76,7 @@ namespace UnityEngine
 			Time.Reset();
 			PlayerPrefs.DeleteAll();
 			SceneManagement.SceneManager.Reset();
-			Application.ResetQuit();
+			QuitRequested = false;
 		}
 
 		// Behaviours whose Update runs this frame: alive, on an active GameObject and enabled.
@@ -103,6 +108,9 @@ namespace UnityEngine
 				if (Object.IsAlive(p.obj))
 					p.obj.DestroyNow();
 		}
+
+		// Set by Application.Quit (after OnApplicationQuit went to every script): the host ends its loop.
+		public static bool QuitRequested { get; internal set; }
 
 		// Application.Quit and the host's pause/focus: the messages Unity sends to every script.
 		internal static void SendToAll(string message, object arg, bool hasArg)
