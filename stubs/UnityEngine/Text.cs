@@ -29,16 +29,10 @@ namespace UnityEngine
         public float scaleFactor;
         public FontStyle fontStyle;
         public TextAnchor textAnchor;
-        public bool alignByGeometry;
-        public bool resizeTextForBestFit;
-        public int resizeTextMinSize;
-        public int resizeTextMaxSize;
-        public bool updateBounds;
         public VerticalWrapMode verticalOverflow;
         public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;
         public Vector2 pivot;
-        public bool generateOutOfBounds;
     }
 
     public struct UILineInfo
@@ -52,37 +46,75 @@ namespace UnityEngine
     public sealed class TextGenerator
     {
         private readonly List<UILineInfo> lineList = new List<UILineInfo>();
-        private readonly List<Rect> glyphs = new List<Rect>();
+        private readonly List<UIVertex> vertList = new List<UIVertex>();
 
         public IList<UILineInfo> lines { get { return lineList; } }
+        // Four vertices a character (top left, top right, bottom right, bottom left), from the top left of the rect.
+        public IList<UIVertex> verts { get { return vertList; } }
 
         public void Invalidate()
         {
             lineList.Clear();
-            glyphs.Clear();
+            vertList.Clear();
         }
 
         public bool Populate(string str, TextGenerationSettings settings)
         {
             Invalidate();
             str = str ?? string.Empty;
-            float size = settings.fontSize <= 0 ? 14 : settings.fontSize;
-            float charWidth = size * 0.5f, lineHeight = size * (settings.lineSpacing <= 0 ? 1f : settings.lineSpacing);
+            float charWidth = FontSize(settings) * 0.5f, lineHeight = LineHeight(settings);
             float maxWidth = settings.horizontalOverflow == HorizontalWrapMode.Wrap && settings.generationExtents.x > 0 ? settings.generationExtents.x : float.MaxValue;
-            float x = 0, top = 0;
+            float left = -settings.pivot.x * settings.generationExtents.x, x = 0, top = (1f - settings.pivot.y) * settings.generationExtents.y;
             lineList.Add(new UILineInfo { startCharIdx = 0, height = (int)lineHeight, topY = top });
             for (int i = 0; i < str.Length; i++)
             {
-                if (str[i] == '\n' || (x + charWidth > maxWidth && x > 0))
-                {
-                    x = 0;
-                    top -= lineHeight;
-                    lineList.Add(new UILineInfo { startCharIdx = str[i] == '\n' ? i + 1 : i, height = (int)lineHeight, topY = top });
-                }
-                glyphs.Add(new Rect(x, top - lineHeight, str[i] == '\n' ? 0 : charWidth, lineHeight));
-                if (str[i] != '\n') x += charWidth;
+                bool newline = str[i] == '\n';
+                if (!newline && x + charWidth > maxWidth && x > 0)
+                    NewLine(i, ref x, ref top, lineHeight);
+                float w = newline ? 0 : charWidth;
+                AddVert(left + x, top, settings.color);
+                AddVert(left + x + w, top, settings.color);
+                AddVert(left + x + w, top - lineHeight, settings.color);
+                AddVert(left + x, top - lineHeight, settings.color);
+                x += w;
+                if (newline)
+                    NewLine(i + 1, ref x, ref top, lineHeight);
             }
             return true;
+        }
+
+        public float GetPreferredWidth(string str, TextGenerationSettings settings)
+        {
+            settings.generationExtents = Vector2.zero;
+            Populate(str, settings);
+            float width = 0f;
+            foreach (var v in vertList)
+                width = Mathf.Max(width, v.position.x);
+            return width;
+        }
+
+        public float GetPreferredHeight(string str, TextGenerationSettings settings)
+        {
+            Populate(str, settings);
+            return lineList.Count * LineHeight(settings);
+        }
+
+        private static float FontSize(TextGenerationSettings settings) { return settings.fontSize <= 0 ? 14 : settings.fontSize; }
+        private static float LineHeight(TextGenerationSettings settings) { return FontSize(settings) * (settings.lineSpacing <= 0 ? 1f : settings.lineSpacing); }
+
+        private void NewLine(int startCharIdx, ref float x, ref float top, float lineHeight)
+        {
+            x = 0;
+            top -= lineHeight;
+            lineList.Add(new UILineInfo { startCharIdx = startCharIdx, height = (int)lineHeight, topY = top });
+        }
+
+        private void AddVert(float x, float y, Color color)
+        {
+            UIVertex v = UIVertex.simpleVert;
+            v.position = new Vector3(x, y, 0f);
+            v.color = color;
+            vertList.Add(v);
         }
     }
 
@@ -91,6 +123,5 @@ namespace UnityEngine
         private readonly string content = string.Empty;
 
         public string text { get { return content; } }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(content); } }
     }
 }
