@@ -42,7 +42,7 @@ namespace UnityEngine
 
 	public sealed class CanvasRenderer : Component
 	{
-		Color m_Color = Color.white;
+		float m_Alpha = 1f;
 		Material[] m_Materials = new Material[0];
 
 		public int materialCount
@@ -56,13 +56,7 @@ namespace UnityEngine
 			return m_Materials[index];
 		}
 
-		public Color GetColor() { return m_Color; }
-		public void SetColor(Color color) { m_Color = color; }
-		public float GetAlpha() { return m_Color.a; }
-
-		public void SetAlpha(float alpha)
-		{
-			m_Color.a = alpha;
-		}
+		public float GetAlpha() { return m_Alpha; }
+		public void SetAlpha(float alpha) { m_Alpha = alpha; }
 	}
 }

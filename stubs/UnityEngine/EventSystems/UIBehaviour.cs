@@ -9,22 +9,11 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnDisable() { }
 		protected virtual void OnDestroy() { }
 		protected virtual void OnValidate() { }
-		protected virtual void Reset() { }
 		protected virtual void OnRectTransformDimensionsChange() { }
-		protected virtual void OnBeforeTransformParentChanged() { }
-		protected virtual void OnTransformParentChanged() { }
-		protected virtual void OnDidApplyAnimationProperties() { }
-		protected virtual void OnCanvasGroupChanged() { }
-		protected virtual void OnCanvasHierarchyChanged() { }
 
 		public virtual bool IsActive()
 		{
 			return isActiveAndEnabled;
-		}
-
-		public bool IsDestroyed()
-		{
-			return this == null;
 		}
 	}
 }

@@ -30,12 +30,10 @@ namespace UnityEngine.UI
 			set { m_RaycastTarget = value; }
 		}
 
-		// There are no shaders here, so there is no built-in default material.
-		public virtual Material defaultMaterial { get { return null; } }
-
+		// There are no shaders here, so there is no built-in default material to fall back on.
 		public virtual Material material
 		{
-			get { return m_Material != null ? m_Material : defaultMaterial; }
+			get { return m_Material; }
 			set
 			{
 				if (m_Material == value)
@@ -46,11 +44,6 @@ namespace UnityEngine.UI
 		}
 
 		public virtual Material materialForRendering { get { return material; } }
-
-		public virtual Texture mainTexture
-		{
-			get { return material != null ? material.mainTexture : null; }
-		}
 
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 

@@ -44,17 +44,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public override Texture mainTexture
-		{
-			get
-			{
-				Sprite active = overrideSprite;
-				if (active != null)
-					return active.texture;
-				return base.mainTexture;
-			}
-		}
-
 		public virtual void CalculateLayoutInputHorizontal() { }
 		public virtual void CalculateLayoutInputVertical() { }
 
@@ -91,11 +80,6 @@ namespace UnityEngine.UI
 				SetVerticesDirty();
 				SetMaterialDirty();
 			}
-		}
-
-		public override Texture mainTexture
-		{
-			get { return m_Texture != null ? m_Texture : base.mainTexture; }
 		}
 	}
 }
