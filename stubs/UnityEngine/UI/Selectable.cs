@@ -8,11 +8,8 @@ namespace UnityEngine.UI
 	public struct ColorBlock
 	{
 		public Color normalColor { get; set; }
-		public Color highlightedColor { get; set; }
-		public Color pressedColor { get; set; }
 		public Color disabledColor { get; set; }
 		public float colorMultiplier { get; set; }
-		public float fadeDuration { get; set; }
 
 		public static ColorBlock defaultColorBlock
 		{
@@ -21,11 +18,8 @@ namespace UnityEngine.UI
 				return new ColorBlock
 				{
 					normalColor = new Color(1f, 1f, 1f, 1f),
-					highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-					pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
 					disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-					colorMultiplier = 1f,
-					fadeDuration = 0.1f
+					colorMultiplier = 1f
 				};
 			}
 		}
@@ -35,7 +29,6 @@ namespace UnityEngine.UI
 	public struct SpriteState
 	{
 		public Sprite highlightedSprite { get; set; }
-		public Sprite pressedSprite { get; set; }
 		public Sprite disabledSprite { get; set; }
 	}
 
