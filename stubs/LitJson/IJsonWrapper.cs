@@ -1,0 +1,19 @@
+// Stand-in for the missing part of the LitJSON library: IJsonWrapper, the interface of JSON values (JsonData).
+using System.Collections;
+
+namespace LitJson
+{
+	public interface IJsonWrapper : IList, IDictionary
+	{
+		bool IsArray { get; }
+		bool IsBoolean { get; }
+		bool IsDouble { get; }
+		bool IsInt { get; }
+		bool IsLong { get; }
+		bool IsObject { get; }
+		bool IsString { get; }
+
+		string ToJson();
+		void ToJson(JsonWriter writer);
+	}
+}
