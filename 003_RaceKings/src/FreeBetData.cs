@@ -1,0 +1,6 @@
+public class FreeBetData
+{
+	public int Bet;
+	public int Quantity;
+	public long ExpiryDate;
+}

@@ -1,0 +1,22 @@
+public enum eOnboardingFlag
+{
+	ChosenCar,
+	ChosenName,
+	PlayedARace,
+	PlayedFirstRace,
+	PlayedSecondRace,
+	EventFeedEnabled,
+	EventFeedExplained,
+	EventFeedExplained_2,
+	RankScreenExplained,
+	UpgradesScreenExplained,
+	LeaderboardExplained,
+	EdgeShown,
+	WonGoal,
+	RealOpponentsEnabled,
+	TeamsScreenSeen,
+	DoubleTeamPointsShown,
+	PhotoShareIntroduced,
+	KTPlayShown,
+	AllFTUEComplete
+}
