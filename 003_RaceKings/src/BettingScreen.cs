@@ -2,9 +2,7 @@
 
 using System.Collections;
 using System.Collections.Generic;
-using FullSerializer;
 using GameSparks.Api.Messages;
-using Solvitra.BeanFramework.Clocks;
 using UnityEngine;
 using UnityEngine.UI;
 

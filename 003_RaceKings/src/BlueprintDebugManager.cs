@@ -1,4 +1,3 @@
-using GuiLib;
 using System.Collections.Generic;
 
 [DebuggableClass(DebugPanelFlags.StaticOnly)]

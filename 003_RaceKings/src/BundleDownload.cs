@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using JetBrains.Annotations;
 
 //  This class keeps track of all the bundles we know about, which we
 //  don’t really keep track of anywhere else. For each bundle, it keeps

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using JetBrains.Annotations;
 
 // Queues up bundle downloads, and downloads them one at a time, in the
 // order they were submitted.

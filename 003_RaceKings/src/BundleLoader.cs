@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
+using JetBrains.Annotations;
 
 // Loads asset bundles on demand.
 

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
-using Debug = MimeDor.Debug;
 
 [System.Serializable]
 [DebuggableClass(DebugPanelFlags.None)]

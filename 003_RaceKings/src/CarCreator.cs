@@ -1,7 +1,6 @@
 using UnityEngine;
 using Fabric;
 using RaceKings.CameraSequencer;
-using RaceKings.HubScreen;
 
 /// <summary>
 /// Dynamically creates/loads a car of the character provided or from the player profile

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
-using Compass.Debugging;
-using Core.Services;
 using Fabric;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Core.Services;
 using UnityEngine;
 
 public class CarModelLoader : BundleLoader

@@ -1,5 +1,4 @@
 using GameSparks.RT;
-using PlayOn.RT;
 using System;
 using System.IO;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using GameSparks.Api.Responses;
 using GameSparks.Core;
 using GameSparks.Api.Requests;
-using I2.Loc;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using I2.Loc;
 
 /// <summary>
 /// This is a template for a product slot which you can assign to a layout group

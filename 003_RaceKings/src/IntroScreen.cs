@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Fabric.Answers;
 
 public class IntroScreen : UIScreen
 {

@@ -1,4 +1,3 @@
-using Rewards;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,7 +5,6 @@ using GameSparks.Api.Responses;
 using GameSparks.Api.Messages;
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 
 public class NetworkDataExchanger : MonoBehaviour
 {

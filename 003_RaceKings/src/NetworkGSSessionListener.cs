@@ -1,6 +1,5 @@
 using System;
 using GameSparks.RT;
-using P31RestKit;
 using UnityEngine;
 
 public class NetworkGSSessionListener : IRTSessionListener {

@@ -3,7 +3,6 @@ using UnityEditor;
 #endif
 using UnityEngine;
 using GameSparks.RT;
-using FacebookAccess;
 
 
 public class RaceCriteria {

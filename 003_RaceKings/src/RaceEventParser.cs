@@ -7,7 +7,6 @@ using Prime31;
 
 using GameSparks.Core;
 
-using Fabric.Crashlytics.EventLogging;
 
 /// <summary>
 /// ...map GSData response (returned by GameSparks) to an array of RaceEvent objects (as used by the app)

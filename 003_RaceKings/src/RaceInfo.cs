@@ -1,4 +1,3 @@
-using DebugMenu;
 using UnityEngine;
 
 [DebuggableClass(DebugPanelFlags.StaticOnly)]

@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using zenvalix;
 using RaceKings.CameraSequencer;
 using RaceKings;
-using Selsavo.Logging;
 using UnityEngine;
 
 public class Scene : MonoBehaviour {

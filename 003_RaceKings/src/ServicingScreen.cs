@@ -7,7 +7,6 @@ using GameSparks.Api.Responses;
 using GameSparks.Core;
 using UnityEngine;
 using UnityEngine.UI;
-using StringExtensions = MRU.StringExtensions;
 
 [DebuggableClass(DebugPanelFlags.StaticOnly)]
 public class ServicingScreen : UIScreen

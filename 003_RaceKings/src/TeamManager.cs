@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Hydra.HydraCommon.Extensions;
 using GameSparks.Core;
 using GameSparks.Platforms;
 using GameSparks.Api.Requests;

@@ -1,4 +1,3 @@
-using Rewards;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using Tweaker.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using Graffiti.Net;
 
 public class VersusScreen : UIScreen
 {
