@@ -1,0 +1,2 @@
+// The GameSparks build stage is the same list as BuildSettingsName
+global using eGSBuildStage = BuildSettingsName;

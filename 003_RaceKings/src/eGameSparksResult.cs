@@ -1,0 +1,7 @@
+public enum eGameSparksResult
+{
+	None,
+	Success,
+	ClientTooOld,
+	ClientTooNew,
+}
