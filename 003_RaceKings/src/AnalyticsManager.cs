@@ -100,7 +100,7 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 			{ "SlotsTotal", SlotsTotal },
 			{ "SlotsFree", SlotsFree },
 		};
-		ZalnoviaAnalytics.LogUserUpdate(userUpdate, ZalnoviaAnalytics.EAnalyticsProvider.k_eNone);
+		HutchAnalytics.LogUserUpdate(userUpdate, HutchAnalytics.EAnalyticsProvider.k_eNone);
 	}
 
 	private static Dictionary<string, string> MakeRaceCompletePayload()
@@ -178,8 +178,8 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 	{
 		// This is predominantly intended for iOS players who move device and find they're logged in
 		// as the wrong ID for the device, or just want to interrogate available IDs.
-		ZalnoviaAnalytics.LogWithPayload("Flow.AllLocalUserIds", new Dictionary<string, string>{ {"Ids", string.Join(",", ids.ToArray())} },
-			ZalnoviaAnalytics.EAnalyticsProvider.k_eNone);
+		HutchAnalytics.LogWithPayload("Flow.AllLocalUserIds", new Dictionary<string, string>{ {"Ids", string.Join(",", ids.ToArray())} },
+			HutchAnalytics.EAnalyticsProvider.k_eNone);
 	}
 	
 	public static void OnBetAfterExchange(int amount, long goldExchanged, long cashExchanged)
@@ -657,7 +657,7 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 		raceComplete.Add("FinishPosted", "True");
 		raceComplete.Add("OpponentStatus", OpponentStatus(opponentCar));
 		raceComplete.Add("VisualDelta",InvariantFormat("{0:F3}", visualDelta));
-		ZalnoviaAnalytics.LogWithPayload("Race.Complete", raceComplete, ZalnoviaAnalytics.EAnalyticsProvider.k_eNone);
+		HutchAnalytics.LogWithPayload("Race.Complete", raceComplete, HutchAnalytics.EAnalyticsProvider.k_eNone);
 
 		PlayerPrefs.DeleteKey(k_sRaceCrashPayloadKey);
 	}
@@ -1009,7 +1009,7 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 			"FrameRateAverage", FrameRateAverage,
 			"FrameRateMin", FrameRateMin,
 			"FrameRateMax", FrameRateMax);
-		ZalnoviaAnalytics.LogTutorialComplete(ZalnoviaAnalytics.EAnalyticsProvider.k_eNone);
+		HutchAnalytics.LogTutorialComplete(HutchAnalytics.EAnalyticsProvider.k_eNone);
 	}
 	
 	public static void OnTutorialLap()
@@ -1110,10 +1110,10 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 	void Awake()
 	{
 		// Create the analytics backend
-		ZalnoviaSingleton<ZalnoviaAnalytics>.Create();
+		ZalnoviaSingleton<HutchAnalytics>.Create();
 		
 		// Start an analytics session
-		ZalnoviaAnalytics.StartSession();
+		HutchAnalytics.StartSession();
 		
 		SelreMex.IncentivePerformed += OnAdWatch2Earn;
 		
@@ -1184,10 +1184,10 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 				}
 			}
 			
-			ZalnoviaAnalytics.LogWithPayload(sEventName, dict, ZalnoviaAnalytics.EAnalyticsProvider.k_eNone);
+			HutchAnalytics.LogWithPayload(sEventName, dict, HutchAnalytics.EAnalyticsProvider.k_eNone);
 		}
 		else
-			ZalnoviaAnalytics.LogWithPayload(sEventName, ZalnoviaAnalytics.EAnalyticsProvider.k_eNone);
+			HutchAnalytics.LogWithPayload(sEventName, HutchAnalytics.EAnalyticsProvider.k_eNone);
 	}
 	
 	private static int SafeDivideInt(int a, int b)
@@ -1230,7 +1230,7 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 			eventName = "Race.Complete.CrashNoEventName";
 		}
 		
-		ZalnoviaAnalytics.LogWithPayload(eventName, raceComplete, ZalnoviaAnalytics.EAnalyticsProvider.k_eNone);
+		HutchAnalytics.LogWithPayload(eventName, raceComplete, HutchAnalytics.EAnalyticsProvider.k_eNone);
 		
 		PlayerPrefs.DeleteKey(k_sRaceCrashPayloadKey);
 		PlayerPrefs.Save();

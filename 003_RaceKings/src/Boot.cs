@@ -67,9 +67,9 @@ public class Boot : MonoBehaviour
 
         CrashlyticsLogging.Init();
 
-        ZalnoviaLogCapture.Start();
+        HutchLogCapture.Start();
 
-        ZalnoviaSingleton<ZalnoviaCore>.Create();
+        ZalnoviaSingleton<HutchCore>.Create();
         ZalnoviaSingleton<AnalyticsManager>.Create();
 
         // Logos coroutine (skipped if the player hasn't completed the onboarding flag PlayedFirstRace).
@@ -151,7 +151,7 @@ public class Boot : MonoBehaviour
         ZalnoviaSingleton<ZalnoviaStore>.Get.LoadAndValidateCachedReceipts();
 
         // Initialise ZalnoviaBroadcast, which contains platform-specific functions
-        ZalnoviaSingleton<ZalnoviaBroadcast>.Create();
+        ZalnoviaSingleton<HutchBroadcast>.Create();
 
         SimpleSingleton<AndroidPermissionGranter>.CreateInstance();
     }
@@ -270,7 +270,7 @@ public class Boot : MonoBehaviour
         GameObject zalnoviaSupportGO = Instantiate(zalnoviaSupportPrefab);
         zalnoviaSupportGO.name = "ZalnoviaSupport";
 
-        var zalnoviaSupport = ZalnoviaSupport.Get;
+        var zalnoviaSupport = HutchSupport.Get;
         if (aar == null)
             aar = (metadata, tags) =>
             {
@@ -482,7 +482,7 @@ public class Boot : MonoBehaviour
             // Call remaining code.
 
             // Set the user ID to use for analytics and then broadcast the UserUpdate() method to all existing analytics scripts.
-            ZalnoviaAnalytics.SetUserID(ProfileManager.PlayerProfile.UserID, ZalnoviaAnalytics.EAnalyticsProvider.k_eNone);
+            HutchAnalytics.SetUserID(ProfileManager.PlayerProfile.UserID, HutchAnalytics.EAnalyticsProvider.k_eNone);
 
             yield return CoroutineHelper.StartCoroutine(OnboardingLogic.WaitForOfflineFTUE("AnalyticsManager.DoUserUpdate()"));
 
@@ -694,18 +694,18 @@ public class Boot : MonoBehaviour
     {
         eSocialSignInResult socialSignInResult = eSocialSignInResult.Waiting;
 
-        if (ZalnoviaSocial.Get.IsAvailable(ZalnoviaSocial.ESocialProvider.k_eGameCenter))
+        if (HutchSocial.Get.IsAvailable(HutchSocial.ESocialProvider.k_eGameCenter))
         {
-            SocialManager.Get.WaitForLogIn(ZalnoviaSocial.ESocialProvider.k_eGameCenter,
+            SocialManager.Get.WaitForLogIn(HutchSocial.ESocialProvider.k_eGameCenter,
                     (bool logInSuccess) => socialSignInResult = logInSuccess
                         ? eSocialSignInResult.Success
                         : eSocialSignInResult.Fail);
 
             AnalyticsManager.OnWaitingForSocialSignIn("GameCenter");
         }
-        else if (ZalnoviaSocial.Get.IsAvailable(ZalnoviaSocial.ESocialProvider.k_eGooglePlayGameServices))
+        else if (HutchSocial.Get.IsAvailable(HutchSocial.ESocialProvider.k_eGooglePlayGameServices))
         {
-            SocialManager.Get.WaitForLogIn(ZalnoviaSocial.ESocialProvider.k_eGooglePlayGameServices,
+            SocialManager.Get.WaitForLogIn(HutchSocial.ESocialProvider.k_eGooglePlayGameServices,
                     (bool logInSuccess) => socialSignInResult = logInSuccess
                         ? eSocialSignInResult.Success
                         : eSocialSignInResult.Fail);
@@ -723,7 +723,7 @@ public class Boot : MonoBehaviour
 
         if (socialSignInResult == eSocialSignInResult.Success)
         {
-            string playerId = ZalnoviaSocial.Get.PlayerUser.m_sName;
+            string playerId = HutchSocial.Get.PlayerUser.m_sName;
             if (Array.IndexOf(SocialSignInPreviewServerUserNames, playerId) >= 0)
             {
                 GameSparksSettings.ForcePreviewBuild = true;

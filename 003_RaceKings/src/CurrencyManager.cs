@@ -81,7 +81,7 @@ public static class CurrencyManager
 			};
 		}
 
-		HutchStore.g_validationSucceededEvent += g_validationSucceededEvent;
+		ZalnoviaStore.g_validationSucceededEvent += g_validationSucceededEvent;
 		HasRegisteredValidationSucceededEvent = true;
 	}
 

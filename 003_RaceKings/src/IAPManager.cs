@@ -317,7 +317,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 		}
 		catch (Exception ex)
 		{
-			ZalnoviaCore.LogException(ex);
+			HutchCore.LogException(ex);
 		}
 	}
 
@@ -455,18 +455,18 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 
 	private void OnRestoreStarted()
 	{
-		string sTitle = ZalnoviaCore.Localise("RESTORE_PURCHASES_TITLE");
-		string sMessage = ZalnoviaCore.Localise("RESTORE_PURCHASES_BODY");
-		string sButton = ZalnoviaCore.Localise("BUTTON_OK");
-		ZalnoviaCore.ShowSystemDialog(sTitle, sMessage, sButton, null, (bool bOK) => {});
+		string sTitle = HutchCore.Localise("RESTORE_PURCHASES_TITLE");
+		string sMessage = HutchCore.Localise("RESTORE_PURCHASES_BODY");
+		string sButton = HutchCore.Localise("BUTTON_OK");
+		HutchCore.ShowSystemDialog(sTitle, sMessage, sButton, null, (bool bOK) => {});
 	}
 
 	private void OnRestoreFailed()
 	{
-		string sTitle = ZalnoviaCore.Localise("LOGIN_FAIL");
-		string sMessage = ZalnoviaCore.Localise("NOT_ONLINE");
-		string sButton = ZalnoviaCore.Localise("BUTTON_OK");
-		ZalnoviaCore.ShowSystemDialog(sTitle, sMessage, sButton, null, (bool bOK) => {});
+		string sTitle = HutchCore.Localise("LOGIN_FAIL");
+		string sMessage = HutchCore.Localise("NOT_ONLINE");
+		string sButton = HutchCore.Localise("BUTTON_OK");
+		HutchCore.ShowSystemDialog(sTitle, sMessage, sButton, null, (bool bOK) => {});
 	}
 
 	//

@@ -50,10 +50,10 @@ public class NameEntryScreen : UIScreen
     public static bool UseSocialSigninName()
     {
         //If the player is logged into GameCenter or GooglePlayGameServices, use their name
-        if (ZalnoviaSocial.Get.IsLoggedIn(ZalnoviaSocial.ESocialProvider.k_eGameCenter) ||
-            ZalnoviaSocial.Get.IsLoggedIn(ZalnoviaSocial.ESocialProvider.k_eGooglePlayGameServices))
+        if (HutchSocial.Get.IsLoggedIn(HutchSocial.ESocialProvider.k_eGameCenter) ||
+            HutchSocial.Get.IsLoggedIn(HutchSocial.ESocialProvider.k_eGooglePlayGameServices))
         {
-            string name = ZalnoviaSocial.Get.PlayerUser.m_sName;
+            string name = HutchSocial.Get.PlayerUser.m_sName;
             if(IsNameValid(name, true))
             {
                 NameEntryScreen.SetUserName(name);

@@ -82,7 +82,7 @@ public class ProfileScreen : UIScreen
         UpdateMusicAndSoundSliders();
 
 		//Check to see if they are logged in, and if so set the button to show log out, else show log in
-		if (ZalnoviaSocial.Get.IsLoggedIn(ZalnoviaSocial.ESocialProvider.k_eFacebook))
+		if (HutchSocial.Get.IsLoggedIn(HutchSocial.ESocialProvider.k_eFacebook))
 		{
 			FacebookLogoutButton.SetText(Language.Get("TEXT_OPTIONS_LOG_OUT_OF_FACEBOOK"));
 		}
@@ -114,33 +114,33 @@ public class ProfileScreen : UIScreen
 
 	void OnEnable()
 	{
-		ZalnoviaSocial.NetworkLogInSuccess += FacebookLoginOK;		
-		ZalnoviaSocial.NetworkLogOut += FacebookLogout;
+		HutchSocial.NetworkLogInSuccess += FacebookLoginOK;		
+		HutchSocial.NetworkLogOut += FacebookLogout;
 	}
 	void OnDisable()
 	{
-		ZalnoviaSocial.NetworkLogInSuccess -= FacebookLoginOK;		
-		ZalnoviaSocial.NetworkLogOut -= FacebookLogout;
+		HutchSocial.NetworkLogInSuccess -= FacebookLoginOK;		
+		HutchSocial.NetworkLogOut -= FacebookLogout;
 	}
-    void FacebookLoginOK(ZalnoviaSocial.ESocialProvider socialProvider)
+    void FacebookLoginOK(HutchSocial.ESocialProvider socialProvider)
 	{
 		//If this login success message isn't for facebook, return
-		if (socialProvider != ZalnoviaSocial.ESocialProvider.k_eFacebook)
+		if (socialProvider != HutchSocial.ESocialProvider.k_eFacebook)
 			return;
 
         FacebookLogoutButton.SetText(Language.Get("TEXT_OPTIONS_LOG_OUT_OF_FACEBOOK"));
     }
-    void FacebookLogout(ZalnoviaSocial.ESocialProvider socialProvider)
+    void FacebookLogout(HutchSocial.ESocialProvider socialProvider)
 	{
 		//If this logout message isn't for facebook, return
-		if (socialProvider != ZalnoviaSocial.ESocialProvider.k_eFacebook)
+		if (socialProvider != HutchSocial.ESocialProvider.k_eFacebook)
 			return;
         FacebookLogoutButton.SetText(Language.Get("TEXT_SPLASH_SCREEN_LOG_IN_TO_FACEBOOK"));
     }
 
     public void ShowHelpAndSupport()
     {
-        ZalnoviaSupport.Get.ShowFAQ();
+        HutchSupport.Get.ShowFAQ();
     }
 
     public void ShowCredits()
@@ -151,14 +151,14 @@ public class ProfileScreen : UIScreen
     public void UI_Facebook_Logout()
     {
 		//Check to see if they are logged in, and if so log out, else log in
-		bool isLoggedIn = ZalnoviaSocial.Get.IsLoggedIn(ZalnoviaSocial.ESocialProvider.k_eFacebook);
+		bool isLoggedIn = HutchSocial.Get.IsLoggedIn(HutchSocial.ESocialProvider.k_eFacebook);
 		if (isLoggedIn)
 		{
-			ZalnoviaSocial.Get.LogOut(ZalnoviaSocial.ESocialProvider.k_eFacebook);
+			HutchSocial.Get.LogOut(HutchSocial.ESocialProvider.k_eFacebook);
 		}
 		else
 		{
-			ZalnoviaSocial.Get.LogIn(ZalnoviaSocial.ESocialProvider.k_eFacebook, false, false);
+			HutchSocial.Get.LogIn(HutchSocial.ESocialProvider.k_eFacebook, false, false);
 		}
     }
 

@@ -91,7 +91,7 @@ public static class RateTheApp
 
         settings.AddButton("TEXT_OK", delegate() {
             AudioManager.PlaySfx(SFX.UI.Select);
-            ZalnoviaSingleton<ZalnoviaSupport>.Get.ShowFAQ();
+            ZalnoviaSingleton<HutchSupport>.Get.ShowFAQ();
         }, true);
 
         UIScreen.ShowDialogBox(settings);

@@ -57,11 +57,11 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 	{
 		get 
 		{
-			return ZalnoviaPlayerPrefs.GetInt(k_sLikedOnFacebookKey, 0) == 1;
+			return HutchPlayerPrefs.GetInt(k_sLikedOnFacebookKey, 0) == 1;
 		}
 		set 
 		{
-			ZalnoviaPlayerPrefs.SetInt(k_sLikedOnFacebookKey, value ? 1 : 0);
+			HutchPlayerPrefs.SetInt(k_sLikedOnFacebookKey, value ? 1 : 0);
 		}
 	}
 	public bool IsStoreAvailable(bool bShowErrorDialog = true)
@@ -240,7 +240,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 			}
 		case StoreItemType.FacebookLike:
 			{
-				ZalnoviaCore.ShowWebPage("https://www.facebook.com/ExampleStudioPage");
+				HutchCore.ShowWebPage("https://www.facebook.com/ExampleStudioPage");
 				HasLikedOnFacebook = true;
 				break;
 			}
