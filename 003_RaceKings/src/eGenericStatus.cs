@@ -1,0 +1,10 @@
+public enum eGenericStatus
+{
+	None,
+	Running,
+	Success,
+	Fail,
+	Failure,
+	Timeout,
+	Cancel,
+}

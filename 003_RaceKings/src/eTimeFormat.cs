@@ -1,0 +1,6 @@
+public enum eTimeFormat
+{
+	Clock24H,
+	Clock12H,
+	APM,
+}
