@@ -5,7 +5,7 @@ using LitJson;
 using System.Linq;
 using System.Text;
 
-public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
+public class AnalyticsManager : HutchSingleton<AnalyticsManager>
 {
 	private static System.Globalization.CultureInfo	invarCulture	= System.Globalization.CultureInfo.InvariantCulture;
 	
@@ -1110,7 +1110,7 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 	void Awake()
 	{
 		// Create the analytics backend
-		ZalnoviaSingleton<HutchAnalytics>.Create();
+		HutchSingleton<HutchAnalytics>.Create();
 		
 		// Start an analytics session
 		HutchAnalytics.StartSession();
@@ -1118,8 +1118,8 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 		SelreMex.IncentivePerformed += OnAdWatch2Earn;
 		
 		// Watch for store requests
-		ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseStart += OnPurchaseStart;
-		ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseComplete += OnPurchaseComplete;
+		HutchSingleton<ZalnoviaStore>.Get.PurchaseStart += OnPurchaseStart;
+		HutchSingleton<ZalnoviaStore>.Get.PurchaseComplete += OnPurchaseComplete;
 		
 		// Extract time for analytics
 		if (PlayerPrefs.HasKey (k_sInstallDateTimeKey))
@@ -1388,16 +1388,16 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 		string rewardName;
 		int rewardAmount;
 		
-		bool ok = ZalnoviaSingleton<IAPManager>.Get.GetIAPReward(sProductId, out rewardName, out rewardAmount);
+		bool ok = HutchSingleton<IAPManager>.Get.GetIAPReward(sProductId, out rewardName, out rewardAmount);
 		if (!ok)
 			return;	// Not one of ours
 			
 		string referencePriceString;
-		ok = ZalnoviaSingleton<IAPManager>.Get.GetIAPReferencePrice(sProductId, out referencePriceString);
+		ok = HutchSingleton<IAPManager>.Get.GetIAPReferencePrice(sProductId, out referencePriceString);
 		if (!ok)
 			return;	// Again, not one of ours?
 			
-		bool isOffer = ZalnoviaSingleton<IAPManager>.Get.GetIAPIsOfferActiveNow(sProductId);
+		bool isOffer = HutchSingleton<IAPManager>.Get.GetIAPIsOfferActiveNow(sProductId);
 		string offerString = (isOffer)? "-Offer" : string.Empty;
 		
 		OnStorePurchaseStart(rewardName + offerString, rewardAmount.ToString(), sProductId, referencePriceString);
@@ -1412,16 +1412,16 @@ public class AnalyticsManager : ZalnoviaSingleton<AnalyticsManager>
 		string rewardName;
 		int rewardAmount;
 		
-		bool ok = ZalnoviaSingleton<IAPManager>.Get.GetIAPReward(sProductId, out rewardName, out rewardAmount);
+		bool ok = HutchSingleton<IAPManager>.Get.GetIAPReward(sProductId, out rewardName, out rewardAmount);
 		if (!ok)
 			return;	// Not one of ours
 			
 		string referencePriceString;
-		ok = ZalnoviaSingleton<IAPManager>.Get.GetIAPReferencePrice(sProductId, out referencePriceString);
+		ok = HutchSingleton<IAPManager>.Get.GetIAPReferencePrice(sProductId, out referencePriceString);
 		if (!ok)
 			return;	// Again, not one of ours?
 			
-		bool isOffer = ZalnoviaSingleton<IAPManager>.Get.GetIAPIsOfferActiveNow(sProductId);
+		bool isOffer = HutchSingleton<IAPManager>.Get.GetIAPIsOfferActiveNow(sProductId);
 		string offerString = (isOffer)? "-Offer" : string.Empty;
 			
 		OnStorePurchaseComplete(rewardName + offerString, rewardAmount.ToString(), sProductId, referencePriceString);

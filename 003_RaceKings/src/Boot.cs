@@ -69,8 +69,8 @@ public class Boot : MonoBehaviour
 
         HutchLogCapture.Start();
 
-        ZalnoviaSingleton<HutchCore>.Create();
-        ZalnoviaSingleton<AnalyticsManager>.Create();
+        HutchSingleton<HutchCore>.Create();
+        HutchSingleton<AnalyticsManager>.Create();
 
         // Logos coroutine (skipped if the player hasn't completed the onboarding flag PlayedFirstRace).
         CoroutineHelper.StartCoroutine(ShowLogos());
@@ -114,8 +114,8 @@ public class Boot : MonoBehaviour
         Language.Init();
 
         // Initialise the SocialManager, AchievementsManager and ZalnoviaSupport.
-        ZalnoviaSingleton<SocialManager>.Create();
-        ZalnoviaSingleton<AchievementsManager>.Create();
+        HutchSingleton<SocialManager>.Create();
+        HutchSingleton<AchievementsManager>.Create();
         LoadZalnoviaSupport();
 
         ///////////////////////////////////////////////////////////////////////
@@ -131,7 +131,7 @@ public class Boot : MonoBehaviour
         PersistentSingleton<ServerClock>.Create();
 
         // Initialise local push notifications
-        ZalnoviaSingleton<NotificationsManager>.Create();
+        HutchSingleton<NotificationsManager>.Create();
 
         // Initialise the SlotCostManager (which holds slot buyback cost data and calculates slot buyback costs).
         PersistentSingleton<SlotCostManager>.Create();
@@ -140,18 +140,18 @@ public class Boot : MonoBehaviour
         PersistentSingleton<BlueprintCostManager>.Create();
 
         // Initialise the IAPManager.
-        ZalnoviaSingleton<IAPManager>.Create();
+        HutchSingleton<IAPManager>.Create();
         // Initialise the AdsManager.
-        ZalnoviaSingleton<AdsManager>.Create();
+        HutchSingleton<AdsManager>.Create();
         // Initialise the ZalnoviaStore + send delegates back up to the ZalnoviaBilling level.
-        ZalnoviaSingleton<StoreManager>.Create();
+        HutchSingleton<StoreManager>.Create();
         // Listen for purchase validation events broadcast from ZalnoviaBilling
         CurrencyManager.ListenForPurchaseValidationEvents();
         // Load and validate cached receipts
-        ZalnoviaSingleton<ZalnoviaStore>.Get.LoadAndValidateCachedReceipts();
+        HutchSingleton<ZalnoviaStore>.Get.LoadAndValidateCachedReceipts();
 
         // Initialise ZalnoviaBroadcast, which contains platform-specific functions
-        ZalnoviaSingleton<HutchBroadcast>.Create();
+        HutchSingleton<HutchBroadcast>.Create();
 
         SimpleSingleton<AndroidPermissionGranter>.CreateInstance();
     }
@@ -237,10 +237,10 @@ public class Boot : MonoBehaviour
         ProfileManager.Reload();
 
         // This will clear cached unlocked achievements from the social platform.
-        ZalnoviaSingleton<AchievementsManager>.Destroy();
+        HutchSingleton<AchievementsManager>.Destroy();
 
         Initialised = false;
-        ZalnoviaSingleton<SocialManager>.Destroy();
+        HutchSingleton<SocialManager>.Destroy();
 
         // Clear out any cached event / leaderboard data.
         RaceEventManager.ForceNextUpdate();
@@ -499,7 +499,7 @@ public class Boot : MonoBehaviour
             //Wait if the player is playing offline ftue.
             yield return CoroutineHelper.StartCoroutine(OnboardingLogic.WaitForOfflineFTUE("NotificationsManager.SetupAllLocalNotifications"));
 
-            ZalnoviaSingleton<NotificationsManager>.Get.SetupAllLocalNotifications();
+            HutchSingleton<NotificationsManager>.Get.SetupAllLocalNotifications();
 
             ///////////////////////////////////////////////////////////////////////
 

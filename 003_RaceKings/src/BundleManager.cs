@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
-using Topic = DebugTopics;
 
 [PersistSubPath("Bundle Manager")]
 public class BundleManager : PersistentSingleton<BundleManager>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 
-using Topic = DebugTopics;
 
 /// <summary>
 /// Asset bundles built together that should all be downloaded at once

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Debugger = Debug;
 
 /// <summary>
 /// Unity UI Screen with components required to display and perform functionality

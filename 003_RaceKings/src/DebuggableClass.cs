@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Topic = Prime31.Topic;
 
 [AttributeUsage(AttributeTargets.Class)]
 public class DebuggableClass

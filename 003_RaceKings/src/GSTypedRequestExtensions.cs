@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GameSparks.Core;
 using UnityEngine;
-using Topic = Prime31.Topic;
 
 [Flags]
 public enum ResponseFlags

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 
 [DebuggableClass(DebugPanelFlags.None)]
-public class IAPManager : ZalnoviaSingleton<IAPManager>
+public class IAPManager : HutchSingleton<IAPManager>
 {
 	[Serializable]
 	public class IAP : ZalnoviaStore.Product
@@ -51,21 +51,21 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 	public void StartStore()
 	{
 		//Create ZalnoviaStore
-		ZalnoviaSingleton<ZalnoviaStore>.Create();
-		ZalnoviaSingleton<ZalnoviaStore>.Get.StoreSetup += OnStoreSetup;
-		ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseStart += OnPurchaseStart;
-		ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseComplete += OnPurchaseComplete;
-		ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseHasFailed += OnPurchaseFailed;
-		ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseIsCancelled += OnPurchaseCancelled;
-		ZalnoviaSingleton<ZalnoviaStore>.Get.RestoreStarted += OnRestoreStarted;
-		ZalnoviaSingleton<ZalnoviaStore>.Get.RestoreFailed += OnRestoreFailed;
+		HutchSingleton<ZalnoviaStore>.Create();
+		HutchSingleton<ZalnoviaStore>.Get.StoreSetup += OnStoreSetup;
+		HutchSingleton<ZalnoviaStore>.Get.PurchaseStart += OnPurchaseStart;
+		HutchSingleton<ZalnoviaStore>.Get.PurchaseComplete += OnPurchaseComplete;
+		HutchSingleton<ZalnoviaStore>.Get.PurchaseHasFailed += OnPurchaseFailed;
+		HutchSingleton<ZalnoviaStore>.Get.PurchaseIsCancelled += OnPurchaseCancelled;
+		HutchSingleton<ZalnoviaStore>.Get.RestoreStarted += OnRestoreStarted;
+		HutchSingleton<ZalnoviaStore>.Get.RestoreFailed += OnRestoreFailed;
 
 		//Setup available products
 		if (m_IAPProducts != null)
 		{
 			for (int iIndex = 0 ; iIndex < m_IAPProducts.Length ; ++iIndex)
 			{
-				ZalnoviaSingleton<ZalnoviaStore>.Get.AddProduct(m_IAPProducts[iIndex]);
+				HutchSingleton<ZalnoviaStore>.Get.AddProduct(m_IAPProducts[iIndex]);
 			}
 		}
 
@@ -75,22 +75,22 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 
 	public void StopStore()
 	{
-		if (ZalnoviaSingleton<ZalnoviaStore>.Exists)
+		if (HutchSingleton<ZalnoviaStore>.Exists)
 		{
-			ZalnoviaSingleton<ZalnoviaStore>.Get.StoreSetup -= OnStoreSetup;
-			ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseStart -= OnPurchaseStart;
-			ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseComplete -= OnPurchaseComplete;
-			ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseHasFailed -= OnPurchaseFailed;
-			ZalnoviaSingleton<ZalnoviaStore>.Get.PurchaseIsCancelled -= OnPurchaseCancelled;
-			ZalnoviaSingleton<ZalnoviaStore>.Get.RestoreStarted -= OnRestoreStarted;
-			ZalnoviaSingleton<ZalnoviaStore>.Get.RestoreFailed -= OnRestoreFailed;
-			ZalnoviaSingleton<ZalnoviaStore>.Destroy();
+			HutchSingleton<ZalnoviaStore>.Get.StoreSetup -= OnStoreSetup;
+			HutchSingleton<ZalnoviaStore>.Get.PurchaseStart -= OnPurchaseStart;
+			HutchSingleton<ZalnoviaStore>.Get.PurchaseComplete -= OnPurchaseComplete;
+			HutchSingleton<ZalnoviaStore>.Get.PurchaseHasFailed -= OnPurchaseFailed;
+			HutchSingleton<ZalnoviaStore>.Get.PurchaseIsCancelled -= OnPurchaseCancelled;
+			HutchSingleton<ZalnoviaStore>.Get.RestoreStarted -= OnRestoreStarted;
+			HutchSingleton<ZalnoviaStore>.Get.RestoreFailed -= OnRestoreFailed;
+			HutchSingleton<ZalnoviaStore>.Destroy();
 		}
 	}
 
 	public bool IsStoreAvailable(bool bShowErrorDialog = true)
 	{
-		if (ZalnoviaSingleton<ZalnoviaStore>.Get.IsStoreSetup)
+		if (HutchSingleton<ZalnoviaStore>.Get.IsStoreSetup)
 		{
 			return true;
 		}
@@ -105,7 +105,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 
 	public bool IsIAPAvailable(string sProductId)
 	{
-		return ZalnoviaSingleton<ZalnoviaStore>.Get.IsStoreSetup && ZalnoviaSingleton<ZalnoviaStore>.Get.IsProductAvailableInStore(sProductId);
+		return HutchSingleton<ZalnoviaStore>.Get.IsStoreSetup && HutchSingleton<ZalnoviaStore>.Get.IsProductAvailableInStore(sProductId);
 	}
 
 	public bool GetIAPReward(string sProductId, out string sRewardCurrency, out int nRewardQuantity)
@@ -113,7 +113,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 		sRewardCurrency = null;
 		nRewardQuantity = -1;
 
-		ZalnoviaStore.Product pcProductGeneric = ZalnoviaSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
+		ZalnoviaStore.Product pcProductGeneric = HutchSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
 		if (pcProductGeneric == null || !(pcProductGeneric is IAP))
 		{
 			return false;
@@ -130,7 +130,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 	{
 		sFormattedPrice = null;
 
-		ZalnoviaStore.Product pcIAP = ZalnoviaSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
+		ZalnoviaStore.Product pcIAP = HutchSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
 		if (pcIAP == null)
 		{
 			return false;
@@ -142,7 +142,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 		}
 		else
 		{
-			sFormattedPrice = ZalnoviaSingleton<ZalnoviaStore>.Get.ReferenceCurrencyCode + pcIAP.m_sReferencePrice;
+			sFormattedPrice = HutchSingleton<ZalnoviaStore>.Get.ReferenceCurrencyCode + pcIAP.m_sReferencePrice;
 		}
 
 		return true;
@@ -152,7 +152,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 	{
 		sReferencePrice = null;
 
-		ZalnoviaStore.Product pcIAP = ZalnoviaSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
+		ZalnoviaStore.Product pcIAP = HutchSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
 		if (pcIAP == null)
 		{
 			return false;
@@ -164,7 +164,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 
 	public bool GetIAPIsOfferActiveNow(string sProductId)
 	{
-		ZalnoviaStore.Product pcProductGeneric = ZalnoviaSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
+		ZalnoviaStore.Product pcProductGeneric = HutchSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
 		if (pcProductGeneric == null || !(pcProductGeneric is IAP))
 		{
 			return false;
@@ -180,7 +180,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 		nOfferPercentage = -1;
 		sOfferExpiryTime = null;
 
-		ZalnoviaStore.Product pcProductGeneric = ZalnoviaSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
+		ZalnoviaStore.Product pcProductGeneric = HutchSingleton<ZalnoviaStore>.Get.GetProduct(sProductId);
 		if (pcProductGeneric == null || !(pcProductGeneric is IAP))
 		{
 			return false;
@@ -206,7 +206,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 	public bool StartIAPPurchase(string sProductId, Sprite image = null)
 	{
 		m_purchaseProductImage = image;
-		return ZalnoviaSingleton<ZalnoviaStore>.Get.StartPurchaseStoreProduct(sProductId);
+		return HutchSingleton<ZalnoviaStore>.Get.StartPurchaseStoreProduct(sProductId);
 	}
 
 	/// <summary>
@@ -360,7 +360,7 @@ public class IAPManager : ZalnoviaSingleton<IAPManager>
 		switch (eNewState)
 		{
 		case EState.k_eWaitForProductList:
-			ZalnoviaSingleton<ZalnoviaStore>.Get.RequestProductList();
+			HutchSingleton<ZalnoviaStore>.Get.RequestProductList();
 			break;
 		case EState.k_eProductListReceived:
 			m_sPurchaseProductID = string.Empty;

@@ -40,7 +40,7 @@ public class Navbar : MonoBehaviour
 	// Constants
 	public const int Width = 1136;
 	public const int Height = 57;
-	private const Topic LogTopic = Topics.Navbar;
+	private const Topic LogTopic = Topic.Navbar;
 
 	// Public members (subcomponents)
 	// These are the values that are updated from this component.

@@ -735,7 +735,7 @@ public static class ProfileManager
             return;
         }
 
-        ZalnoviaSingleton<AchievementsManager>.Get.SetAchievements(achieves.BaseData.Keys.ToArray());
+        HutchSingleton<AchievementsManager>.Get.SetAchievements(achieves.BaseData.Keys.ToArray());
     }
 
     public static void UpdateCarActiveIndex(GSData scriptData)

@@ -91,7 +91,7 @@ public static class RateTheApp
 
         settings.AddButton("TEXT_OK", delegate() {
             AudioManager.PlaySfx(SFX.UI.Select);
-            ZalnoviaSingleton<HutchSupport>.Get.ShowFAQ();
+            HutchSingleton<HutchSupport>.Get.ShowFAQ();
         }, true);
 
         UIScreen.ShowDialogBox(settings);

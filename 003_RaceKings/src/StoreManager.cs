@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 
 [DebuggableClass(DebugPanelFlags.None)]
-public class StoreManager : ZalnoviaSingleton<StoreManager>
+public class StoreManager : HutchSingleton<StoreManager>
 {
 	private const string k_sLikedOnFacebookKey = "LikedOnFacebook";
 
@@ -49,7 +49,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 	};
 
 	[DebugPanelClassInstance]
-	public static StoreManager Get { get { return ZalnoviaSingleton<StoreManager>.Get; } }
+	public static StoreManager Get { get { return HutchSingleton<StoreManager>.Get; } }
 	
 	public StoreLocation[]	m_storeLocations;
 
@@ -66,7 +66,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 	}
 	public bool IsStoreAvailable(bool bShowErrorDialog = true)
 	{
-		if (ZalnoviaSingleton<IAPManager>.Get.IsStoreAvailable(bShowErrorDialog))
+		if (HutchSingleton<IAPManager>.Get.IsStoreAvailable(bShowErrorDialog))
 		{
 			return true;
 		}
@@ -124,7 +124,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 		{
 		case StoreItemType.IAP:
 			{
-				return ZalnoviaSingleton<IAPManager>.Get.IsIAPAvailable(item.m_sIAPProductId);
+				return HutchSingleton<IAPManager>.Get.IsIAPAvailable(item.m_sIAPProductId);
 			}
 		case StoreItemType.IncentivisedVideoAd:
 			{
@@ -157,7 +157,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 		{
 		case StoreItemType.IAP:
 			{
-				return ZalnoviaSingleton<IAPManager>.Get.GetIAPReward(item.m_sIAPProductId, out sRewardCurrency, out nRewardQuantity);
+				return HutchSingleton<IAPManager>.Get.GetIAPReward(item.m_sIAPProductId, out sRewardCurrency, out nRewardQuantity);
 			}
 		case StoreItemType.IncentivisedVideoAd:
 			{
@@ -190,7 +190,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 		{
 		case StoreItemType.IAP:
 			{
-				bool located = ZalnoviaSingleton<IAPManager>.Get.GetIAPFormattedPrice(item.m_sIAPProductId, out sPrice);
+				bool located = HutchSingleton<IAPManager>.Get.GetIAPFormattedPrice(item.m_sIAPProductId, out sPrice);
 				return located;
 			}
 		case StoreItemType.IncentivisedVideoAd:
@@ -224,7 +224,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 		{
 		case StoreItemType.IAP:
 			{
-				ZalnoviaSingleton<IAPManager>.Get.StartIAPPurchase(item.m_sIAPProductId, image);
+				HutchSingleton<IAPManager>.Get.StartIAPPurchase(item.m_sIAPProductId, image);
 				break;
 			}
 		case StoreItemType.IncentivisedVideoAd:
@@ -304,7 +304,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 				int nOriginalQuantity = -1;
 				int nOfferPercentage = -1;
 				string sOfferExpiryTime = null;
-				if (ZalnoviaSingleton<IAPManager>.Get.GetIAPOfferIfActive(storeItem.m_sIAPProductId, out nOriginalQuantity, out nOfferPercentage, out sOfferExpiryTime))
+				if (HutchSingleton<IAPManager>.Get.GetIAPOfferIfActive(storeItem.m_sIAPProductId, out nOriginalQuantity, out nOfferPercentage, out sOfferExpiryTime))
 				{
 					flow.Format("({0:N0}+{1}% extra {2})", nOriginalQuantity, nOfferPercentage, sOfferExpiryTime);
 				}	

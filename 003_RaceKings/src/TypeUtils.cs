@@ -4,7 +4,7 @@ using System.Linq;
 // Readable type names, with generic arguments written out as in C#: Dictionary<String, Int32>.
 public static class TypeUtils
 {
-	public static string Name(this Type type, bool shortName = false)
+	public static string Name(Type type, bool shortName = false)
 	{
 		if (type == null)
 		{
@@ -35,5 +35,25 @@ public static class TypeUtils
 	public static string Name<T>(bool shortName = false)
 	{
 		return Name(typeof(T), shortName);
+	}
+}
+
+// The same names as extensions, where the flag asks for the full name instead.
+public static class TypeNameExtensions
+{
+	public static string Name(this Type type, bool fullname)
+	{
+		return TypeUtils.Name(type, !fullname);
+	}
+
+	// A nested type described as a member: "public static class Name".
+	public static string Signature(this Type type, bool fullname = true)
+	{
+		string protection = type.IsNestedPublic || type.IsPublic ? "public" : type.IsNestedFamily ? "protected" :
+			type.IsNestedPrivate ? "private" : type.IsNestedFamORAssem ? "protected internal" : "internal";
+		string kind = type.IsEnum ? "enum" : type.IsInterface ? "interface" : type.IsValueType ? "struct" :
+			typeof(Delegate).IsAssignableFrom(type) ? "delegate" : type.IsAbstract && type.IsSealed ? "static class" :
+			type.IsAbstract ? "abstract class" : "class";
+		return string.Format("{0} {1} {2}", protection, kind, TypeUtils.Name(type, !fullname));
 	}
 }

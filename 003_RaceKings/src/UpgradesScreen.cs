@@ -3273,17 +3273,17 @@ public class UpgradesScreen : UIScreen
     int available = carUpgradeStatusDelivery.DeliveredAt - ServerClock.ServerUnixTime;
     if (available > 0)
     {
-      LantaTro<NotificationsManager>.Get.SetupUpgradeNotification(CurrentCar(), UpgradeType, available);
+      HutchSingleton<NotificationsManager>.Get.SetupUpgradeNotification(CurrentCar(), UpgradeType, available);
     }
     else
     {
-      LantaTro<NotificationsManager>.Get.CancelUpgradeNotification(CurrentCar(), UpgradeType);
+      HutchSingleton<NotificationsManager>.Get.CancelUpgradeNotification(CurrentCar(), UpgradeType);
     }
   }
  
   private void CancelUpgradeLocalNotification()
   {
-    LantaTro<NotificationsManager>.Get.CancelUpgradeNotification(CurrentCar(), UpgradeType);
+    HutchSingleton<NotificationsManager>.Get.CancelUpgradeNotification(CurrentCar(), UpgradeType);
   }
  
   //=============

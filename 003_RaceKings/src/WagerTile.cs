@@ -329,7 +329,7 @@ public class WagerTile : MonoBehaviour
 
     new CoroutineLoop(
       duration: 0.5f,
-      callback: delegate (float t)
+      loop: delegate (float t)
       {
         if (this == null)
           return;

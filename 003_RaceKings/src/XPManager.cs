@@ -145,7 +145,7 @@ public static class XPManager
 				Info("Level down! ({0:N0} ← {1:N0})".LogRichText(Color.red), newLevel, profile.Level);
 			}
 			
-			ZalnoviaSingleton<IAPManager>.Get.RefreshIAPVirtualGoodsInfo();
+			HutchSingleton<IAPManager>.Get.RefreshIAPVirtualGoodsInfo();
 			
 			profile.Level = newLevel;
 		}

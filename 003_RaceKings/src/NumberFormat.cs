@@ -1,0 +1,45 @@
+using System.Globalization;
+using System.Threading;
+
+// Sets the thread's culture (which the game's number formatting reads) from a language and country,
+// with the game's own separators where the platform's differ from what the game shows.
+public static class NumberFormat
+{
+	public static string Language { get; private set; }
+	public static string Country { get; private set; }
+
+	// |locale| as "en-GB" (or "en_GB", or just "en").
+	public static void Init(string locale)
+	{
+		string[] parts = locale.Split('-', '_');
+		Init(parts[0], parts.Length > 1 ? parts[parts.Length - 1] : null);
+	}
+
+	public static void Init(string language, string country)
+	{
+		Language = language;
+		Country = country;
+
+		CultureInfo culture;
+		try
+		{
+			culture = (CultureInfo)CultureInfo.GetCultureInfo(string.IsNullOrEmpty(country) ? language : language + "-" + country).Clone();
+		}
+		catch (CultureNotFoundException)
+		{
+			culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		}
+
+		NumberFormatInfo format = culture.NumberFormat;
+		format.PercentDecimalDigits = 2;
+		if (language == "fr")
+		{
+			format.NumberGroupSeparator = "\u00A0";
+		}
+		if (country == "CH")
+		{
+			format.NumberGroupSeparator = "'";
+		}
+		Thread.CurrentThread.CurrentCulture = culture;
+	}
+}
