@@ -67,10 +67,10 @@ public class Boot : MonoBehaviour
 
         CrashlyticsLogging.Init();
 
-        ZalnoviaLogCapture.Start();
+        HutchLogCapture.Start();
 
-        ZalnoviaSingleton<ZalnoviaCore>.Create();
-        ZalnoviaSingleton<AnalyticsManager>.Create();
+        HutchSingleton<HutchCore>.Create();
+        HutchSingleton<AnalyticsManager>.Create();
 
         // Logos coroutine (skipped if the player hasn't completed the onboarding flag PlayedFirstRace).
         CoroutineHelper.StartCoroutine(ShowLogos());
@@ -114,8 +114,8 @@ public class Boot : MonoBehaviour
         Language.Init();
 
         // Initialise the SocialManager, AchievementsManager and ZalnoviaSupport.
-        ZalnoviaSingleton<SocialManager>.Create();
-        ZalnoviaSingleton<AchievementsManager>.Create();
+        HutchSingleton<SocialManager>.Create();
+        HutchSingleton<AchievementsManager>.Create();
         LoadZalnoviaSupport();
 
         ///////////////////////////////////////////////////////////////////////
@@ -131,7 +131,7 @@ public class Boot : MonoBehaviour
         PersistentSingleton<ServerClock>.Create();
 
         // Initialise local push notifications
-        ZalnoviaSingleton<NotificationsManager>.Create();
+        HutchSingleton<NotificationsManager>.Create();
 
         // Initialise the SlotCostManager (which holds slot buyback cost data and calculates slot buyback costs).
         PersistentSingleton<SlotCostManager>.Create();
@@ -140,18 +140,18 @@ public class Boot : MonoBehaviour
         PersistentSingleton<BlueprintCostManager>.Create();
 
         // Initialise the IAPManager.
-        ZalnoviaSingleton<IAPManager>.Create();
+        HutchSingleton<IAPManager>.Create();
         // Initialise the AdsManager.
-        ZalnoviaSingleton<AdsManager>.Create();
+        HutchSingleton<AdsManager>.Create();
         // Initialise the ZalnoviaStore + send delegates back up to the ZalnoviaBilling level.
-        ZalnoviaSingleton<StoreManager>.Create();
+        HutchSingleton<StoreManager>.Create();
         // Listen for purchase validation events broadcast from ZalnoviaBilling
         CurrencyManager.ListenForPurchaseValidationEvents();
         // Load and validate cached receipts
-        ZalnoviaSingleton<ZalnoviaStore>.Get.LoadAndValidateCachedReceipts();
+        HutchSingleton<ZalnoviaStore>.Get.LoadAndValidateCachedReceipts();
 
         // Initialise ZalnoviaBroadcast, which contains platform-specific functions
-        ZalnoviaSingleton<ZalnoviaBroadcast>.Create();
+        HutchSingleton<HutchBroadcast>.Create();
 
         SimpleSingleton<AndroidPermissionGranter>.CreateInstance();
     }
@@ -237,10 +237,10 @@ public class Boot : MonoBehaviour
         ProfileManager.Reload();
 
         // This will clear cached unlocked achievements from the social platform.
-        ZalnoviaSingleton<AchievementsManager>.Destroy();
+        HutchSingleton<AchievementsManager>.Destroy();
 
         Initialised = false;
-        ZalnoviaSingleton<SocialManager>.Destroy();
+        HutchSingleton<SocialManager>.Destroy();
 
         // Clear out any cached event / leaderboard data.
         RaceEventManager.ForceNextUpdate();
@@ -270,7 +270,7 @@ public class Boot : MonoBehaviour
         GameObject zalnoviaSupportGO = Instantiate(zalnoviaSupportPrefab);
         zalnoviaSupportGO.name = "ZalnoviaSupport";
 
-        var zalnoviaSupport = ZalnoviaSupport.Get;
+        var zalnoviaSupport = HutchSupport.Get;
         if (aar == null)
             aar = (metadata, tags) =>
             {
@@ -482,7 +482,7 @@ public class Boot : MonoBehaviour
             // Call remaining code.
 
             // Set the user ID to use for analytics and then broadcast the UserUpdate() method to all existing analytics scripts.
-            ZalnoviaAnalytics.SetUserID(ProfileManager.PlayerProfile.UserID, ZalnoviaAnalytics.EAnalyticsProvider.k_eNone);
+            HutchAnalytics.SetUserID(ProfileManager.PlayerProfile.UserID, HutchAnalytics.EAnalyticsProvider.k_eNone);
 
             yield return CoroutineHelper.StartCoroutine(OnboardingLogic.WaitForOfflineFTUE("AnalyticsManager.DoUserUpdate()"));
 
@@ -499,7 +499,7 @@ public class Boot : MonoBehaviour
             //Wait if the player is playing offline ftue.
             yield return CoroutineHelper.StartCoroutine(OnboardingLogic.WaitForOfflineFTUE("NotificationsManager.SetupAllLocalNotifications"));
 
-            ZalnoviaSingleton<NotificationsManager>.Get.SetupAllLocalNotifications();
+            HutchSingleton<NotificationsManager>.Get.SetupAllLocalNotifications();
 
             ///////////////////////////////////////////////////////////////////////
 
@@ -694,18 +694,18 @@ public class Boot : MonoBehaviour
     {
         eSocialSignInResult socialSignInResult = eSocialSignInResult.Waiting;
 
-        if (ZalnoviaSocial.Get.IsAvailable(ZalnoviaSocial.ESocialProvider.k_eGameCenter))
+        if (HutchSocial.Get.IsAvailable(HutchSocial.ESocialProvider.k_eGameCenter))
         {
-            SocialManager.Get.WaitForLogIn(ZalnoviaSocial.ESocialProvider.k_eGameCenter,
+            SocialManager.Get.WaitForLogIn(HutchSocial.ESocialProvider.k_eGameCenter,
                     (bool logInSuccess) => socialSignInResult = logInSuccess
                         ? eSocialSignInResult.Success
                         : eSocialSignInResult.Fail);
 
             AnalyticsManager.OnWaitingForSocialSignIn("GameCenter");
         }
-        else if (ZalnoviaSocial.Get.IsAvailable(ZalnoviaSocial.ESocialProvider.k_eGooglePlayGameServices))
+        else if (HutchSocial.Get.IsAvailable(HutchSocial.ESocialProvider.k_eGooglePlayGameServices))
         {
-            SocialManager.Get.WaitForLogIn(ZalnoviaSocial.ESocialProvider.k_eGooglePlayGameServices,
+            SocialManager.Get.WaitForLogIn(HutchSocial.ESocialProvider.k_eGooglePlayGameServices,
                     (bool logInSuccess) => socialSignInResult = logInSuccess
                         ? eSocialSignInResult.Success
                         : eSocialSignInResult.Fail);
@@ -723,7 +723,7 @@ public class Boot : MonoBehaviour
 
         if (socialSignInResult == eSocialSignInResult.Success)
         {
-            string playerId = ZalnoviaSocial.Get.PlayerUser.m_sName;
+            string playerId = HutchSocial.Get.PlayerUser.m_sName;
             if (Array.IndexOf(SocialSignInPreviewServerUserNames, playerId) >= 0)
             {
                 GameSparksSettings.ForcePreviewBuild = true;
