@@ -450,7 +450,7 @@ public static class StringExtensions
 	{
 		UnitTest.Run("split", delegate ()
 		{
-			string[] parts = "a b c".Split(" ", 0);
+			string[] parts = StringExtensions.Split("a b c", " ", 0);
 			Debug.AssertEqual(parts.Length, 3);
 			Debug.AssertEqual(parts[0], "a");
 			Debug.AssertEqual(parts[1], "b");
@@ -459,7 +459,7 @@ public static class StringExtensions
 	
 		UnitTest.Run("split 2", delegate ()
 		{
-			string[] parts = "a b c".Split(" ", 2);
+			string[] parts = StringExtensions.Split("a b c", " ", 2);
 			Debug.AssertEqual(parts.Length, 2);
 			Debug.AssertEqual(parts[0], "a");
 			Debug.AssertEqual(parts[1], "b c");
@@ -467,7 +467,7 @@ public static class StringExtensions
 	
 		UnitTest.Run("split 4", delegate()
 		{
-			string[] parts = "a b c".Split(" ", 4);
+			string[] parts = StringExtensions.Split("a b c", " ", 4);
 			Debug.AssertEqual(parts.Length, 4);
 			Debug.AssertEqual(parts[0], "a");
 			Debug.AssertEqual(parts[1], "b");

@@ -93,7 +93,7 @@ public static class TimeZoneInfoExtensions
                 var current = rules[index];
                 if (current.DateStart > dateTime)
                     index -= next;
-                else if (current.DateEnd < dateTime)
+                else if (current.DateEnd < dateTime.Date)
                     index += next;
                 else
                     return current;

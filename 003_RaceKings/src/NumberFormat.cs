@@ -20,17 +20,21 @@ public static class NumberFormat
 		Language = language;
 		Country = country;
 
-		CultureInfo culture;
-		try
+		CultureInfo culture = CultureInfo.InvariantCulture;
+		if (!string.IsNullOrEmpty(language))
 		{
-			culture = (CultureInfo)CultureInfo.GetCultureInfo(string.IsNullOrEmpty(country) ? language : language + "-" + country).Clone();
+			try
+			{
+				culture = CultureInfo.GetCultureInfo(string.IsNullOrEmpty(country) ? language : language + "-" + country);
+			}
+			catch (CultureNotFoundException)
+			{
+			}
 		}
-		catch (CultureNotFoundException)
-		{
-			culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-		}
+		culture = (CultureInfo)culture.Clone();
 
 		NumberFormatInfo format = culture.NumberFormat;
+		format.NumberDecimalDigits = 2;
 		format.PercentDecimalDigits = 2;
 		if (language == "fr")
 		{
