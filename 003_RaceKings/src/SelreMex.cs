@@ -966,7 +966,7 @@ public class SelreMex : HutchSingleton<SelreMex>
     /// </summary>
     private void OnFuseAdAvailabilityResponse(bool available, FuseMisc.FuseError error)
     {
-        if (available || (error == FuseMisc.FuseError.None))
+        if (available || (error == FuseMisc.FuseError.NONE))
         {
             SetZoneQueued(m_pendingPreloadedZone, false);
             SetZoneCached(m_pendingPreloadedZone, true);

@@ -91,6 +91,11 @@ public class HutchSocial : MonoBehaviour
 	{
 	}
 
+	public WWW FetchFacebookProfilePic(string facebookId, int width, int height)
+	{
+		return null;
+	}
+
 	public void ReportAchievement(string achievementId, float percentComplete)
 	{
 	}
