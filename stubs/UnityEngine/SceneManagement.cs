@@ -125,8 +125,15 @@ namespace UnityEngine.SceneManagement
 				var scene = Named(p.name);
 				s_active = scene;
 				Time.timeSinceLevelLoad = 0f;
-				p.op?.Complete();
-				sceneLoaded?.Invoke(scene, p.mode);
+				try
+				{
+					p.op?.Complete();
+					sceneLoaded?.Invoke(scene, p.mode);
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
 				if (p.mode == LoadSceneMode.Single)
 				{
 					activeSceneChanged?.Invoke(old, scene);

@@ -84,16 +84,11 @@ namespace UnityEngine
 				m_localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
 			}
 			hasChanged = true;
-			OnParentChanged();
 			bool isActive = m_gameObject.activeInHierarchy;
 			if (isActive && !wasActive)
 				m_gameObject.Activate();
 			else if (wasActive && !isActive)
 				m_gameObject.Deactivate();
-		}
-
-		internal virtual void OnParentChanged()
-		{
 		}
 
 		static Vector3 Mul(Vector3 a, Vector3 b)
