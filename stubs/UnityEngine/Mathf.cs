@@ -79,11 +79,15 @@ namespace UnityEngine
 
         public static int ClosestPowerOfTwo(int value)
         {
-            if (value <= 1) return 1;
-            int lower = 1;
-            while (lower * 2 <= value && lower < (1 << 30)) lower *= 2;
-            int upper = lower * 2;
-            return upper > 0 && value - lower > upper - value ? upper : lower;
+            int next = value - 1;
+            next |= next >> 1;
+            next |= next >> 2;
+            next |= next >> 4;
+            next |= next >> 8;
+            next |= next >> 16;
+            next += 1;
+            int prev = next >> 1;
+            return value - prev < next - value ? prev : next;
         }
     }
 }

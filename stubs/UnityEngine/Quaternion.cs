@@ -59,7 +59,7 @@ namespace UnityEngine
         {
             a %= 360f;
             if (a < 0f) a += 360f;
-            return a >= 360f ? 0f : a;
+            return a >= 360f || a == 0f ? 0f : a;
         }
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
