@@ -22,6 +22,12 @@ namespace UnityEngine
         public float width { get => m_Width; set => m_Width = value; }
         public float height { get => m_Height; set => m_Height = value; }
 
+        public Vector2 size
+        {
+            get => new Vector2(m_Width, m_Height);
+            set { m_Width = value.x; m_Height = value.y; }
+        }
+
         public float xMin
         {
             get => m_XMin;
