@@ -45,6 +45,9 @@ namespace UnityEngine
         private readonly HashSet<string> keywords = new HashSet<string>();
         private int queue = -1;
 
+        // For Object.Instantiate, which copies the fields.
+        private Material() { }
+
         public Material(Shader shader)
         {
             this.shader = shader;

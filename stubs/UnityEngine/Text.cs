@@ -38,8 +38,6 @@ namespace UnityEngine
     public struct UILineInfo
     {
         public int startCharIdx;
-        public int height;
-        public float topY;
     }
 
     // Lays text out with every character half the font size wide and lines one font size high.
@@ -65,7 +63,7 @@ namespace UnityEngine
             float charWidth = FontSize(settings) * 0.5f, lineHeight = LineHeight(settings);
             float maxWidth = settings.horizontalOverflow == HorizontalWrapMode.Wrap && settings.generationExtents.x > 0 ? settings.generationExtents.x : float.MaxValue;
             float left = -settings.pivot.x * settings.generationExtents.x, x = 0, top = (1f - settings.pivot.y) * settings.generationExtents.y;
-            lineList.Add(new UILineInfo { startCharIdx = 0, height = (int)lineHeight, topY = top });
+            lineList.Add(new UILineInfo { startCharIdx = 0 });
             for (int i = 0; i < str.Length; i++)
             {
                 bool newline = str[i] == '\n';
@@ -106,7 +104,7 @@ namespace UnityEngine
         {
             x = 0;
             top -= lineHeight;
-            lineList.Add(new UILineInfo { startCharIdx = startCharIdx, height = (int)lineHeight, topY = top });
+            lineList.Add(new UILineInfo { startCharIdx = startCharIdx });
         }
 
         private void AddVert(float x, float y, Color color)
