@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.EventSystems.EventSystem (no Unity here): there is no input to route; it only remembers the current one.
+// Stand-in for Unity's UnityEngine.EventSystems.EventSystem (no Unity here): there is no input to route; it only remembers the current event system and the selected object.
 namespace UnityEngine.EventSystems
 {
 	public class EventSystem : UIBehaviour
