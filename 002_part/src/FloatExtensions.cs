@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-public static class FloatExtensions
+public static partial class FloatExtensions
 {
 	public static string ToStringInvariant(this float value)
 	{

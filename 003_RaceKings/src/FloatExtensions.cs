@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public static class FloatExtensions
+public static partial class FloatExtensions
 {
 	public static string WorkingToString(this float number) {
 		return number.WorkingToString("G");
