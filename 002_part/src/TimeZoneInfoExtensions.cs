@@ -37,7 +37,7 @@ public static class TimeZoneInfoExtensions
     {
         var rule = zone.GetRule(zonedDateTime);
         var daylight = rule != null && zone.CheckRule(rule, zonedDateTime, isDaylight);
-        return daylight ? zone.DaylightName : zone.StandardName;
+        return TimeZoneAbbreviations.Get(zone, zonedDateTime, daylight) ?? (daylight ? zone.DaylightName : zone.StandardName);
     }
 
     public static DateTime ToZoned(this TimeZoneInfo zone, DateTime utcDateTime, out bool daylight)
