@@ -92,13 +92,11 @@ namespace UnityEngine
 		public static string cloudProjectId { get { return ""; } }
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
-		public static bool isQuitting { get; private set; }
-
 		public static void Quit()
 		{
-			if (isQuitting)
+			if (EngineLoop.QuitRequested)
 				return;
-			isQuitting = true;
+			EngineLoop.QuitRequested = true;
 			EngineLoop.SendToAll("OnApplicationQuit", null, false);
 		}
 
@@ -107,13 +105,32 @@ namespace UnityEngine
 			Quit();
 		}
 
-		public static void OpenURL(string url)
+		public static void LoadLevel(string name)
 		{
+			SceneManagement.SceneManager.LoadScene(name);
 		}
 
-		internal static void ResetQuit()
+		public static void LoadLevel(int index)
 		{
-			isQuitting = false;
+			SceneManagement.SceneManager.LoadScene(index);
+		}
+
+		public static AsyncOperation LoadLevelAsync(string levelName)
+		{
+			return SceneManagement.SceneManager.LoadSceneAsync(levelName);
+		}
+
+		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
+		{
+			return SceneManagement.SceneManager.LoadSceneAsync(levelName, SceneManagement.LoadSceneMode.Additive);
+		}
+
+		public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
+		public static int loadedLevel { get { return SceneManagement.SceneManager.GetActiveScene().buildIndex; } }
+		public static bool isLoadingLevel { get { return false; } }
+
+		public static void OpenURL(string url)
+		{
 		}
 	}
 }
