@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -7,7 +8,9 @@ public class CoreTests
     [Fact]
     public void TheGamesOwnUnitTestCasesPass()
     {
+        CultureInfo culture = CultureInfo.CurrentCulture;
         int failed = UnitTests.Run();
+        CultureInfo.CurrentCulture = culture;
 
         Assert.Equal(0, failed);
         Assert.True(UnitTest.Passed > 10);
@@ -32,7 +35,6 @@ public class CoreTests
     [Fact]
     public void LocalSettingsAreKeptPerCategory()
     {
-        EngineLoop.Reset();
         var audio = new LocalSettings("Options", "Audio");
         audio.SetBool("Music", true);
         audio.SetFloat("Volume", 0.25f);
