@@ -13,7 +13,7 @@ public static class EnumUtils
 		return Enum.TryParse<T>(text, out value);
 	}
 
-	public static T Parse<T>(string text) where T : struct
+	public static T Parse<T>(this string text) where T : struct
 	{
 		return Enum.Parse<T>(text);
 	}

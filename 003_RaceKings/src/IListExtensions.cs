@@ -79,4 +79,13 @@ public static class IListExtensions
 			list.Add(fill);
 		}
 	}
+
+	// A new array with |item| added at the end.
+	public static T[] Append<T>(this T[] array, T item)
+	{
+		T[] result = new T[array.Length + 1];
+		array.CopyTo(result, 0);
+		result[array.Length] = item;
+		return result;
+	}
 }
