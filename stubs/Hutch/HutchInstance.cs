@@ -9,7 +9,9 @@ static class HutchInstance
 		T found = Object.FindObjectOfType<T>();
 		if (found == null)
 		{
-			found = new GameObject(typeof(T).Name).AddComponent<T>();
+			GameObject gameObject = new GameObject(typeof(T).Name);
+			Object.DontDestroyOnLoad(gameObject);
+			found = gameObject.AddComponent<T>();
 		}
 		return found;
 	}
