@@ -151,19 +151,27 @@ public class HutchSingleton<T> : MonoBehaviour where T : MonoBehaviour
 {
 	private static T s_Instance;
 
+	// The one made by Create(), or one made some other way (e.g. from a prefab); null if there is none.
 	public static T Get
 	{
-		get { return s_Instance; }
+		get
+		{
+			if (s_Instance == null)
+			{
+				s_Instance = Object.FindObjectOfType<T>();
+			}
+			return s_Instance;
+		}
 	}
 
 	public static bool Exists
 	{
-		get { return s_Instance != null; }
+		get { return Get != null; }
 	}
 
 	public static T Create()
 	{
-		if (s_Instance == null)
+		if (Get == null)
 		{
 			GameObject gameObject = new GameObject(typeof(T).Name);
 			Object.DontDestroyOnLoad(gameObject);
@@ -174,9 +182,9 @@ public class HutchSingleton<T> : MonoBehaviour where T : MonoBehaviour
 
 	public static void Destroy()
 	{
-		if (s_Instance != null)
+		if (Get != null)
 		{
-			Object.Destroy(s_Instance.gameObject);
+			Object.DestroyImmediate(s_Instance.gameObject);
 		}
 		s_Instance = null;
 	}
