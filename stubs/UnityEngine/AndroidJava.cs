@@ -1,4 +1,5 @@
-// Stand-in for Unity's Android Java bridge (no Java here): objects hold their class name, calls do nothing and return defaults.
+// Stand-in for Unity's Android Java bridge (no Java here): objects hold their class name, calls do nothing and return defaults
+// (an empty Java object where a Java object is asked for).
 using System;
 
 namespace UnityEngine
@@ -18,16 +19,21 @@ namespace UnityEngine
 		}
 
 		public void Call(string methodName, params object[] args) { }
-		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return default(ReturnType); }
+		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Default<ReturnType>(); }
 		public void CallStatic(string methodName, params object[] args) { }
-		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return default(ReturnType); }
-		public FieldType Get<FieldType>(string fieldName) { return default(FieldType); }
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Default<ReturnType>(); }
+		public FieldType Get<FieldType>(string fieldName) { return Default<FieldType>(); }
 		public void Set<FieldType>(string fieldName, FieldType val) { }
-		public FieldType GetStatic<FieldType>(string fieldName) { return default(FieldType); }
+		public FieldType GetStatic<FieldType>(string fieldName) { return Default<FieldType>(); }
 		public void SetStatic<FieldType>(string fieldName, FieldType val) { }
 		public IntPtr GetRawObject() { return IntPtr.Zero; }
 		public IntPtr GetRawClass() { return IntPtr.Zero; }
 		public void Dispose() { }
+
+		private static T Default<T>()
+		{
+			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject("") : default(T);
+		}
 
 		public override string ToString()
 		{
