@@ -20,13 +20,13 @@ namespace GameSparks.Core
 		public static List<T> ToObjectList<T>(this List<GSData> list) where T : class, new() {
 			var result = new List<T>();
 			foreach (var item in list) {
-				result.Add(GSObjectMapper.FromData<T>(item));
+				result.Add(new GSDataMapper().Map<T>(item));
 			}
 			return result;
 		}
 
 		public static T ToObject<T>(this GSData data) where T : class, new() {
-			return GSObjectMapper.FromData<T>(data);
+			return new GSDataMapper().Map<T>(data);
 		}
 	}
 }
