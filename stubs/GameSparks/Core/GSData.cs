@@ -13,9 +13,18 @@ namespace GameSparks.Core
 		{
 		}
 
+		// Objects held directly in the data become GSData too, as the game's GSDataMapper and ToObject<Dictionary<string, GSData>> expect
 		public GSData(IDictionary<string, object> data)
 		{
 			_data = data ?? new Dictionary<string, object>();
+			foreach (var key in new List<string>(_data.Keys))
+			{
+				var inner = _data[key] as IDictionary<string, object>;
+				if (inner != null)
+				{
+					_data[key] = new GSData(inner);
+				}
+			}
 		}
 
 		public IDictionary<string, object> BaseData

@@ -10,7 +10,8 @@ namespace GameSparks.Core
 {
 	public static class GSJson
 	{
-		// Objects become Dictionary<string, object>, arrays List<object>, numbers long or double.
+		// Objects become Dictionary<string, object>, arrays List<object>, and every number a double
+		// (the game's GSDataMapper and RaceEventParser read numbers as doubles).
 		public static dynamic From(string json)
 		{
 			if (string.IsNullOrEmpty(json))
@@ -51,8 +52,7 @@ namespace GameSparks.Core
 				case JsonValueKind.String:
 					return e.GetString();
 				case JsonValueKind.Number:
-					long l;
-					return e.TryGetInt64(out l) ? (object)l : e.GetDouble();
+					return e.GetDouble();
 				case JsonValueKind.True:
 					return true;
 				case JsonValueKind.False:

@@ -1,0 +1,47 @@
+#pragma warning disable CS0649
+using System.Collections.Generic;
+using GameSparks.Core;
+using LitJson;
+using Xunit;
+
+public class GameSparksTests
+{
+    class MappedCosts
+    {
+        public int FreeSlots;
+        public float Multiplier;
+        public int[] SlotCosts;
+        public List<string> Names;
+        public MappedTracking Tracking;
+        [JsonInclude] private long hiddenTotal;
+        [JsonIgnore] public string Skipped = "kept";
+        private int notIncluded = 7;
+
+        public long HiddenTotal { get { return hiddenTotal; } }
+        public int NotIncluded { get { return notIncluded; } }
+    }
+
+    class MappedTracking
+    {
+        public int Races;
+    }
+
+    [Fact]
+    public void GSDataMapperFillsAnObjectFromServerJson()
+    {
+        var data = new GSRequestData("{\"FreeSlots\":2,\"Multiplier\":1.5,\"SlotCosts\":[100,250],\"Names\":[\"a\",\"b\"],"
+            + "\"Tracking\":{\"Races\":12},\"hiddenTotal\":9000,\"Skipped\":\"server\",\"notIncluded\":1}");
+
+        MappedCosts costs = new GSDataMapper().Map<MappedCosts>(data);
+
+        Assert.Equal(2, costs.FreeSlots);
+        Assert.Equal(1.5f, costs.Multiplier);
+        Assert.Equal(new[] { 100, 250 }, costs.SlotCosts);
+        Assert.Equal(new List<string> { "a", "b" }, costs.Names);
+        Assert.Equal(12, costs.Tracking.Races);
+        Assert.Equal(9000L, costs.HiddenTotal);
+        Assert.Equal("kept", costs.Skipped);
+        Assert.Equal(7, costs.NotIncluded);
+        Assert.Equal(12, data.GetGSData("Tracking").ToObject<MappedTracking>().Races);
+    }
+}
