@@ -98,6 +98,7 @@ public static class ServerResponseTimeouts
     public static int Team_ChangeMessage                   = DefaultTimeout;
     public static int Team_ChangePassword                  = DefaultTimeout;
     public static int Team_Create                          = DefaultTimeout;
+    public static int Team_GetLeaderboard                  = DefaultTimeout;
     public static int Team_GetMyTeam                       = DefaultTimeout;
     public static int Team_GetPrizes                       = DefaultTimeout;
     public static int Team_GlobalLeaderboard               = DefaultTimeout;
