@@ -1,0 +1,7 @@
+// Where a bundle manifest came from.
+public enum DataSource
+{
+	BuiltIn,
+	Cached,
+	Fetched,
+}

@@ -1,0 +1,8 @@
+// The kinds of engine object whose memory use MemoryUsageTrackers counts.
+public enum MemoryUsageType
+{
+	Texture,
+	Mesh,
+	Material,
+	AnimationClip,
+}
