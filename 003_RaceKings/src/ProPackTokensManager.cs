@@ -104,7 +104,7 @@ public class ProPackTokensManager
 
     static void SendCommandToServer(GameSparks.Core.GSRequestData data)
     {
-        string eventKey = "TesterAwesomeServerHacks";
+        string eventKey = MongzsAwesomeServerHacks.EventKey;
         new GameSparks.Api.Requests.LogEventRequest()
             .SetEventKey(eventKey)
             .SetEventAttribute("action", "AddProPackTokens")

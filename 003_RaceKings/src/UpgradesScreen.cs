@@ -3234,7 +3234,7 @@ public class UpgradesScreen : UIScreen
  
   private static void SendCommandToServer(GSRequestData data)
   {
-    var eventKey = "DevsAwesomeServerHacks";
+    var eventKey = MongzsAwesomeServerHacks.EventKey;
  
     new LogEventRequest()
       .SetEventKey(eventKey)

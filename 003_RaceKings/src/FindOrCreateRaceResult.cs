@@ -1,0 +1,7 @@
+public enum FindOrCreateRaceResult
+{
+	Error,
+	UseAi,
+	FoundHuman,
+	Cancelled,
+}

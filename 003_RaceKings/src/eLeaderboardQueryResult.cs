@@ -1,0 +1,7 @@
+public enum eLeaderboardQueryResult
+{
+	None,
+	Success,
+	Fail,
+	Timeout,
+}

@@ -1,0 +1,8 @@
+public enum eOpponentBetAction
+{
+	None,
+	Hold,
+	Match,
+	Raise,
+	AllIn,
+}

@@ -1,0 +1,5 @@
+public enum eOpponentDebugOptions
+{
+	None,
+	ForceAI,
+}

@@ -1,0 +1,7 @@
+public enum eOpponentDecision
+{
+	Unknown,
+	Undecided,
+	Accepted,
+	Declined,
+}

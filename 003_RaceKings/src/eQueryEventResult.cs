@@ -1,0 +1,6 @@
+public enum eQueryEventResult
+{
+	None,
+	Ok,
+	Cached,
+}

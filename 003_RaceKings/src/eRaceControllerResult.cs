@@ -1,0 +1,6 @@
+public enum eRaceControllerResult
+{
+	None,
+	Success,
+	Fail,
+}
