@@ -1,4 +1,4 @@
-// Stand-in for Unity's immediate-mode GUI (UnityEngine.GUI, GUILayout, GUILayoutOption, GUIStyle, GUIStyleState, GUISkin, Event, EventType): styles hold their settings; nothing is drawn, no control is ever clicked and fields give back the value passed.
+// Stand-in for Unity's immediate-mode GUI (UnityEngine.GUI, GUILayout, GUILayoutOption, GUIStyle, GUIStyleState, GUISkin, GUIContent, Event, EventType): styles hold their settings; nothing is drawn, no control is ever clicked and fields give back the value passed.
 namespace UnityEngine
 {
     public enum EventType { MouseDown = 0, MouseUp = 1, Layout = 8, Used = 12 }
@@ -57,6 +57,14 @@ namespace UnityEngine
         public bool richText { get; set; }
         public bool wordWrap { get; set; }
 
+        // No font here: the same fixed-width estimate as the text layout stand-in (half the font size a character).
+        public Vector2 CalcSize(GUIContent content)
+        {
+            float size = fontSize <= 0 ? 14 : fontSize;
+            int length = content == null || content.text == null ? 0 : content.text.Length;
+            return new Vector2(padding.left + padding.right + length * size * 0.5f, padding.top + padding.bottom + size);
+        }
+
         internal static GUIStyle Make(string name, int pad, int mar, Color text, TextAnchor align = TextAnchor.UpperLeft)
         {
             var style = new GUIStyle { name = name, padding = new RectOffset(pad, pad, pad, pad), margin = new RectOffset(mar, mar, mar, mar), alignment = align };
@@ -82,9 +90,19 @@ namespace UnityEngine
         }
     }
 
+    public class GUIContent
+    {
+        public GUIContent(string text) { this.text = text; }
+
+        public string text { get; set; }
+    }
+
     public class GUI
     {
         private static GUISkin current;
+
+        public static bool enabled { get; set; } = true;
+        public static Color color { get; set; } = Color.white;
 
         // Setting null goes back to the built-in skin, as in Unity.
         public static GUISkin skin
@@ -109,6 +127,8 @@ namespace UnityEngine
         public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption("MinWidth", minWidth); }
         public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("ExpandWidth", expand); }
 
+        public static void BeginArea(Rect screenRect) { }
+        public static void EndArea() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }

@@ -1,0 +1,7 @@
+// The case TextLocalised turns its translated text into.
+public enum ConvertCase
+{
+	None,
+	ToUpper,
+	ToLower,
+}

@@ -1,0 +1,4 @@
+// Marks a component that labels its GameObject in the editor's hierarchy window.
+public interface IHierarchyDecorator
+{
+}
