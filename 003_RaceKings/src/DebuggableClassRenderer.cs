@@ -632,9 +632,9 @@ public class DebuggableClassRenderer : PersistentSingleton<DebuggableClassRender
         return buttonClicked;
     }
 
-    public static GuiHorizontal Item(string name, GuiAlign align = GuiAlign.None)
+    public static GuiHorizontal Item(string name, GuiAlign alignment = GuiAlign.None)
     {
-        var container = new GuiHorizontal(align);
+        var container = new GuiHorizontal(alignment);
 
         GUILayout.Label(name, GUILayout.Width(ItemLabelWidth));
 
