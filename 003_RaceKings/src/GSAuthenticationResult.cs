@@ -1,9 +1,13 @@
 using GameSparks.Api.Responses;
 
-/// <summary>
-/// What logging in to GameSparks came to, with the server's authentication response (its ScriptData holds the player's start-up data).
-/// </summary>
+// What NetworkManager.StartOnlineCoroutine() got from logging in to GameSparks.
 public class GSAuthenticationResult : WrappedValue<eGameSparksResult>
 {
-	public AuthenticationResponse AuthenticationResponse;
+	public AuthenticationResponse AuthenticationResponse { get; private set; }
+
+	public void Set(eGameSparksResult result, AuthenticationResponse response)
+	{
+		Set(result);
+		AuthenticationResponse = response;
+	}
 }
