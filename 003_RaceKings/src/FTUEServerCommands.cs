@@ -6,7 +6,7 @@ using GameSparks.Api.Responses;
 // The first-time-user flow's requests to the server: the starter dealership and the first grant.
 public static class FTUEServerCommands
 {
-    private const string EventKey = "FTUEHandler";
+    private const string EventKey = "FTUECommand";
 
     public static void ClearDealership(Action onDone = null)
     {
@@ -37,6 +37,8 @@ public static class FTUEServerCommands
     {
         new LogEventRequest().SetEventKey(EventKey)
             .SetEventAttribute("action", action)
+            .SetMaxQueueTimeInSeconds(ServerRequestTimeouts.FTUE_Command)
+            .SetMaxResponseTimeInSeconds(ServerResponseTimeouts.FTUE_Command)
             .Send(response =>
             {
                 if (response.HasErrors)

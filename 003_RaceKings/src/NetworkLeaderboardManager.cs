@@ -16,6 +16,8 @@ public static class NetworkLeaderboardManager
             .SetEventAttribute("messageType", "GetTopEntries")
             .SetEventAttribute("eventName", eventName)
             .SetEventAttribute("entryCount", partitionSize)
+            .SetMaxQueueTimeInSeconds(ServerRequestTimeouts.Lead_Handler)
+            .SetMaxResponseTimeInSeconds(ServerResponseTimeouts.Lead_Handler)
             .Send(response => OnLeaderboardResponse(response, callback));
     }
 
@@ -26,6 +28,8 @@ public static class NetworkLeaderboardManager
             .SetEventAttribute("eventName", eventName)
             .SetEventAttribute("challengeID", challengeID)
             .SetEventAttribute("entryCount", partitionSize)
+            .SetMaxQueueTimeInSeconds(ServerRequestTimeouts.Lead_HandlerFromChallengeID)
+            .SetMaxResponseTimeInSeconds(ServerResponseTimeouts.Lead_HandlerFromChallengeID)
             .Send(response => OnLeaderboardResponse(response, callback));
     }
 
@@ -35,6 +39,8 @@ public static class NetworkLeaderboardManager
             .SetEventAttribute("messageType", "GetAroundMeEntries")
             .SetEventAttribute("eventName", eventName)
             .SetEventAttribute("range", range)
+            .SetMaxQueueTimeInSeconds(ServerRequestTimeouts.Lead_GetPositionsAroundMe)
+            .SetMaxResponseTimeInSeconds(ServerResponseTimeouts.Lead_GetPositionsAroundMe)
             .Send(response => OnLeaderboardResponse(response, callback));
     }
 

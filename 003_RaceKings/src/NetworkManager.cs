@@ -150,6 +150,8 @@ public static class NetworkManager
         new DeviceAuthenticationRequest()
             .SetDeviceId(SystemInfo.deviceUniqueIdentifier)
             .SetDeviceOS(Application.platform.ToString())
+            .SetMaxQueueTimeInSeconds(ServerRequestTimeouts.Auth_Authentication)
+            .SetMaxResponseTimeInSeconds(ServerResponseTimeouts.Auth_Authentication)
             .Send(r =>
             {
                 response = r;

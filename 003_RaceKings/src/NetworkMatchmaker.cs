@@ -63,6 +63,8 @@ public class NetworkMatchmaker : MonoBehaviour
             .SetEventAttribute("track", criteria.Track ?? string.Empty)
             .SetEventAttribute("numLaps", criteria.NumLaps)
             .SetEventAttribute("aiLadderOpponentVariantID", criteria.AILadderOpponentVariantID ?? string.Empty)
+            .SetMaxQueueTimeInSeconds(ServerRequestTimeouts.Matchmake_Matchmake)
+            .SetMaxResponseTimeInSeconds(ServerResponseTimeouts.Matchmake_Matchmake)
             .Send(r =>
             {
                 response = r;

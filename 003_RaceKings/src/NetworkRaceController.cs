@@ -129,7 +129,7 @@ public class NetworkRaceController : MonoBehaviour
     public void LocalPlayerFalseStarted()
     {
         ResultState = eRaceResultState.LostFalseStart;
-        SendRaceResult("FalseStart", -1, -1);
+        SendRaceResult("FalseStart", -1, -1, ServerRequestTimeouts.Race_FalseStart, ServerResponseTimeouts.Race_FalseStart);
     }
 
     public void BotFalseStarted()
@@ -144,10 +144,10 @@ public class NetworkRaceController : MonoBehaviour
         {
             ResultState = eRaceResultState.WaitingForOpponentResponse;
         }
-        SendRaceResult("Finished", time, avgCornerScore);
+        SendRaceResult("Finished", time, avgCornerScore, ServerRequestTimeouts.Race_Finished, ServerResponseTimeouts.Race_Finished);
     }
 
-    private void SendRaceResult(string messageType, float time, float avgCornerScore)
+    private void SendRaceResult(string messageType, float time, float avgCornerScore, int requestTimeout, int responseTimeout)
     {
         if (State != eState.Race && State != eState.Start)
         {
@@ -160,6 +160,8 @@ public class NetworkRaceController : MonoBehaviour
             .SetEventAttribute("isBot", NetworkManager.IsOpponentBot() ? 1 : 0)
             .SetEventAttribute("time", (double)time)
             .SetEventAttribute("avgCornerScore", (double)avgCornerScore)
+            .SetMaxQueueTimeInSeconds(requestTimeout)
+            .SetMaxResponseTimeInSeconds(responseTimeout)
             .Send(OnRaceResultResponse);
     }
 

@@ -1,0 +1,6 @@
+public enum GuiAlign
+{
+	None,
+	Left,
+	Centre,
+}
