@@ -1,3 +1,4 @@
+// Where a layout group puts its contents along its length.
 public enum GuiAlign
 {
 	None,
