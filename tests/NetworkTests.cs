@@ -3,7 +3,9 @@ using System.Collections;
 using UnityEngine;
 using Xunit;
 
-[Collection("Engine")]
+// The engine stand-in is one world (objects, clocks, PlayerPrefs): tests that reset or drive it must not run beside others.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class NetworkTests
 {
     static bool RunToEnd(IEnumerator coroutine, int frames)
@@ -58,6 +60,26 @@ public class NetworkTests
         Assert.Equal(eRaceControllerResult.Fail, started.Value);
 
         NetworkManager.LeaveRace();
+        NetworkManager.Destroy();
+    }
+
+    [Fact]
+    public void AnOpponentsBetActionPacketIsReadIntoTheirAction()
+    {
+        EngineLoop.Reset();
+        NetworkManager.Create();
+
+        // Op code 401 as NetworkBetting.InvokeBetAction writes it: the pot contribution, then the action.
+        var bytes = new byte[8];
+        BytesConverter.ToBytes.Convert(bytes, 0, 2500);
+        BytesConverter.ToBytes.Convert(bytes, NetworkCommands.Betting.BetAction.DataSizes[0], (int)eOpponentBetAction.Raise);
+        UnityEngine.Object.FindObjectOfType<NetworkBetting>().OnReadGameSparksStream(NetworkCommands.Betting.BetAction.Code, 2, new System.IO.MemoryStream(bytes), bytes.Length);
+
+        var action = new OpponentBetActionResult();
+        Assert.True(RunToEnd(NetworkManager.GetOpponentBetAction(action), 10));
+        Assert.Equal(eOpponentBetAction.Raise, action.Action);
+        Assert.Equal(2500, action.Amount);
+
         NetworkManager.Destroy();
     }
 }
