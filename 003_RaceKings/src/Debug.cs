@@ -125,6 +125,11 @@ public static class Debug
 		Log(Severity.Warning, topic, format, args);
 	}
 
+	public static void LogWarning(Topic topic, UnityEngine.Object context, string format, params object[] args)
+	{
+		Write(Severity.Warning, topic.ToString(), context, format, args);
+	}
+
 	public static void LogWarning(string format, params object[] args)
 	{
 		Write(Severity.Warning, null, null, format, args);
@@ -138,6 +143,11 @@ public static class Debug
 	public static void LogError(Topic topic, string format, params object[] args)
 	{
 		Log(Severity.Error, topic, format, args);
+	}
+
+	public static void LogError(Topic topic, UnityEngine.Object context, string format, params object[] args)
+	{
+		Write(Severity.Error, topic.ToString(), context, format, args);
 	}
 
 	public static void LogError<TTopic>(TTopic topic, string format, params object[] args) where TTopic : struct, Enum
