@@ -673,7 +673,7 @@ public class DealerScreen : UIScreen
         if (string.IsNullOrEmpty(ReturnScreen) == false)
         {
             CarCreatorToHubMode();
-            ScreenManager.NewScreen(ReturnScreen, doingBackTransition: true);
+            ScreenManager.NewScreen(ReturnScreen);
             return true;
         }
         else if (LoadedAllSnapshots && CarDealerManager.InFTUEAndNotChosenCar)
@@ -830,14 +830,14 @@ public class DealerScreen : UIScreen
         settings.AddButton("TEXT_CANCEL", delegate ()
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, dismissOnPress: true);
+        });
 
         settings.AddButton("TEXT_BUY", purchaseCost, Currency.eType.Gold, delegate ()
         {
             DisablePurchaseButtons();
             AudioManager.PlaySfx(SFX.UI.Purchase);
             DealershipRequest(eMessageType.purchase, null);
-        }, dismissOnPress: true);
+        });
 
         DialogBox dialog = ShowDialogBox(settings);
         ChangeButtonsOnExpiry(dialog, expiryTime, 1);
@@ -859,14 +859,14 @@ public class DealerScreen : UIScreen
         settings.AddButton("TEXT_CANCEL", delegate ()
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, dismissOnPress: true);
+        });
 
         settings.AddButton("TEXT_DEALER_SCREEN_DIALOG_RESERVE_OPTION", reserveCost, Currency.eType.Gold, delegate ()
         {
             DisablePurchaseButtons();
             AudioManager.PlaySfx(SFX.UI.Select);
             DealershipRequest(eMessageType.reserve, null);
-        }, dismissOnPress: true);
+        });
 
         DialogBox dialog = ShowDialogBox(settings);
         ChangeButtonsOnExpiry(dialog, expiryTime, 1);
@@ -891,14 +891,14 @@ public class DealerScreen : UIScreen
         settings.AddButton(Language.Get("TEXT_CANCEL"), delegate ()
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, dismissOnPress: true);
+        });
 
         settings.AddButton(Language.Get("TEXT_YES"), totalCost, Currency.eType.Gold, delegate ()
         {
             DisablePurchaseButtons();
             AudioManager.PlaySfx(SFX.UI.Purchase);
             DealershipRequest(eMessageType.purchase, null);
-        }, dismissOnPress: true);
+        });
 
         DialogBox dialog = ShowDialogBox(settings);
         ChangeButtonsOnExpiry(dialog, expiryTime, 1);
@@ -923,14 +923,14 @@ public class DealerScreen : UIScreen
         settings.AddButton(Language.Get("TEXT_CANCEL"), delegate ()
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, dismissOnPress: true);
+        });
 
         settings.AddButton(Language.Get("TEXT_YES"), totalCost, Currency.eType.Gold, delegate ()
         {
             DisablePurchaseButtons();
             AudioManager.PlaySfx(SFX.UI.Select);
             DealershipRequest(eMessageType.reserve, null);
-        }, dismissOnPress: true);
+        });
 
         DialogBox dialog = ShowDialogBox(settings);
         ChangeButtonsOnExpiry(dialog, expiryTime, 1);
@@ -953,7 +953,7 @@ public class DealerScreen : UIScreen
         settings.AddButton(Language.Get("TEXT_CANCEL"), delegate ()
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, dismissOnPress: true);
+        });
 
         string reserveOptionString = Language.Format("TEXT_DEALER_SCREEN_DIALOG_RESERVE_OPTION_WITH_PRICE", reserveCost);
         settings.AddButton(reserveOptionString, reserveCost, Currency.eType.Gold, delegate ()
@@ -961,7 +961,7 @@ public class DealerScreen : UIScreen
             DisablePurchaseButtons();
             AudioManager.PlaySfx(SFX.UI.Select);
             DealershipRequest(eMessageType.reserve, null);
-        }, dismissOnPress: true);
+        });
 
         DialogBox dialog = ShowDialogBox(settings);
         ChangeButtonsOnExpiry(dialog, expiryTime, 1);
@@ -985,14 +985,14 @@ public class DealerScreen : UIScreen
         settings.AddButton(Language.Get("TEXT_CANCEL"), delegate ()
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, dismissOnPress: true);
+        });
 
         settings.AddButton(Language.Get("TEXT_YES"), totalCost, Currency.eType.Gold, delegate ()
         {
             DisablePurchaseButtons();
             AudioManager.PlaySfx(SFX.UI.Select);
             DealershipRequest(eMessageType.reserve, null);
-        }, dismissOnPress: true);
+        });
 
         DialogBox dialog = ShowDialogBox(settings);
         ChangeButtonsOnExpiry(dialog, expiryTime, 1);
@@ -1012,7 +1012,7 @@ public class DealerScreen : UIScreen
         settings.AddButton("TEXT_CANCEL", delegate ()
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, dismissOnPress: true);
+        });
 
         settings.AddButton("TEXT_HUB_SCREEN_MENU_CARS", delegate ()
         {
@@ -1020,7 +1020,7 @@ public class DealerScreen : UIScreen
             ScreenManager.NewScreen<MyCarsScreen>();
             ScreenManager.RemoveScreen(this);
             CarCreatorToHubMode();
-        }, dismissOnPress: true);
+        });
 
         ShowDialogBox(settings);
     }

@@ -1112,7 +1112,7 @@ public class MyCarsScreen : UIScreen
         settings.AddButton(Language.Get("TEXT_CANCEL"), () =>
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, isDefault: true);
+        });
 
         settings.AddButton(Language.Get("TEXT_BUY"), () =>
         {
@@ -1125,7 +1125,7 @@ public class MyCarsScreen : UIScreen
             {
                 ConfirmPurchaseBlueprint(carSlot, newPrice);
             }
-        }, isDefault: true);
+        });
 
         ShowDialogBox(settings);
     }
@@ -1249,13 +1249,13 @@ public class MyCarsScreen : UIScreen
         settings.AddButton(Language.Get("TEXT_CANCEL"), () =>
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, isDefault: true);
+        });
 
         settings.AddButton(Language.Get("TEXT_MY_CARS_PAYMENT_BUTTON_TEXT"), paymentCost, Currency.eType.Gold, () =>
         {
             AudioManager.PlaySfx(SFX.UI.Select);
             MakeReservedCarPayment(carSlot, paymentCost);
-        }, isDefault: true);
+        });
         
         ShowDialogBox(settings);
     }
@@ -1276,7 +1276,7 @@ public class MyCarsScreen : UIScreen
         settings.AddButton(Language.Get("TEXT_CANCEL"), () =>
         {
             AudioManager.PlaySfx(SFX.UI.Back);
-        }, isDefault: true);
+        });
 
         settings.AddButton(Language.Format("TEXT_MY_CARS_PAYMENT_BUTTON_TEXT", newPrice), () =>
 		{
@@ -1290,7 +1290,7 @@ public class MyCarsScreen : UIScreen
                 AudioManager.PlaySfx(SFX.UI.Select);
 				MakeReservedCarPayment(carSlot, newPrice);
 			}
-        }, isDefault: true);
+        });
         
         ShowDialogBox(settings);
     }

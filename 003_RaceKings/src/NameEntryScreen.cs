@@ -12,7 +12,7 @@ public class NameEntryScreen : UIScreen
     UnityEngine.UI.InputField NameBox;
 
     [SerializeField]
-    [UI.KeyboardShortcut(KeyCode.Return)]
+    [KeyboardShortcut(KeyCode.Return)]
     UnityEngine.UI.Button SubmitButton;
 
     public Action OnContinue { get; set; }

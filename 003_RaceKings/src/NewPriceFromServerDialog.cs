@@ -39,7 +39,7 @@ public static class NewPriceFromServerDialog
         {
             AudioManager.PlaySfx(SFX.UI.Back);
             onHalt.Invoke();
-        }, addToLeft: true);
+        });
         settings.AddButton("TEXT_BUY", delegate
         {
             AudioManager.PlaySfx(SFX.UI.Select);
@@ -56,7 +56,7 @@ public static class NewPriceFromServerDialog
                 return;
             }
             onContinue?.Invoke();
-        }, addToLeft: true);
+        });
         UIScreen.ShowDialogBox(settings);
     }
 }

@@ -1455,7 +1455,8 @@ public class OnboardingLogic : MonoBehaviour
                 CheckboxRoot.CrossFadeAlpha(0f, FadeSpeed, true, true);
                 float skill = 1.1f + ((10f - CornerScoreAverage) *SkillConfig.FTUECornerMul);
                 skill = Mathf.Min(skill, SkillConfig.WorstSkill);
-                ScreenManager.NewScreen<TutorialCompleteScreen>(addToStack: false, clearStack: true);
+                ScreenManager.RemoveAllScreens();
+                ScreenManager.NewScreen<TutorialCompleteScreen>();
                 TutorialCompleteScreen.FtueInitialSkill = skill;
                 UI.Instance.DriftPercentage.BoostDriftMeter.Show(false, false);
                 UI.Instance.DriftPercentage.FadeAll();

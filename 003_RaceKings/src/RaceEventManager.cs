@@ -733,17 +733,17 @@ public static class RaceEventManager
 
 			if ((eligibility & eEligibilityFlags.Eligible) != eEligibilityFlags.WrongLevel)
 			{
-				data.AddButton("TEXT_OK", () => AudioManager.PlaySfx(SFX.UI.Select), isDefaultAction: true);
+				data.AddButton("TEXT_OK", () => AudioManager.PlaySfx(SFX.UI.Select));
 				data.AddButton("TEXT_HUB_SCREEN_MENU_CARS", () => 
 				{
 					AudioManager.PlaySfx(SFX.UI.Select);
 					var myCarsScreen = ScreenManager.NewScreen<MyCarsScreen>();
 					myCarsScreen.InitialFilter = MyCarsScreen.FilterType.Event;
-				}, isDefaultAction: true);
+				});
 			}
 			else
 			{
-				data.AddButton(Language.Get("TEXT_OK"), () => AudioManager.PlaySfx(SFX.UI.Select), isDefaultAction: true);
+				data.AddButton(Language.Get("TEXT_OK"), () => AudioManager.PlaySfx(SFX.UI.Select));
 			}
 
 			UIScreen.ShowDialogBox(data);
@@ -779,7 +779,7 @@ public static class RaceEventManager
 					data.PrefabName = "DialogBox_Blank";
 					data.UntranslatedAnalyticsText = "TEXT_HUB_SCREEN_DIALOG_INELIGIBLE_TITLE";
 
-					data.AddButton(Language.Get("TEXT_OK"), () => AudioManager.PlaySfx(SFX.UI.Select), isDefaultAction: true);
+					data.AddButton(Language.Get("TEXT_OK"), () => AudioManager.PlaySfx(SFX.UI.Select));
 
 					UIScreen.ShowDialogBox(data);
 					return false;

@@ -45,7 +45,7 @@ public class ScreenBlanker : MonoBehaviour
         {
             MessageBox messageBox = gameObject.gameObject.GetComponentInChildren<MessageBox>() as MessageBox;
 
-            if (messageBox != null && messageBox.Text == Localization.Get("TEXT_FTUE_MENTOR_TAP_BACK_EVENTS"))
+            if (messageBox != null && messageBox.Text == Language.Get("TEXT_FTUE_MENTOR_TAP_BACK_EVENTS"))
             {
                 ScreenManager.RemoveScreen<HubScreen>();
                 ScreenManager.NewScreen<EventFeedScreen>();

@@ -200,7 +200,7 @@ public class SplashScreen : UIScreen
 	{
 		yield return StartCoroutine(FadeToBlack());
 		RaceInfo.AiAdvantageInSecondsPerLap = -2f;
-		ScreenManager.NewScreen<IntroScreen>(autoRemove: false, fadeIn: true);
+		ScreenManager.NewScreen<IntroScreen>();
 		yield return StartCoroutine(RankManager.FTUEAutoRankUp());
 		yield return StartCoroutine(RaceLoader.LoadTrack("TrackTrainyardFTUE"));
 		ScreenManager.RemoveScreen(this);

@@ -71,13 +71,13 @@ public static class TeamDialog
             {
                 AudioManager.PlaySfx(SFX.UI.Back);
                 onCancel?.Invoke();
-            }, addToLeft: true);
+            });
         }
         settings.AddButton(Language.Get("TEXT_OK"), () =>
         {
             AudioManager.PlaySfx(SFX.UI.Select);
             onDone?.Invoke();
-        }, addToLeft: true);
+        });
         UIScreen.ShowDialogBox(settings);
     }
 }

@@ -29,7 +29,7 @@ public class TutorialCompleteScreen : UIScreen
 
     private static System.Collections.IEnumerator WaitForNetworkSyncThenGoToFTUERace()
     {
-        NameEntryScreen nameEntryScreen = ScreenManager.GetScreen<NameEntryScreen>();
+        NameEntryScreen nameEntryScreen = ScreenManager.FindScreen<NameEntryScreen>();
         UnityEngine.Assertions.Assert.IsNotNull(nameEntryScreen);
         yield return new UnityEngine.WaitUntil(() => nameEntryScreen.SyncCompleted);
 
@@ -42,7 +42,7 @@ public class TutorialCompleteScreen : UIScreen
         }));
 
         // Move to the main menu.
-        ScreenManager.NewScreen<EventFeedScreen>(addToBackStack: false);
+        ScreenManager.NewScreen<EventFeedScreen>();
         ScreenManager.RemoveScreen(nameEntryScreen);
     }
 }

@@ -1,0 +1,24 @@
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+// A button that knows whether it is being held down (e.g. to keep stepping a value).
+public class HeldButton : Button, IPointerDownHandler, IPointerUpHandler
+{
+	public bool Held { get; private set; }
+
+	public void OnPointerDown(PointerEventData eventData)
+	{
+		Held = interactable;
+	}
+
+	public void OnPointerUp(PointerEventData eventData)
+	{
+		Held = false;
+	}
+
+	protected override void OnDisable()
+	{
+		Held = false;
+		base.OnDisable();
+	}
+}

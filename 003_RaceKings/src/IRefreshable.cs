@@ -1,0 +1,5 @@
+// A panel that can redraw itself from the current data.
+public interface IRefreshable
+{
+	void Refresh();
+}
