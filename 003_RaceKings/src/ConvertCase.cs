@@ -1,4 +1,4 @@
-// How TextLocalised changes the case of its translated text.
+// The case TextLocalised turns its translated text into.
 public enum ConvertCase
 {
 	None,
