@@ -6,7 +6,7 @@ public static class ObjectExtensions
 	/// Destroy the object as soon as possible.
 	/// </summary>
 	/// <param name="obj">Object to destroy.</param>
-	public static void DestroyASAP( UnityEngine.Object obj )
+	public static void DestroyASAP( this UnityEngine.Object obj )
 	{
 		UnityEngine.Object.Destroy( obj );
 	}

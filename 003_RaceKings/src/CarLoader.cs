@@ -337,7 +337,7 @@ public class CarLoader
 			if (visuals != null && physics != null)
 			{
 				string paintStyle = VariantId.Split(new char[1] { '/' }, 2, StringSplitOptions.None)[0];
-				visuals.ApplyVariant(Variant, paintStyle, physics, livery);
+				visuals.ApplyVariant(Variant, paintStyle, physics, livery, (int)RequestedBundleVariant[(int)CarSlot]);
 			}
 		}
 		MemoryCleanupManager.StartBackgroundCleanup("CarLoader.FixVisuals()", delegate
