@@ -234,7 +234,7 @@ public class AudioManager : PersistentSingleton<AudioManager>
 	static Fabric.GroupComponent SfxGroup, MusicGroup;
 	static bool MusicShouldBePlaying = false;
 	static Func<Enum, string> GetFabricEvent = FuncExtensions.Memoise((Enum eventName) =>
-		"{0}_{1}".Fmt(eventName.GetType().Name, eventName));
+		"{0}_{1}".Args(eventName.GetType().Name, eventName));
 	#endregion
 	static void Info(string format, params object[] args) { }
 	static void Warn(string format, params object[] args) { Debug.LogWarning(LogTopic, format, args); }

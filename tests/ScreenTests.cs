@@ -1,0 +1,91 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The screens run on the engine's one frame loop and world, which tests must not share at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+[Collection("EngineLoop")]
+public class ScreenTests
+{
+    class TestScreen : UIScreen
+    {
+    }
+
+    static T MakeScreen<T>(string name) where T : UIScreen
+    {
+        return new GameObject(name).AddComponent<T>();
+    }
+
+    [Fact]
+    public void FadeTransitionsRunOverTheirDurationFrameByFrame()
+    {
+        EngineLoop.Reset();
+        var screen = MakeScreen<TestScreen>("Screen");
+        screen.TransitionDuration = 0.5f;
+
+        screen.StartCoroutine(screen.TransitionIn());
+        Assert.True(screen.Transitioning);
+        EngineLoop.Run(3, 0.1f);
+        Assert.InRange(screen.GetComponent<CanvasGroup>().alpha, 0.1f, 0.9f);
+        EngineLoop.Run(5, 0.1f);
+        Assert.Equal(UIScreen.eTransitionState.TransitionInComplete, screen.TransitionState);
+        Assert.Equal(1f, screen.GetComponent<CanvasGroup>().alpha);
+
+        screen.StartCoroutine(screen.TransitionOut(false, true));
+        Assert.Equal(UIScreen.eTransitionState.TransitioningOut, screen.TransitionState);
+        Assert.True(screen.DestroyAfterTransition);
+        EngineLoop.Run(8, 0.1f);
+        Assert.Equal(UIScreen.eTransitionState.TransitionOutComplete, screen.TransitionState);
+        Assert.Equal(0f, screen.GetComponent<CanvasGroup>().alpha);
+    }
+
+    [Fact]
+    public void ARemovedScreensCoroutineLoopsStopCallingBack()
+    {
+        EngineLoop.Reset();
+        var screen = MakeScreen<TestScreen>("Screen");
+        int calls = 0;
+        float last = 0f;
+        screen.NewCoroutineLoop(1f, t => { calls++; last = t; }).Start();
+        EngineLoop.Run(3, 0.1f);
+        Assert.True(calls > 0);
+
+        Object.Destroy(screen.gameObject);
+        EngineLoop.Frame(0.1f);
+        int callsWhenRemoved = calls;
+        EngineLoop.Run(20, 0.1f);
+
+        Assert.True(screen.IsDestroyed);
+        Assert.Equal(callsWhenRemoved, calls);
+        Assert.True(last < 1f);
+    }
+
+    [Fact]
+    public void BlackScreenFadesInThenOut()
+    {
+        EngineLoop.Reset();
+        var blackScreen = MakeScreen<FadeBlackScreen>("Black");
+        blackScreen.Screen = blackScreen.gameObject.AddComponent<Image>();
+        blackScreen.Duration = 0.5f;
+
+        blackScreen.StartCoroutine(blackScreen.FadeIn());
+        EngineLoop.Run(2, 0.1f);
+        Assert.True(blackScreen.Fading());
+        EngineLoop.Run(5, 0.1f);
+        Assert.False(blackScreen.Fading());
+        Assert.Equal(blackScreen.EndColor, blackScreen.Screen.color);
+
+        blackScreen.StartCoroutine(blackScreen.FadeOut());
+        EngineLoop.Run(7, 0.1f);
+        Assert.Equal(blackScreen.StartingColor, blackScreen.Screen.color);
+    }
+
+    [Fact]
+    public void WithNoStringTableATagComesBackWithItsArgumentsApplied()
+    {
+        Assert.Equal("TEXT_OK", Language.Get("TEXT_OK"));
+        Assert.Equal("3 of 5", Language.Format("{0} of {1}", 3, 5));
+        Assert.Equal("TEXT_TEAMS_TEAM_IS_FULL_DIALOG_BODY", Language.Format("TEXT_TEAMS_TEAM_IS_FULL_DIALOG_BODY"));
+    }
+}
