@@ -615,7 +615,7 @@ public class EventTile : BaseTile
 
 			foreach (RaceEvent.Restriction restriction in Event.Restrictions)
 			{
-				if (restriction.Type == RaceEvent.RestrictionType.Model)
+				if (restriction.Type == RaceEvent.Restriction.eType.CarModel)
 				{
 					ModelRestrictionText.text = Language.Get(Event.EntryRequirementLocTag);
 					ModelRestrictionGroup.SetActive(true);

@@ -68,7 +68,7 @@ public class NotificationsManager : HutchSingleton<NotificationsManager>
 					{
 						//Work out how many seconds until the notification:
 						stage = "notif time";
-						int notifyTime = (n.When == NotificationWhen.BEFORE_START) ? t.Start - (int)n.SecondsBefore : t.End - (int)n.SecondsBefore;
+						int notifyTime = (n.When == RaceEventNotificationData.eWhen.Start) ? t.Start - (int)n.SecondsBefore : t.End - (int)n.SecondsBefore;
 						int secondsUntil = notifyTime - ServerClock.ServerUnixTime;
 
 						//Check if it is still in the future:
