@@ -2,8 +2,3 @@
 public class GoalsScreen : UIScreen
 {
 }
-
-// A prize on the goals screen's lists (a prefab the leaderboard and team prize lists place).
-public class GoalsScreenPrizeItem : UnityEngine.MonoBehaviour
-{
-}
