@@ -1,5 +1,6 @@
 /// <summary>
-/// Formats amounts of the game's currencies for display: soft currency (cash), hard currency (gold) and crew points
+/// Formats amounts of the game's currencies for display. The game's fonts draw the cash and gold icons for
+/// the characters '¤' and '¦' (NotificationsManager turns them into '$' and 'G' where the fonts aren't used).
 /// </summary>
 public static class Currency
 {
@@ -9,45 +10,31 @@ public static class Currency
 		Gold
 	}
 
-	private const string SoftSymbol = "$";
+	private const string SoftIcon = "¤";
+	private const string HardIcon = "¦";
 
 	public static string Soft(long amount)
 	{
-		return SoftSymbol + amount.ToString("N0");
+		return SoftIcon + amount.WorkingToString("N0");
 	}
 
 	public static string Hard(long amount)
 	{
-		return amount.ToString("N0");
+		return HardIcon + amount.WorkingToString("N0");
 	}
 
 	public static string Crew(long points)
 	{
-		return points.ToString("N0");
+		return points.WorkingToString("N0");
 	}
 
-	public static string ScaleSoft(long amount, bool withSymbol = false)
+	public static string ScaleSoft(long amount, bool removeZeros = false)
 	{
-		return withSymbol ? SoftSymbol + Scale(amount) : Scale(amount);
+		return SoftIcon + amount.Scale(removeZeros);
 	}
 
 	public static string ScaleHard(long amount)
 	{
-		return Scale(amount);
-	}
-
-	private static string Scale(long amount)
-	{
-		if (amount >= 1000000 || amount <= -1000000)
-		{
-			return (amount / 100000 / 10.0).ToString("0.#") + "M";
-		}
-
-		if (amount >= 1000 || amount <= -1000)
-		{
-			return (amount / 100 / 10.0).ToString("0.#") + "K";
-		}
-
-		return amount.ToString();
+		return HardIcon + amount.Scale(false);
 	}
 }
