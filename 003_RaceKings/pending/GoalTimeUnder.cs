@@ -1,0 +1,20 @@
+/// <summary>
+/// Event goal: finish a number of races on a track under a time
+/// </summary>
+public class GoalTimeUnder : IGoal
+{
+	public bool IsComplete { get; private set; }
+
+	public GoalTimeUnder(RaceEvent raceEvent, PrizeBand goal)
+	{
+		EventGoalProgressData progress;
+		ProfileManager.PlayerProfile.EventGoalProgressData.TryGetValue(raceEvent.EventName, out progress);
+
+		float time;
+		int count;
+		float.TryParse(goal.GoalTarget, out time);
+		int.TryParse(goal.GoalTarget2, out count);
+		EventGoalProgressPerTrack track = progress == null ? null : progress.GetTrack(goal.TrackName);
+		IsComplete = track != null && track.GetCountForTimeUnder(time) >= count;
+	}
+}
