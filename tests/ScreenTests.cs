@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The screens run on the engine's one frame loop and world, which tests must not share at the same time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 [Collection("EngineLoop")]
 public class ScreenTests
 {
