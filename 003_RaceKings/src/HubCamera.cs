@@ -3,7 +3,7 @@ using UnityEngine;
 // The hub's orbit camera around the player's car: one finger orbits, two fingers zoom (and pan, when allowed),
 // the motion eases out by a damping filter. Screens take the controls (dealer, photo, upgrades) or switch it off.
 [RequireComponent(typeof(Camera))]
-public class HubCamera : MonoBehaviour
+public partial class HubCamera : MonoBehaviour
 {
 	private const float ReferenceFrameRate = 60f;
 	private const float ReferenceDpi = 326f;
