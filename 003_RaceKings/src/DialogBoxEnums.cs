@@ -3,3 +3,10 @@ public enum eDialogBoxButton
 {
 	Left = 0,
 }
+
+// What a Testdroid run does when a dialog box gets focus.
+public enum DialogTestdroidAction
+{
+	Nothing,
+	Button0,
+}
