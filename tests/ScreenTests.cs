@@ -79,6 +79,41 @@ public class ScreenTests
     }
 
     [Fact]
+    public void EnvironmentBlurEasesToItsTargetAndBack()
+    {
+        EngineLoop.Reset();
+        var blur = new GameObject("Environment Camera").AddComponent<Camera>().gameObject.AddComponent<CameraBlur>();
+        blur.BlurDuration = 0.5f;
+
+        blur.BlurCameraOverTime(1f);
+        EngineLoop.Run(3, 0.1f);
+        Assert.InRange(blur.BlurAmount, 0.2f, 0.8f);
+        EngineLoop.Run(5, 0.1f);
+        Assert.Equal(1f, blur.BlurAmount);
+
+        blur.BlurCameraOverTime(0f);
+        EngineLoop.Run(8, 0.1f);
+        Assert.Equal(0f, blur.BlurAmount);
+    }
+
+    [Fact]
+    public void AHeldButtonIsHeldFromPressToRelease()
+    {
+        EngineLoop.Reset();
+        var button = new GameObject("Increment").AddComponent<HeldButton>();
+        var pointer = new UnityEngine.EventSystems.PointerEventData(null);
+
+        button.OnPointerDown(pointer);
+        Assert.True(button.Held);
+        button.OnPointerUp(pointer);
+        Assert.False(button.Held);
+
+        button.interactable = false;
+        button.OnPointerDown(pointer);
+        Assert.False(button.Held);
+    }
+
+    [Fact]
     public void WithNoStringTableATagComesBackWithItsArgumentsApplied()
     {
         Assert.Equal("TEXT_OK", Language.Get("TEXT_OK"));

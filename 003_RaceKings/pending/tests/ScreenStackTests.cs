@@ -15,11 +15,14 @@ public class ScreenStackTests
         }
     }
 
-    // a screen "prefab" the way the game has them: inactive until ScreenManager makes its copy
+    // a screen "prefab" the way the game has them: inactive until ScreenManager makes its copy. With no
+    // ScreenManager cameras (they come from prefabs too) the screens keep their own sort order.
     static GameObject ScreenPrefab(string name)
     {
         var prefab = new GameObject(name);
-        prefab.AddComponent<StackScreen>().TransitionType = UIScreen.eTransitionType.None;
+        var screen = prefab.AddComponent<StackScreen>();
+        screen.TransitionType = UIScreen.eTransitionType.None;
+        screen.DoNotAdjustSortOrder = true;
         prefab.SetActive(false);
         return prefab;
     }
