@@ -325,7 +325,7 @@ public class Boot : MonoBehaviour
             RankManager.SetRankMetadata(result.AuthenticationResponse);
 
             // Sets the player's rank (including stored updates), checks it complies with all betting restrictions, disables showChanges and optionally plays a swish sound.
-            RankManager.SetRank(result.AuthenticationResponse, disableShowChanges: true, checkChanges: true);
+            RankManager.SetRank(result.AuthenticationResponse, mustBePresent: true, firstTime: true);
 
             // Update the user's currency balances.
             CurrencyManager.UpdateBalances(result.AuthenticationResponse);

@@ -287,7 +287,7 @@ public static class NetworkManager
         RaceController.SetRaceState();
     }
 
-    public static bool ReadyToStartRace(bool logIfNotReady = true)
+    public static bool ReadyToStartRace(bool logIfNotReady = false)
     {
         bool ready = IsOpponentBot() || IsRTConnectedToRival();
         if (!ready && logIfNotReady)
