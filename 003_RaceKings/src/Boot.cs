@@ -322,7 +322,7 @@ public class Boot : MonoBehaviour
             yield return CoroutineHelper.StartCoroutine(OnboardingLogic.WaitForOfflineFTUE("RankManager.SetRankMetadata"));
 
             // Sets the rank metadata.
-            RankManager.SetRankMetadata(result.AuthenticationResponse);
+            RankManager.SetRankMetadata(result.AuthenticationResponse, false);
 
             // Sets the player's rank (including stored updates), checks it complies with all betting restrictions, disables showChanges and optionally plays a swish sound.
             RankManager.SetRank(result.AuthenticationResponse, mustBePresent: true, firstTime: true);

@@ -5,7 +5,8 @@ using GameSparks.Core;
 using LitJson;
 
 // Debug commands that change the player's data on the server (also sent as DevsAwesomeServerHacks / TesterAwesomeServerHacks).
-public static class MongzsAwesomeServerHacks
+// GetBlueprintCars is in 003_RaceKings/pending until CarInventoryItem compiles.
+public static partial class MongzsAwesomeServerHacks
 {
     public const string EventKey = "MongzsAwesomeServerHacks";
 

@@ -6,7 +6,8 @@ using GameSparks.RT;
 using UnityEngine;
 
 // The game's way to the server: logging in to GameSparks (NRT), matchmaking, the real-time race link (GSRT) and race results.
-public static class NetworkManager
+// The data exchange, the GSRT session listener and the dialogs are in 003_RaceKings/pending/NetworkManager.RaceLink.cs until their classes compile.
+public static partial class NetworkManager
 {
     private const float AvailableTimeout = 10.0f;
 
@@ -24,6 +25,12 @@ public static class NetworkManager
     private static NetworkBetting Betting;
 
     private static bool OpponentIsBot;
+
+    static partial void CreateRaceLink();
+    static partial void DestroyRaceLink();
+    static partial void ExchangeData(GenericStatus status, ref IEnumerator exchange);
+    static partial void IsDataExchanged(ref bool exchanged);
+    static partial void ListenToRaceProxy();
 
     static NetworkManager()
     {
@@ -44,6 +51,7 @@ public static class NetworkManager
         ClockSynchroniser = Root.AddComponent<NetworkClockSynchroniser>();
         RaceController = Root.AddComponent<NetworkRaceController>();
         Betting = Root.AddComponent<NetworkBetting>();
+        CreateRaceLink();
     }
 
     public static void Destroy()
@@ -55,6 +63,7 @@ public static class NetworkManager
             Object.Destroy(Root);
         }
 
+        DestroyRaceLink();
         Root = null;
         Matchmaker = null;
         ClockSynchroniser = null;
@@ -240,6 +249,19 @@ public static class NetworkManager
             yield break;
         }
 
+        GenericStatus exchangeStatus = new GenericStatus();
+        IEnumerator exchange = null;
+        ExchangeData(exchangeStatus, ref exchange);
+        if (exchange != null)
+        {
+            yield return ClockSynchroniser.StartCoroutine(exchange);
+            if (exchangeStatus != eGenericStatus.Success)
+            {
+                status.Set(exchangeStatus.Value);
+                yield break;
+            }
+        }
+
         GenericStatus clockStatus = new GenericStatus();
         if (AreWeHost())
             yield return ClockSynchroniser.StartCoroutine(ClockSynchroniser.StartClockSyncCoroutine(clockStatus));
@@ -289,7 +311,12 @@ public static class NetworkManager
 
     public static bool ReadyToStartRace(bool logIfNotReady = false)
     {
-        bool ready = IsOpponentBot() || IsRTConnectedToRival();
+        bool ready = IsOpponentBot();
+        if (!ready && IsRTConnectedToRival())
+        {
+            ready = true;
+            IsDataExchanged(ref ready);
+        }
         if (!ready && logIfNotReady)
         {
             Debug.LogWarning(Topic.Network, "Not ready to start the race: {0}", DebugRTSessionStatus());
@@ -305,6 +332,7 @@ public static class NetworkManager
             yield break;
         }
 
+        ListenToRaceProxy();
         yield return RaceController.StartCoroutine(RaceController.StartRaceCoroutine(result));
     }
 

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using GameSparks.Core;
+
+// Waits in 003_RaceKings/pending for CarInventoryItem; moves to 003_RaceKings/src when it compiles.
+public static partial class MongzsAwesomeServerHacks
+{
+    public static void GetBlueprintCars(Action<List<CarInventoryItem>> callback)
+    {
+        SendCommandToServer("GetBlueprintCars", callback: response =>
+        {
+            List<GSData> cars = response.HasErrors || response.ScriptData == null ? null : response.ScriptData.GetGSDataList("cars");
+            callback(cars != null ? cars.ToObjectList<CarInventoryItem>() : new List<CarInventoryItem>());
+        });
+    }
+}
