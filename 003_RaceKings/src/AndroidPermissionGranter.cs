@@ -17,7 +17,8 @@ using UnityEngine;
 public enum AndroidPermission
 {
 	// Keep in sync the corresponding Java Enum
-	AccessFineLocation
+	AccessFineLocation,
+	WRITE_EXTERNAL_STORAGE
 }
 
 /// <summary>

@@ -1013,7 +1013,7 @@ public class EventFeedScreen : UIScreen
     {
         if (Testdroid.Enabled == false) return;
 
-        if (Testdroid.Mode != TestdroidManager.Config.eTestMode.NONE)
+        if (Testdroid.Mode != TestdroidMode.Normal)
         {
             AutoSelectTile("Newcomer League"); // so it's predictable whatever testdroid name is
         }

@@ -175,7 +175,7 @@ public class EventPrizeScreenSubscreen : MonoBehaviour
                         else
                         {
                             var stage = EnumUtils.Parse<CarUpgrades.eCarUpgradePack>(prize.PrizeBand.GoalTarget2);
-                            if (stage == CarUpgrades.eCarUpgradePack.Base)
+                            if (stage == CarUpgrades.eCarUpgradePack.BasePack)
                             {
                                 if (winCount > 1)
                                 {

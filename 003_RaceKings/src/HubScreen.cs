@@ -1033,7 +1033,7 @@ public class HubScreen : UIScreen
 		if (serviceCompletionTime > 0)
 		{
 			TimeSpan timeSpan = DateTimeExtensions.FromUnixTimestamp(serviceCompletionTime) - DateTime.UtcNow;
-			ServicingDebug.text = timeSpan.Format(limit2DigitsPerUnit: false);
+			ServicingDebug.text = timeSpan.Format();
 		}
 		else
 		{

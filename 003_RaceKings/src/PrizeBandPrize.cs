@@ -14,19 +14,13 @@ public class PrizeBandPrize
 	public string LocalisedManufacturer = string.Empty;
 	public string LocalisedCarName = string.Empty;
 
-	public eRaceEventPrizeType PrizeTypeEnum
-	{
-		get
-		{
-			eRaceEventPrizeType prizeType = eRaceEventPrizeType.None;
-			EnumUtils.TryParse(PrizeType, out prizeType);
-			return prizeType;
-		}
-	}
+	// PrizeType parsed; None until then (prizes mapped straight from server data are parsed by their users)
+	public eRaceEventPrizeType PrizeTypeEnum;
 
 	public void Extract(GSData data)
 	{
 		PrizeType = data.GetString("PrizeType") ?? string.Empty;
+		EnumUtils.TryParse(PrizeType, out PrizeTypeEnum);
 		PrizeValue = data.GetString("PrizeValue") ?? string.Empty;
 		PrizeClass = data.GetString("PrizeClass") ?? string.Empty;
 		PrizeRarity = data.GetInt("PrizeRarity") ?? 0;

@@ -154,7 +154,7 @@ public static class RaceEventManager
 	                    {
 	                        response = r;
 	                        success = !response.HasErrors;
-	                        var elapsedSeconds = timer.Elapsed();
+	                        var elapsedSeconds = timer.Elapsed.TotalSeconds;
 	                    });
 
 	                if (success)

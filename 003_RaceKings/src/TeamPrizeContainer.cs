@@ -52,7 +52,7 @@ public class TeamPrizeContainer : MonoBehaviour
             GameObject prizeObject = null;
 
             // Parse the PrizeType into eRaceEventPrizeType if we haven't already.
-            if(eventPrize.PrizeTypeEnum == eRaceEventPrizeType.Undefined
+            if(eventPrize.PrizeTypeEnum == eRaceEventPrizeType.None
             && !String.IsNullOrEmpty(eventPrize.PrizeType))
             {
                 eventPrize.PrizeTypeEnum = EnumUtils.Parse<eRaceEventPrizeType>(eventPrize.PrizeType);
