@@ -7,7 +7,8 @@ public class AugmentedHud : MonoBehaviour
   public enum eType
   {
     Banner,
-    Side
+    Side,
+    FTUE
   }
 
   public enum eSide

@@ -12,11 +12,11 @@ public class DebugSessionSkill : DebugMember<SessionManager, DebugSessionSkill.D
     public DebugSessionSkill(System.Reflection.MemberInfo member) : base(member)
     {
         string name = Member.Name;
-        if (name.StartsWith(nameof(SkillClient.TrackSkill)))
+        if (name.StartsWith(nameof(SessionManager.TrackSkill)))
         {
             NeedsTrack = true;
         }
-        else if (name.StartsWith(nameof(SkillClient.TrackAndClassSkill)))
+        else if (name.StartsWith(nameof(SessionManager.TrackAndClassSkill)))
         {
             NeedsTrack = true;
             NeedsClass = true;

@@ -887,7 +887,7 @@ public class HubScreen : UIScreen
 			ShowingWrongClientVersionDialog = true;
 			return;
 		}
-		IEnumerator enumerator = SimpleSingleton<SessionManager>.Instance.UpdateSession();
+		IEnumerator enumerator = SimpleSingleton<SessionManager>.Instance.UpdateSession(null);
 		if (enumerator != null)
 		{
 			CoroutineHelper.StartCoroutine(enumerator);
