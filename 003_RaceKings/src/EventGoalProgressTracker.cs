@@ -10,7 +10,7 @@ using GameSparks.Core;
 /// 
 /// Note that the response must contain player data for this to work.
 /// </summary>
-public static class EventGoalProgressTracker {
+public static partial class EventGoalProgressTracker {
 	
 	private static System.Action<LogEventResponse> response_handler;
 

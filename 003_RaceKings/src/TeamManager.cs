@@ -1206,7 +1206,7 @@ public static class TeamManager
     /// <param name="result">Outputs whether or not the process passed, and what went wrong if it didn't</param>
     public static IEnumerator GetTeamPrizes(TeamPrizesResult result)
     {
-        var tournamentIndex = TournamentUtilities.GetCurrentGlobalLeaderboardFinishedTournament();
+        var tournamentIndex = TournamentUtilities.GetPreviousTournament();
 
         using (new ComponentReferenceScope(TeamPrizesCache))
         {
