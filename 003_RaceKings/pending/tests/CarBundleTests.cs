@@ -5,7 +5,7 @@ using LitJson;
 using UnityEngine;
 using Xunit;
 
-public class CarTests
+public class CarBundleTests
 {
     const string BuiltInJson = @"[
         {""Name"": ""cars/models/a"", ""Size"": 10, ""Hash"": ""a1"", ""Assets"": []},
