@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -8,8 +9,19 @@ public class CoreTests
     [Fact]
     public void TheGamesOwnUnitTestCasesPass()
     {
+        // The string tables come in downloaded bundles, which are not here: give Language the English
+        // number suffixes that IntegerExtensions' cases expect.
+        var table = (Dictionary<string, string>)typeof(Language)
+            .GetField("Table", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        string[] tags = { "THOUSANDS", "MILLIONS", "BILLIONS", "TRILLIONS", "QUADRILLIONS",
+            "LAHK", "CRORE", "ARAB", "KHARAB", "NEEL", "PADMA", "SHANKH" };
+        string[] english = { "K", "M", "B", "T", "P", "L", "CR", "AR", "KH", "NE", "PA", "SH" };
+        for (int i = 0; i < tags.Length; i++)
+            table["TEXT_" + tags[i] + "_SUFFIX"] = english[i];
+
         CultureInfo culture = CultureInfo.CurrentCulture;
         int failed = UnitTests.Run();
+        table.Clear();
         CultureInfo.CurrentCulture = culture;
 
         Assert.Equal(0, failed);
