@@ -13,9 +13,9 @@ public class CoreTests
         // number suffixes that IntegerExtensions' cases expect.
         var table = (Dictionary<string, string>)typeof(Language)
             .GetField("Table", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        string[] tags = { "THOUSANDS", "MILLIONS", "BILLIONS", "TRILLIONS", "QUADRILLIONS",
+        string[] tags = { "THOUSANDS", "MILLIONS", "BILLIONS", "TRILLIONS", "QUADRILLIONS", "QUINTILLIONS",
             "LAHK", "CRORE", "ARAB", "KHARAB", "NEEL", "PADMA", "SHANKH" };
-        string[] english = { "K", "M", "B", "T", "P", "L", "CR", "AR", "KH", "NE", "PA", "SH" };
+        string[] english = { "K", "M", "B", "T", "P", "E", "L", "CR", "AR", "KH", "NE", "PA", "SH" };
         for (int i = 0; i < tags.Length; i++)
             table["TEXT_" + tags[i] + "_SUFFIX"] = english[i];
 
