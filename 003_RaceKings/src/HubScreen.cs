@@ -887,7 +887,7 @@ public class HubScreen : UIScreen
 			ShowingWrongClientVersionDialog = true;
 			return;
 		}
-		IEnumerator enumerator = SimpleSingleton<SessionManager>.Instance.UpdateSession();
+		IEnumerator enumerator = SimpleSingleton<SessionManager>.Instance.UpdateSession(null);
 		if (enumerator != null)
 		{
 			CoroutineHelper.StartCoroutine(enumerator);
@@ -1033,7 +1033,7 @@ public class HubScreen : UIScreen
 		if (serviceCompletionTime > 0)
 		{
 			TimeSpan timeSpan = DateTimeExtensions.FromUnixTimestamp(serviceCompletionTime) - DateTime.UtcNow;
-			ServicingDebug.text = timeSpan.Format(limit2DigitsPerUnit: false);
+			ServicingDebug.text = timeSpan.Format();
 		}
 		else
 		{
