@@ -279,7 +279,7 @@ public class CarCreator : MonoBehaviour
 		var physics = go.GetComponent<CarPhysics>();
 		if (physics != null)
 		{
-			physics.SettleCar(true);
+			physics.SettleCar(true, null, Vector3.zero);
 		}
 		
 		UpdateLighting(go);
