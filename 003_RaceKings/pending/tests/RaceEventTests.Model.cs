@@ -5,9 +5,8 @@ using GameSparks.Core;
 using UnityEngine;
 using Xunit;
 
-// Goes into tests/RaceEventTests.cs once the race event model compiles (it waits for Car, ProfileManager and ServerClock).
-[Collection("EngineLoop")]
-public class RaceEventTests
+// Goes into tests/ beside RaceEventTests.cs once the race event model compiles (it waits for Car, ProfileManager and ServerClock).
+public partial class RaceEventTests
 {
     const string ServerEvents = @"[
         { ""EventName"": ""WeekendB"", ""LocalisedTextTag"": ""TEXT_EVENT_WEEKEND"", ""Tag"": ""WEEKEND"", ""PartitionSize"": 50,
