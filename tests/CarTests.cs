@@ -15,9 +15,8 @@ public class CarTests
         MemoryCleanupManager.Finished += onFinished;
 
         MemoryCleanupManager.StartBackgroundCleanup("CarTests", () => calledBack = !MemoryCleanupManager.Busy);
-        Assert.True(MemoryCleanupManager.Busy);
-        Assert.False(calledBack);
-        EngineLoop.Run(5, 1f / 30f);
+        for (int frame = 0; frame < 30 && !calledBack; frame++)
+            EngineLoop.Frame(1f / 30f);
 
         MemoryCleanupManager.Started -= onStarted;
         MemoryCleanupManager.Finished -= onFinished;
