@@ -37,7 +37,8 @@ public class CarController : ReloadableBehaviour
         HandbrakeAuto,
         HandbrakeDigital,
         HandbrakeAnalogue,
-        HandbrakeAnalogueAlways
+        HandbrakeAnalogueAlways,
+        AUTOACCELERATE
     }
 
     public enum eStartQuality

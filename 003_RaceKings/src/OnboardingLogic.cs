@@ -1169,7 +1169,7 @@ public class OnboardingLogic : MonoBehaviour
                     {
                         GoodDriftCount = 0;
                         BadDriftCount = 0;
-                        SetState(CarController.ControlMode == eControlMode.AUTOACCELERATE ? OnboardingState.ApproachingHandbrakeExplain : OnboardingState.CompleteScreen);
+                        SetState(CarController.ControlMode == CarController.eControlMode.AUTOACCELERATE ? OnboardingState.ApproachingHandbrakeExplain : OnboardingState.CompleteScreen);
                         DriftsComplete = true;
                     }
                     else

@@ -16,5 +16,9 @@ public enum eRaceResultState
 
     LostForfeit,
 
-    RaceVoid
+    RaceVoid,
+
+    None,
+
+    FALSE_START
 }

@@ -70,7 +70,7 @@ namespace UnityEngine
 	{
 	}
 
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
+	[AttributeUsage(AttributeTargets.All, Inherited = false)]
 	public sealed class ExecuteInEditMode : Attribute
 	{
 	}

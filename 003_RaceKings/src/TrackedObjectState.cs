@@ -1,0 +1,5 @@
+public enum TrackedObjectState
+{
+	New,
+	Current,
+}
