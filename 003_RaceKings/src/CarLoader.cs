@@ -469,6 +469,7 @@ public class CarLoader
 		Player,
 		Opponent,
 		PhotoStudio,
-		Count
+		Count,
+		Player0 = Player
 	}
 }

@@ -82,6 +82,40 @@ public class CarPerformanceParams : ScriptableObject
         S
     }
 
+    public enum eTuningPackNumberOfBars
+    {
+        BasePack_Stage1_Level1,
+        BasePack_Stage1_Level2,
+        BasePack_Stage1_Level3,
+        BasePack_Stage1_Level4,
+        BasePack_Stage2_Level1,
+        BasePack_Stage2_Level2,
+        BasePack_Stage2_Level3,
+        BasePack_Stage2_Level4,
+        BasePack_Stage3_Level1,
+        BasePack_Stage3_Level2,
+        BasePack_Stage3_Level3,
+        BasePack_Stage3_Level4,
+        ProPack_Stage1_Level1,
+        ProPack_Stage1_Level2,
+        ProPack_Stage1_Level3,
+        ProPack_Stage1_Level4,
+        ProPack_Stage2_Level1,
+        ProPack_Stage2_Level2,
+        ProPack_Stage2_Level3,
+        ProPack_Stage2_Level4,
+        ProPack_Stage3_Level1,
+        ProPack_Stage3_Level2,
+        ProPack_Stage3_Level3,
+        ProPack_Stage3_Level4,
+        PropropackStage_Stage1_Level1,
+        PropropackStage_Stage1_Level2,
+        PropropackStage_Stage1_Level3,
+        PropropackStage_Stage1_Level4,
+        PROPACK = ProPack_Stage1_Level1,
+        POWERPACK = PropropackStage_Stage1_Level1
+    }
+
     [FormerlySerializedAs("Class")]
     public CarClass BaseClass;
 

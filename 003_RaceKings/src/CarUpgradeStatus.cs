@@ -6,6 +6,9 @@ using UnityEngine;
 [DebuggableClass(DebugPanelFlags.EditAllPublicFields)]
 public class CarUpgradeStatus
 {
+    public const int MIN_STAGE = UpgradeStageCounts.MinStage;
+    public const int MIN_LEVEL = 0;
+
     public int PackFitted;
     public int PowerStage = 1;
     public int PowerLevel;

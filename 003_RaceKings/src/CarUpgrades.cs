@@ -560,4 +560,12 @@ public class CarUpgrades : MonoBehaviour
 		ProPack,
 		TuningPack
 	}
+
+	public enum ePacksFitted
+	{
+		BASEPACK = BasePack,
+		PROPACK = ProPack,
+		HANDLINGPACK = HandlingPack,
+		POWERPACK = PowerPack
+	}
 }

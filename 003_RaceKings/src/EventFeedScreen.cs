@@ -1734,7 +1734,7 @@ public class EventFeedScreen : UIScreen
 
     public void UI_HutchTV()
     {
-        AnalyticsManager.OnHutchTV("map");
+        AnalyticsManager.OnZalnoviaTV("map");
         Application.OpenURL("https://video.example/channel/racing-game");
     }
 

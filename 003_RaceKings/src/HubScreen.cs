@@ -1297,7 +1297,7 @@ public class HubScreen : UIScreen
 	public void UI_CyveRa()
 	{
 		UI_CommunityPopupCancel();
-		AnalyticsManager.OnCyveRa("hub");
+		AnalyticsManager.OnZalnoviaTV("hub");
 		Application.OpenURL("https://video.racing.example/channel");
 	}
 

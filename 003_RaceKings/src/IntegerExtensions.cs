@@ -58,7 +58,7 @@ public static class IntegerExtensions
 		return builder.ToString();
 	}
 
-	public static string Scale(this long number, bool removeZeros, int maxDigits = 4) {
+	public static string Scale(this long number, bool removeZeros = false, int maxDigits = 4) {
 		if (number < (long)Mathf.Pow(10f, maxDigits)) {
 			return number.WorkingToString("N0");
 		}

@@ -121,6 +121,16 @@ public class PlayerProfile
 
     public int HighestWagerScreenBetLevelSeen = 0;
     
+    [DebugView]
+    public int Level = 1;
+
+    [DebugView]
+    public int TotalXP = 0;
+
+    public int InitialXPThisLevel = 0;
+    public int TotalXPForNextLevel = 0;
+    public int LevelUpScreenShownLevel = 1;
+
     [DebugEdit()]
     public int RateTheAppCount = 0;
 
@@ -555,6 +565,17 @@ public class PlayerProfile
     }
 
     #region Set FTUE flags methods
+    public bool ShowLevelUpScreen()
+    {
+        return Level > LevelUpScreenShownLevel;
+    }
+
+    public void ShownLevelUpScreen()
+    {
+        LevelUpScreenShownLevel = Level;
+        Save();
+    }
+
     public void SetAllOnboardingFlags()
     {
         // exclude checking if all ftue flags are set
@@ -719,6 +740,11 @@ public class PlayerProfile
         data["liap"] = LastIAPData;
         data["rada"] = Rank;
         data["hwbl"] = HighestWagerScreenBetLevelSeen;
+        data["levl"] = Level;
+        data["txp"] = TotalXP;
+        data["ixpl"] = InitialXPThisLevel;
+        data["nxpl"] = TotalXPForNextLevel;
+        data["lusl"] = LevelUpScreenShownLevel;
         data["rtac"] = RateTheAppCount;
     }
     
@@ -776,6 +802,11 @@ public class PlayerProfile
         
         ExtractValueFromJSON(data, "rada", out Rank, new PlayerRank());
         ExtractValueFromJSON(data, "hwbl", out HighestWagerScreenBetLevelSeen, 1);
+        ExtractValueFromJSON(data, "levl", out Level, 1);
+        ExtractValueFromJSON(data, "txp", out TotalXP, 0);
+        ExtractValueFromJSON(data, "ixpl", out InitialXPThisLevel, 0);
+        ExtractValueFromJSON(data, "nxpl", out TotalXPForNextLevel, 0);
+        ExtractValueFromJSON(data, "lusl", out LevelUpScreenShownLevel, 1);
         ExtractValueFromJSON(data, "rtac", out RateTheAppCount, 0);
 
         ValidateCars();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameSparks.Core;
+using GameSparks.Api.Requests;
 
 /// <summary>
 /// Stores bonuses cached from the last GameSparks process message,
@@ -81,6 +82,20 @@ public static class RaceBonusManager {
             newBonusData.Bonuses.Sort( ( a, b ) => a.Wager.CompareTo( b.Wager ) );
             BonusesByRankAndWager.Add( newBonusData );
         }
+    }
+
+    /// <summary>
+    /// Asks the server for the race bonuses of the player's new level and caches them.
+    /// </summary>
+    public static void QueryBonusesForLevel( int level ) {
+        new LogEventRequest()
+            .SetEventKey( "RaceBonusRequest" )
+            .SetEventAttribute( "Level", level )
+            .Send( response => {
+                if ( !response.HasErrors ) {
+                    CacheRaceBonusFromResponse( response );
+                }
+            } );
     }
 
     /// <summary>

@@ -229,7 +229,7 @@ public static class RankManager
 		SetRank(message.Data, true);
 	}
 
-	public static bool SetRank(GSTypedResponse response, bool mustBePresent)
+	public static bool SetRank(GSTypedResponse response, bool mustBePresent = false)
 	{
 		return SetRank(response, mustBePresent, false);
 	}
@@ -245,7 +245,7 @@ public static class RankManager
 		return SetRank(response.ScriptData, mustBePresent, firstTime);
 	}
 
-	public static bool SetRank(GSData data, bool mustBePresent)
+	public static bool SetRank(GSData data, bool mustBePresent = false)
 	{
 		return SetRank(data, mustBePresent, false);
 	}

@@ -1,5 +1,6 @@
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
+using GameSparks.Core;
 using LitJson;
 using System.Collections;
 using System.Collections.Generic;

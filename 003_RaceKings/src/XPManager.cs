@@ -112,7 +112,7 @@ public static class XPManager
 			Text = "TEXT_LEVEL_UP_BODY",
 			OptionToTriggerOnBackButton = 0,
 			PrefabName = "DialogBox_LevelUp",
-			UntranslatedText = "TEXT_LEVEL_UP_BODY"
+			UntranslatedAnalyticsText = "TEXT_LEVEL_UP_BODY"
 		};
 		
 		DialogBoxLevelUp box = UIScreen.ShowDialogBox<DialogBoxLevelUp>(settings);

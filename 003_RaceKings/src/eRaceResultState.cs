@@ -2,6 +2,8 @@ using UnityEngine;
 
 public enum eRaceResultState
 {
+    None,
+
     WaitingForServerResponse,
 
     WaitingForOpponentResponse,
@@ -13,6 +15,8 @@ public enum eRaceResultState
     Lost,
 
     LostFalseStart,
+
+    FALSE_START = LostFalseStart,
 
     LostForfeit,
 
