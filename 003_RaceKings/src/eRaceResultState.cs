@@ -2,6 +2,8 @@ using UnityEngine;
 
 public enum eRaceResultState
 {
+    None,
+
     WaitingForServerResponse,
 
     WaitingForOpponentResponse,
@@ -14,11 +16,9 @@ public enum eRaceResultState
 
     LostFalseStart,
 
+    FALSE_START = LostFalseStart,
+
     LostForfeit,
 
-    RaceVoid,
-
-    None,
-
-    FALSE_START
+    RaceVoid
 }
