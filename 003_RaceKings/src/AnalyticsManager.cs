@@ -304,7 +304,7 @@ public class AnalyticsManager : HutchSingleton<AnalyticsManager>
 			"RankRational", RankRational);
 	}
 	
-	public static void OnCarPurchaseReserve(string clss, string id, string rare, string price, int nPercOwned)
+	public static void OnCarPurchaseReserve(string clss, string id, string rare, string price, int nPercOwned = 0)
 	{
 		Send("CarPurchase.Reserve",
 			"CarClass", clss,

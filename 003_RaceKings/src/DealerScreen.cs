@@ -1139,7 +1139,7 @@ public class DealerScreen : UIScreen
             .SetEventAttribute("messageType", messageType.ToString())
             .SetMaxQueueTimeInSeconds(ServerRequestTimeouts.Dealer_Handler)
             .SetMaxResponseTimeInSeconds(ServerResponseTimeouts.Dealer_Handler)
-            .LogResponse(LogTopic: LogTopic, successCall: 
+            .LogResponse(LogTopic, 
                 delegate (LogEventResponse response)
                 {
                     ProcessingAction = false;

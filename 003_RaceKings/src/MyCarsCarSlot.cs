@@ -12,7 +12,8 @@ public class MyCarsCarSlot : MonoBehaviour
         Ghost,
         Purchasable,
         Deposit,
-        Blueprint
+        Blueprint,
+        LevelUpTemplate = Template
     }
     public  Car                CarData;
     public int Index = -1;

@@ -4,7 +4,7 @@ using UnityEngine;
 [DebuggableClass(DebugPanelFlags.StaticOnly)]
 public static class NewPriceFromServerDialog
 {
-    public static IEnumerator ShowCoroutine(GenericStatus status, GameObject gameObject, long oldPrice, long newPrice, bool premium)
+    public static IEnumerator ShowCoroutine(GenericStatus status, GameObject gameObject, long oldPrice, long newPrice, bool payWithGold)
     {
         status.ResetToFail();
         bool busy = true;
@@ -17,7 +17,7 @@ public static class NewPriceFromServerDialog
         () =>
         {
             busy = false;
-        }, oldPrice, newPrice, premium);
+        }, oldPrice, newPrice, payWithGold);
 
         while (busy)
             yield return null;

@@ -1269,7 +1269,7 @@ public class UpgradesScreen : UIScreen
   {
     if (cost > ProfileManager.PlayerProfile.CurrentPremium)
     {
-      ShowInsufficientFundsPopup(true);
+      ShowInsufficientFundsPopup(true, null);
       ServerRequestProcessing = false;
       DeliverNowButton.interactable = true;
       yield break;
@@ -1368,7 +1368,7 @@ public class UpgradesScreen : UIScreen
  
     if (cost > ProfileManager.PlayerProfile.CurrentCash)
     {
-      ShowInsufficientFundsPopup();
+      ShowInsufficientFundsPopup(false, null);
       ServerRequestProcessing = false;
       BuyUpgradeButton.interactable = true;
       yield break;
@@ -2133,8 +2133,7 @@ public class UpgradesScreen : UIScreen
       if (updateEdgeRating)
       {
         stage = "recompute session edge";
-        SessionManager.Instance.EdgePerfectRating = CurrentUpgradeTime;
-        yield return SessionManager.Instance.RecomputeSessionEdge(Language.Get("TEXT_EDGE_SOURCE_FROM_UPGRADES"));
+        SessionManager.Instance.UpdateEdgeRating(CurrentUpgradeTime);
       }
  
       stage = "update edge text";

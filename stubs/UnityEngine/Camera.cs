@@ -29,6 +29,7 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
 
         public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
+        public void ResetProjectionMatrix() { projectionMatrix = Matrix4x4.identity; }
 
         public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }

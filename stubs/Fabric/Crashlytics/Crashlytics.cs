@@ -12,5 +12,9 @@ namespace Fabric.Crashlytics
 		public static void RecordCustomException(string name, string reason, string stackTraceString)
 		{
 		}
+
+		public static void SetKeyValue(string key, string value)
+		{
+		}
 	}
 }
