@@ -7,7 +7,8 @@ public class CarSplineData : MonoBehaviour
         None,
         Centre,
         Left,
-        Right
+        Right,
+        AUTO = None
     }
 
     public const float SplineSmoothSampleOffset = 2.0f;

@@ -10,7 +10,9 @@ public class DriftZone : MonoBehaviour
         RIGHT_TIGHT,
         RIGHT_MEDIUM,
         RIGHT_LONG,
-        NONE
+        NONE,
+        LEFT = LEFT_TIGHT,
+        RIGHT = RIGHT_TIGHT
     };
 
     public static bool RenderGUI = true;

@@ -61,12 +61,12 @@ public class HandbrakeSigns
                 {
                     car.SplineData.GetSmoothedSplineInfo(driftZone.FirstSegment.Distance + 10, out pos, out look);
                     float heading2 = Mathf.Atan2(look.x, look.z) * Mathf.Rad2Deg;
-                    float headingDelta = MathUtils.EnsureAngleWithin180Degrees(heading2 - heading);
+                    float headingDelta = MathUtils.EnsureAngleWithin180Degrees(heading2 - heading, 0);
                     sign = (headingDelta < 0) ? DriftZone.eHandbrakeSign.LEFT : DriftZone.eHandbrakeSign.RIGHT; // Reversed because we are looking at segment start
 
                     car.SplineData.GetSmoothedSplineInfo(driftZone.FirstSegment.Distance + 10, out pos, out look);
                     float heading3 = Mathf.Atan2(look.x, look.z) * Mathf.Rad2Deg;
-                    float headingDelta3 = MathUtils.EnsureAngleWithin180Degrees(heading3 - heading);
+                    float headingDelta3 = MathUtils.EnsureAngleWithin180Degrees(heading3 - heading, 0);
                     float zoneLength = car.SplineData.ModSplineDist(driftZone.LastSegment.Distance - driftZone.FirstSegment.Distance);
                     if (zoneLength > 60)
                         sign = sign + 2;
