@@ -1,0 +1,22 @@
+using Xunit;
+
+// Goes into tests/RacingTests.cs once DesignParams compiles (it waits for CarParams -> GlobalCarParams and the car cycle).
+public class RacingDesignParamsTests
+{
+	[Fact]
+	public void DriftZoneSpringAndForceEquationsAtAFewAngles()
+	{
+		Assert.Equal(5.0f, DesignParams.Formulae.DriftZoneAngleToSpringTensionEq1(0f), 4);
+		Assert.Equal(6.0f, DesignParams.Formulae.DriftZoneAngleToSpringTensionEq1(10f), 4);
+		Assert.Equal(2.0f, DesignParams.Formulae.DriftZoneAngleToSpringTensionEq2(10f), 4);
+		Assert.Equal(1.125f, DesignParams.Formulae.DriftZoneAngleToSpringTensionEq3(7.5f), 4);
+		Assert.Equal(8.5f, DesignParams.Formulae.DriftZoneAngleToSpringTensionEq4(45f), 4);
+		Assert.Equal(12.0f, DesignParams.Formulae.DriftZoneAngleToSpringTensionEq5(90f), 4);
+
+		Assert.Equal(2.0f, DesignParams.Formulae.EvaluatePipDriftZoneAccelerationForce(0), 4);
+		Assert.Equal(5.0f, DesignParams.Formulae.EvaluatePipDriftZoneAccelerationForce(53), 3);
+		Assert.Equal(15.0f, DesignParams.Formulae.EvaluatePipDriftZoneBrakingForce(0), 4);
+		Assert.Equal(5.0f, DesignParams.Formulae.EvaluatePipDriftZoneBrakingForce(53), 3);
+		Assert.Equal(5000.0f, DesignParams.Formulae.EvaluatePipHandbrakeForce(53), 1);
+	}
+}
