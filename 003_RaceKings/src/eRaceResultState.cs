@@ -20,9 +20,5 @@ public enum eRaceResultState
 
     LostForfeit,
 
-    RaceVoid,
-
-    None,
-
-    FALSE_START
+    RaceVoid
 }
