@@ -131,7 +131,7 @@ public class EventPrizeManager : MonoBehaviour
 				}
 
 				PrizeAnalyticsData data = GetEventPrizeAnalyticsData( prize.PrizeBand );
-				AnalyticsManager.OnProgressPrizeCollect( prize.PrizeBand.Goal, prize.PrizeBand.GoalTarget, data, prize.EventName );
+				AnalyticsManager.OnProgressPrizeCollect( prize.PrizeBand.Goal, prize.PrizeBand.GoalTarget, data, prize.EventName, false );
 			}
 			else
 			{

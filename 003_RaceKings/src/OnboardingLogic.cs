@@ -553,17 +553,17 @@ public class OnboardingLogic : MonoBehaviour
 
     private bool InDriftPerfectZone()
     {
-        return PlayerCarController.InDriftPerfectZone (forgiving: true);
+        return PlayerCarController.InDriftPerfectZone (true);
     }
 
     private bool UnderDriftPerfectZone()
     {
-        return !PlayerCarController.InDriftPerfectZone(forgiving:false) && !PlayerCarController.OverDriftPerfectZone();
+        return !PlayerCarController.InDriftPerfectZone(false) && !PlayerCarController.OverDriftPerfectZone();
     }
 
     private bool OverDriftPerfectZone()
     {
-        return !PlayerCarController.InDriftPerfectZone(forgiving:false) && PlayerCarController.OverDriftPerfectZone();
+        return !PlayerCarController.InDriftPerfectZone(false) && PlayerCarController.OverDriftPerfectZone();
     }
 
     private int LapCount()
