@@ -102,7 +102,9 @@ public partial class RaceEventTests
         car.CarInstance.Item.ModelData = new CarInventoryModel { Class = "C", Manufacturer = "Zeta" };
         car.CarInstance.Item.Rarity = Car.Rarity.Common.ToString();
         car.CarInstance.Status.CarUpgradeStatus = new CarUpgradeStatus();
+        ProfileManager.PlayerProfile.OwnedCars.Clear();
         ProfileManager.PlayerProfile.OwnedCars.Add(car);
+        ProfileManager.PlayerProfile.ActiveCarIndex = 0;
 
         var raceEvent = new RaceEvent { EventName = "RareB" };
         raceEvent.Restrictions.Add(new RaceEvent.Restriction { Type = RaceEvent.Restriction.eType.Class, Condition1 = "B" });
