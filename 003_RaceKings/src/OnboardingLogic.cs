@@ -553,17 +553,17 @@ public class OnboardingLogic : MonoBehaviour
 
     private bool InDriftPerfectZone()
     {
-        return PlayerCarController.InDriftPerfectZone (forgiving: true);
+        return PlayerCarController.InDriftPerfectZone (true);
     }
 
     private bool UnderDriftPerfectZone()
     {
-        return !PlayerCarController.InDriftPerfectZone(forgiving:false) && !PlayerCarController.OverDriftPerfectZone();
+        return !PlayerCarController.InDriftPerfectZone(false) && !PlayerCarController.OverDriftPerfectZone();
     }
 
     private bool OverDriftPerfectZone()
     {
-        return !PlayerCarController.InDriftPerfectZone(forgiving:false) && PlayerCarController.OverDriftPerfectZone();
+        return !PlayerCarController.InDriftPerfectZone(false) && PlayerCarController.OverDriftPerfectZone();
     }
 
     private int LapCount()
@@ -1169,7 +1169,7 @@ public class OnboardingLogic : MonoBehaviour
                     {
                         GoodDriftCount = 0;
                         BadDriftCount = 0;
-                        SetState(CarController.ControlMode == eControlMode.AUTOACCELERATE ? OnboardingState.ApproachingHandbrakeExplain : OnboardingState.CompleteScreen);
+                        SetState(CarController.ControlMode == CarController.eControlMode.AUTOACCELERATE ? OnboardingState.ApproachingHandbrakeExplain : OnboardingState.CompleteScreen);
                         DriftsComplete = true;
                     }
                     else

@@ -5,9 +5,8 @@ using GameSparks.Core;
 using UnityEngine;
 using Xunit;
 
-// Goes into tests/RaceEventTests.cs once the race event model compiles (it waits for Car, ProfileManager and ServerClock).
-[Collection("EngineLoop")]
-public class RaceEventTests
+// Goes into tests/ beside RaceEventTests.cs once the race event model compiles (it waits for Car, ProfileManager and ServerClock).
+public partial class RaceEventTests
 {
     const string ServerEvents = @"[
         { ""EventName"": ""WeekendB"", ""LocalisedTextTag"": ""TEXT_EVENT_WEEKEND"", ""Tag"": ""WEEKEND"", ""PartitionSize"": 50,
@@ -103,7 +102,9 @@ public class RaceEventTests
         car.CarInstance.Item.ModelData = new CarInventoryModel { Class = "C", Manufacturer = "Zeta" };
         car.CarInstance.Item.Rarity = Car.Rarity.Common.ToString();
         car.CarInstance.Status.CarUpgradeStatus = new CarUpgradeStatus();
+        ProfileManager.PlayerProfile.OwnedCars.Clear();
         ProfileManager.PlayerProfile.OwnedCars.Add(car);
+        ProfileManager.PlayerProfile.ActiveCarIndex = 0;
 
         var raceEvent = new RaceEvent { EventName = "RareB" };
         raceEvent.Restrictions.Add(new RaceEvent.Restriction { Type = RaceEvent.Restriction.eType.Class, Condition1 = "B" });
