@@ -1,0 +1,17 @@
+public enum TeamResultError
+{
+    UnknownError,
+    DuplicateName,
+    InvalidCharacters,
+    TooShort,
+    TooLong,
+    EmptyName,
+    ProfaneName,
+    MessageTooLong,
+    TeamIsFull,
+    AlreadyTeamMember,
+    PasswordRequired,
+    PasswordIncorrect,
+    PriceIncorrect,
+    InsufficientFunds
+}
