@@ -23,7 +23,7 @@ public static class FreeBetManager
 		FreeBetRequest("reserve", bet, ServerRequestTimeouts.FreeBets_Reserve, ServerResponseTimeouts.FreeBets_Reserve, callback);
 	}
 
-	public static void RefundFreeBet(int bet)
+	public static void RefundFreeBet(long bet)
 	{
 		FreeBetRequest("refund", bet, ServerRequestTimeouts.FreeBets_Refund, ServerResponseTimeouts.FreeBets_Refund, null);
 	}
@@ -33,7 +33,7 @@ public static class FreeBetManager
 		FreeBetRequest("w2eAward", bet, ServerRequestTimeouts.FreeBets_W2EAward, ServerResponseTimeouts.FreeBets_W2EAward, null);
 	}
 
-	private static void FreeBetRequest(string messageType, int bet, int queueTimeout, int responseTimeout, Action<bool> callback)
+	private static void FreeBetRequest(string messageType, long bet, int queueTimeout, int responseTimeout, Action<bool> callback)
 	{
 		new LogEventRequest()
 			.SetEventKey(MessageKey)

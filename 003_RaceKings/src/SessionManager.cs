@@ -7,7 +7,7 @@ using LitJson;
 using UnityEngine;
 
 [DebuggableClass(DebugPanelFlags.None)]
-public class SessionManager : SimpleSingleton<SessionManager>
+public partial class SessionManager : SimpleSingleton<SessionManager>
 {
     public const float AcceptableDowngradeError = 0.02f;
 
