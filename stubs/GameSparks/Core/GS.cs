@@ -3,6 +3,9 @@ namespace GameSparks.Core
 {
 	public static class GS
 	{
+		// A test may answer requests itself: the request's data in, the response's data out (null: no answer, the usual timeout).
+		public static System.Func<GSData, GSData> TestResponder;
+
 		public static bool Available
 		{
 			get { return false; }
