@@ -197,6 +197,7 @@ public class CarPhotoStudio : PersistentSingleton<CarPhotoStudio>
 		car.transform.SetParent(Parameters.CarNode, false);
 		car.transform.localPosition = Vector3.zero;
 		car.transform.localRotation = Quaternion.identity;
+		PoseCar(car);
 
 		int width = (int)request.Size.x;
 		int height = (int)request.Size.y;
@@ -222,6 +223,25 @@ public class CarPhotoStudio : PersistentSingleton<CarPhotoStudio>
 		}
 		RenderTexture.ReleaseTemporary(target);
 		return snapshot;
+	}
+
+	// Turns the front wheels to the studio's angle and lights the car from the studio's light node, as the hub's car creator does.
+	private void PoseCar(GameObject car)
+	{
+		CarVisuals visuals = car.GetComponent<CarVisuals>();
+		CarPhysics physics = car.GetComponent<CarPhysics>();
+		if (visuals == null || physics == null)
+		{
+			return;
+		}
+		physics.WheelColliders[CarWheel.FrontLeft].steerAngle = Parameters.WheelAngle;
+		physics.WheelColliders[CarWheel.FrontRight].steerAngle = Parameters.WheelAngle;
+		if (Parameters.LightNode != null)
+		{
+			Vector3 visualBodyCentre = visuals.GetVisualBodyCentre();
+			visuals.UpdateLighting(SplineLighting.GetLighting(Parameters.LightNode, visualBodyCentre), ReflectionCubemaps.GetActiveReflections(visualBodyCentre));
+		}
+		visuals.UpdateVisualWheels(physics.WheelColliders, 0, 0, 0);
 	}
 
 	private CarPhotoStudioLightAndCamera Setup(eRenderCameras cameras)
