@@ -122,27 +122,15 @@ public partial class RaceEventTests
     }
 
     [Fact]
-    public void UnawardedGoalPrizesAreFoundInTheServersAnswerAndNoneWithoutAServer()
+    public void UnawardedPrizesAreFoundInTheServersAnswer()
     {
         EngineLoop.Reset();
         ProfileManager.Reload();
-        var goal = new Dictionary<string, object>
-        {
-            { "EventName", "WeekendB" }, { "AwardType", "EventGoal" },
-            { "PrizeBand", new Dictionary<string, object> { { "Goal", "WinRaces" }, { "GoalTarget", "5" },
-                { "Prizes", new List<object> { new Dictionary<string, object> { { "PrizeType", "Gold" }, { "PrizeValue", "20" } } } } } },
-        };
-        var response = new LogEventResponse(new GSData(new Dictionary<string, object>
-        {
-            { "scriptData", new Dictionary<string, object> { { "unawardedGoals", new List<object> { goal } } } },
-        }));
-
-        CurrentEventPrizeManager.Instance.UpdateCurrentEventGoals(response);
-        EventPrize prize = Assert.Single(CurrentEventPrizeManager.Instance.UnawardedPrizes);
-        Assert.Equal(eRaceEventPrizeType.Gold, prize.PrizeBand.Prizes[0].PrizeTypeEnum);
-
-        CurrentEventPrizeManager.Instance.RemoveAwardedGoal("WeekendB", prize.PrizeBand);
-        Assert.Empty(CurrentEventPrizeManager.Instance.UnawardedPrizes);
+        GS.TestResponder = request => request.GetString("eventKey") == "EventPrizeHandler_1_050"
+            ? new GSRequestData("{\"@class\":\".LogEventResponse\",\"scriptData\":{\"prizes\":["
+                + "{\"EventName\":\"WeekendB\",\"AwardType\":\"TopDown\",\"PlayerRank\":2,\"PrizeBand\":{\"GoalTarget\":\"3\",\"Prizes\":[{\"PrizeType\":\"Gold\",\"PrizeValue\":\"50\"}]}},"
+                + "{\"EventName\":\"WeekendB\",\"AwardType\":\"EventGoal\",\"PrizeBand\":{\"Goal\":\"WinRaces\",\"GoalTarget\":\"5\",\"Prizes\":[{\"PrizeType\":\"Cash\",\"PrizeValue\":\"1000\"}]}}]}}")
+            : null;
 
         bool? prizesToAward = null;
         EventPrizeManager.PrizesToAward(found => prizesToAward = found);
@@ -150,8 +138,23 @@ public partial class RaceEventTests
         {
             EngineLoop.Frame(1f / 30f);
         }
-        Assert.False(prizesToAward);
-        Assert.Empty(EventPrizeManager.GetUnawardedPrizes());
+        GS.TestResponder = null;
+
+        // the goal prize was awarded by the server already; the leaderboard place is left for the prize screen
+        Assert.True(prizesToAward);
+        EventPrize prize = Assert.Single(EventPrizeManager.GetUnawardedPrizes());
+        Assert.Equal("TopDown", prize.AwardType);
+        Assert.Equal(2, prize.PlayerRank);
+        Assert.Equal(eRaceEventPrizeType.Gold, prize.PrizeBand.Prizes[0].PrizeTypeEnum);
+        Assert.True(EventPrizeManager.CashAwarded);
+
+        // goals the player has won but not yet been given come with the player's event data
+        var goals = new LogEventResponse(new GSRequestData("{\"scriptData\":{\"unawardedGoals\":["
+            + "{\"EventName\":\"WeekendB\",\"AwardType\":\"EventGoal\",\"PrizeBand\":{\"Goal\":\"WinRaces\",\"GoalTarget\":\"5\"}}]}}"));
+        CurrentEventPrizeManager.Instance.UpdateCurrentEventGoals(goals);
+        EventPrize goal = Assert.Single(CurrentEventPrizeManager.Instance.UnawardedPrizes);
+        CurrentEventPrizeManager.Instance.RemoveAwardedGoal("WeekendB", goal.PrizeBand);
+        Assert.Empty(CurrentEventPrizeManager.Instance.UnawardedPrizes);
     }
 
     static double Unix(int year, int month, int day, int hour)
