@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using GameSparks.Core;
 using UnityEngine;
 using Xunit;
 
@@ -81,5 +83,69 @@ public class NetworkTests
         Assert.Equal(2500, action.Amount);
 
         NetworkManager.Destroy();
+    }
+
+    [Fact]
+    public void ARaceResultFromTheServerGivesTheOutcomeAndTheOpponentsTime()
+    {
+        EngineLoop.Reset();
+        NetworkManager.Create();
+        GS.TestResponder = request => (string)request.BaseData["eventKey"] != "RaceResultHandler" ? null
+            : new GSData(GSJson.From("{\"scriptData\": {\"result\": \"Won\", \"opponentTime\": 61.5, \"opponentAvgCornerScore\": 0.75}}") as IDictionary<string, object>);
+        try
+        {
+            NetworkManager.SetRaceControllerToStartState();
+            NetworkManager.ForceIsOpponentBot(true);
+            var started = new RaceControllerResult();
+            Assert.True(RunToEnd(NetworkManager.StartRace(started), 10));
+            Assert.Equal(eRaceControllerResult.Success, started.Value);
+
+            NetworkManager.LocalPlayerFinishedRace(60.25f, 0.5f, null);
+            float ourTime, opponentTime, opponentAvgCornerScore;
+            Assert.Equal(eRaceResultState.Won, NetworkManager.GetRaceResult(out ourTime, out opponentTime, out opponentAvgCornerScore));
+            Assert.Equal(60.25f, ourTime);
+            Assert.Equal(61.5f, opponentTime);
+            Assert.Equal(0.75f, opponentAvgCornerScore);
+        }
+        finally
+        {
+            GS.TestResponder = null;
+            NetworkManager.Destroy();
+        }
+    }
+
+    [Fact]
+    public void ALeaderboardAnswerIsReadIntoEntries()
+    {
+        List<LeaderboardEntry> entries = null;
+        int total = 0;
+        bool preview = true;
+        GS.TestResponder = request => new GSData(GSJson.From("{\"scriptData\": {\"leaderboard\": {\"totalEntries\": 240, \"isPreview\": false, \"data\": ["
+            + "{\"rank\": 1, \"userName\": \"Ace\", \"userId\": \"u1\", \"value\": 1200.5, \"victories\": 9, \"races\": 12},"
+            + "{\"rank\": 2, \"userName\": \"Bo\", \"userId\": \"u2\", \"value\": 980, \"teamName\": \"Kings\"}]}}}") as IDictionary<string, object>);
+        try
+        {
+            NetworkLeaderboardManager.GetTopEntriesForEventLeaderboard("Event", 50, (results, count, isPreview) =>
+            {
+                entries = results;
+                total = count;
+                preview = isPreview;
+            });
+        }
+        finally
+        {
+            GS.TestResponder = null;
+        }
+
+        Assert.Equal(240, total);
+        Assert.False(preview);
+        Assert.Equal(2, entries.Count);
+        Assert.Equal("Ace", entries[0].Name);
+        Assert.Equal(1200.5f, entries[0].Value);
+        Assert.Equal(9, entries[0].Victories);
+        Assert.Equal("Kings", entries[1].TeamName);
+
+        NetworkLeaderboardManager.GetTopEntriesForEventLeaderboard("Event", 50, (results, count, isPreview) => entries = results);
+        Assert.Null(entries);
     }
 }
