@@ -625,7 +625,7 @@ public class WagerScreen : UIScreen
         // Return our prepaid bet
         if (RaceInfo.FreeBet)
         {
-            FreeBetManager.RefundFreeBet(RaceInfo.CurrentBet);
+            FreeBetManager.RefundFreeBet((int)RaceInfo.CurrentBet);
         }
         RaceInfo.FreeBet = false;
     }

@@ -172,6 +172,7 @@ public partial class EconomyTests
     public void DealersInventoryParsedFromADealerResponse()
     {
         EngineLoop.Reset();
+        ServerClock.Synchronise(1700000000, 0);
         Answer("QueryCarDealer_v0150", "{\"numNewCars\":1,\"carList\":[{\"SlotIndex\":0,\"Car\":{\"CarVariantID\":\"v1\",\"InCarPool\":true,\"Rarity\":\"Rare\"}},"
             + "{\"SlotIndex\":1,\"Car\":{\"CarVariantID\":\"v2\",\"InCarPool\":true}}]}");
         List<DealerSlot> inventory = null;
