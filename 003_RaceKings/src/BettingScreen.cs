@@ -17,7 +17,8 @@ public class BettingScreen : UIScreen
         WaitingForOpponent,
         LocalPlayerTurn,
         RemotePlayerTurn,
-        WagerAgreed
+        WagerAgreed,
+        NormalPlayerTurn = LocalPlayerTurn
     }
 
     #region Public
