@@ -522,7 +522,7 @@ public class BettingScreen : UIScreen
 
         if (NetworkManager.IsOpponentBot())
         {
-            while (AI.AIChoice == BettingScreenAI.eOpponentChoice.Unknown)
+            while (AI.AIChoice == BettingScreenAI.eOpponentChoice.Undecided)
             {
                 yield return null;
             }

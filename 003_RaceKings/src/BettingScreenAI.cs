@@ -41,7 +41,7 @@ public class BettingScreenAI : MonoBehaviour
             bool canRematch = RaceInfo.RematchNumber <= 1 && TurnNumber < 2 && InitialPot < 2000000;
 
             // First turn checking.
-            if (Screen.State == BettingScreen.eScreenState.NormalPlayerTurn ||
+            if (Screen.State == BettingScreen.eScreenState.LocalPlayerTurn ||
                 Screen.State == BettingScreen.eScreenState.WaitingForOpponent)
             {
                 if (AIChoice == eOpponentChoice.Undecided)

@@ -807,7 +807,7 @@ public static class RankManager
 
 				using (new GuiHorizontal(GuiAlign.Centre, GUILayout.Width(150)))
 				{
-					GUILayout.Label("{0}/{1}".Args(objectiveValue.Scale(), objectiveTotal.Scale()));
+					GUILayout.Label("{0}/{1}".Args(((long)objectiveValue).Scale(), ((long)objectiveTotal).Scale()));
 				}
 
 				GUILayout.Label(profileRank.ObjectivesComplete[i] ? "✓" : "✗", GUILayout.Width(20));

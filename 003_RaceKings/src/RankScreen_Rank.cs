@@ -6,6 +6,7 @@ using UnityEngine;
 public class RankScreen_Rank : MonoBehaviour
 {
     public UnityEngine.UI.Image RankMedal;
+    public UnityEngine.UI.Image[] RankStars;
     public float RankMedalScale = 0.6f;
     public float RankMedalActiveScale;
 

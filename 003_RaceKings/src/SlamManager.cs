@@ -517,7 +517,7 @@ public static class SlamManager
 
         GameObject trackRoot = SessionManager.Instance.GetTrackRoot();
         yield return coroutineHost.StartCoroutine(RaceLoader.SetupPlayerCarCoroutine(trackRoot));
-        yield return CoroutineHelper.StartCoroutine(RaceLoader.PerfectTimesCoroutine(trackRoot, raceCriteria.NumLaps));
+        yield return CoroutineHelper.StartCoroutine(RaceLoader.PerfectTimesCoroutine(trackRoot, raceCriteria.NumLaps, true));
 
         GSRequestData additionalData = new GSRequestData();
         additionalData.AddString("event", RaceEventManager.CurrentRaceEventBase.EventName);
@@ -632,7 +632,7 @@ public static class SlamManager
                         if (!levelAlreadyPreviously)
                         {
                             yield return coroutineHost.StartCoroutine(RaceLoader.SetupPlayerCarCoroutine(trackRoot));
-                            yield return coroutineHost.StartCoroutine(RaceLoader.PerfectTimesCoroutine(trackRoot, raceCriteria.NumLaps));
+                            yield return coroutineHost.StartCoroutine(RaceLoader.PerfectTimesCoroutine(trackRoot, raceCriteria.NumLaps, true));
                         }
 
                         yield return coroutineHost.StartCoroutine(RaceLoader.SetupOpponentCarCoroutine(trackRoot));
@@ -690,7 +690,7 @@ public static class SlamManager
             if (!levelAlreadyPreviously)
             {
                 yield return coroutineHost.StartCoroutine(RaceLoader.SetupPlayerCarCoroutine(trackRoot));
-                yield return coroutineHost.StartCoroutine(RaceLoader.PerfectTimesCoroutine(trackRoot, raceCriteria.NumLaps));
+                yield return coroutineHost.StartCoroutine(RaceLoader.PerfectTimesCoroutine(trackRoot, raceCriteria.NumLaps, true));
             }
             yield return coroutineHost.StartCoroutine(RaceLoader.SetupOpponentCarCoroutine(trackRoot));
 
@@ -792,7 +792,7 @@ public static class SlamManager
         // Load time for AI
         if (SlamScreen.WantToPlayOnline)
         {
-            yield return coroutineHost.StartCoroutine(RaceLoader.TuneAITimeForSetTimeCoroutine(trackRoot, RaceInfo.OpponentPredictedTimes));
+            yield return coroutineHost.StartCoroutine(RaceLoader.TuneAITimeForSetTimeCoroutine(trackRoot, RaceInfo.OpponentPredictedTimes, false));
         }
         else
         {

@@ -147,9 +147,9 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
         using (var guard = new GenericGuard(() => { LastRefresh = DateTime.UtcNow; Refreshing = false; }))
         {
             TeamManager.TeamResult currentTeamResult = new TeamManager.TeamResult();
-            yield return StartCoroutine(TeamManager.GetMyTeam(currentTeamResult));
+            yield return StartCoroutine(TeamManager.GetMyTeamAndGlobalConfig(currentTeamResult));
             if (!currentTeamResult.Success
-                || currentTeamResult.MyTeam == null)
+                || currentTeamResult.Team == null)
             {
                 ActiveSection = Section.Error;
                 yield break;
@@ -181,10 +181,10 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
             while (timeout.TimeRemaining > TimeSpan.Zero)
             {
                 TeamManager.TeamsLeaderboardResult result = new TeamManager.TeamsLeaderboardResult();
-                yield return StartCoroutine(TeamManager.GetTeamsLeaderboard(result, ref currentTeamResult.MyTeam, special: previousTournament));
+                yield return StartCoroutine(TeamManager.GetTeamsLeaderboard(result, previousTournament ? TournamentUtilities.GetPreviousTournament() : TournamentUtilities.GetCurrentTournament()));
                 if (result.Success)
                 {
-                    if (result.TeamLeaderboard != null)
+                    if (result.Entries != null)
                     {
                         ActiveSection = Section.Leaderboard;
                         UpdateSectionVisibility();
@@ -194,9 +194,9 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
                         // Only advance the count if we're not appending team entries to the existing list end on refresh.
                         int count = 0; 
 
-                        for (int i = 0; i < result.TeamLeaderboard.Count; ++i)
+                        for (int i = 0; i < result.Entries.Count; ++i)
                         {
-                            TeamsLeaderboardEntry teamLeaderboardEntry = result.TeamLeaderboard[i];
+                            TeamsLeaderboardEntry teamLeaderboardEntry = result.Entries[i];
                             
                             if(count < maxTeams)
                             {
@@ -209,9 +209,9 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
                                 }
 
                                 // Is it on the page?
-                                if (teamLeaderboardEntry.Rank == currentTeamResult.MyTeam.Rank)
+                                if (teamLeaderboardEntry.Rank == TeamManager.TeamGlobalRank)
                                 {
-                                    CreateLeaderboardEntry(teamLeaderboardEntry, count, currentTeamResult.MyTeam, GradientSide.None);
+                                    CreateLeaderboardEntry(teamLeaderboardEntry, count, currentTeamResult.Team, GradientSide.None);
                                     myTeamIsInLeaderboard = true;
                                 }
                                 else
@@ -223,12 +223,12 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
                                         // First row, and there are more entries above, so don't apply a gradient to the bottom
                                         gradientSide = GradientSide.Top;
                                     }
-                                    else if (i == result.TeamLeaderboard.Count - 1 && teamLeaderboardEntry.Rank < TeamManager.MaxTeams)
+                                    else if (i == result.Entries.Count - 1 && teamLeaderboardEntry.Rank < TeamManager.MaxTeams)
                                     {
                                         gradientSide = GradientSide.Bottom;
                                     }
 
-                                    bool usedIt = CreateLeaderboardEntry(teamLeaderboardEntry, count, currentTeamResult.MyTeam, gradientSide);
+                                    bool usedIt = CreateLeaderboardEntry(teamLeaderboardEntry, count, currentTeamResult.Team, gradientSide);
                                     if (usedIt)
                                     {
                                         myTeamIsInLeaderboard = true;
@@ -240,8 +240,8 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
                             }
                             else
                             {
-                                if (teamLeaderboardEntry.Rank == currentTeamResult.MyTeam.Rank)
-                                    CreateLeaderboardEntry(teamLeaderboardEntry, count, currentTeamResult.MyTeam, GradientSide.None);
+                                if (teamLeaderboardEntry.Rank == TeamManager.TeamGlobalRank)
+                                    CreateLeaderboardEntry(teamLeaderboardEntry, count, currentTeamResult.Team, GradientSide.None);
                             }
                             
                         }
@@ -296,7 +296,7 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
         entry.Position.text = teamLeaderboardEntry.Rank.ToString();
         entry.TeamName.text = teamLeaderboardEntry.TeamName;
         entry.MemberCount.text = "{0}/{1}".Args(teamLeaderboardEntry.NumMembers, TeamManager.MaxTeamMembers);
-        entry.TeamPoints.text = teamLeaderboardEntry.Score.Scale(useCommas: true);
+        entry.TeamPoints.text = teamLeaderboardEntry.Score.Scale(true);
 
         if (gradientSide == GradientSide.Top)
         {

@@ -16,6 +16,7 @@ public static class TeamManager
     public const int CacheTimeout = 180;
     public const int SearchCacheTimeout = 10;
     public const int TeamPrizeCacheTimeout = 3600;
+    public const int MaxTeams = 50;
     #endregion
 
     #region Fields

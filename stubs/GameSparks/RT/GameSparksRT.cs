@@ -17,6 +17,7 @@ namespace GameSparks.RT
 	public interface IRTSession
 	{
 		int SendBytes(int opCode, GameSparksRT.DeliveryIntent intent, ArraySegment<byte> payload, params int[] targetPlayers);
+		void Stop();
 	}
 
 	public interface IRTSessionListener
