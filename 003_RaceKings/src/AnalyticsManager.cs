@@ -35,7 +35,7 @@ public class AnalyticsManager : HutchSingleton<AnalyticsManager>
 	public static int FTUECornerNumber = 0;
 	public static bool FTUECornerHandBrakeUsed = false;
 	public static float FTUECornerEntryAngle = 0.0f;
-	public static UIDriftPercentage.eFeedbackState FTUECornerEntryFeedback = UIDriftPercentage.eFeedbackState.NotDrifting;
+	public static UIDriftPercentage.eFeedbackState FTUECornerEntryFeedback = UIDriftPercentage.eFeedbackState.NONE;
 	public static int FTUECornerThrottleTapCount = 0;
 	
 	public static int GetNumRacesSinceLastRankup()

@@ -82,12 +82,13 @@ public static partial class MongzsAwesomeServerHacks
         SendCommandToServer("SetBlueprintPieces", pieces, variantId);
     }
 
-    public static void SetPlayerSkill(string track, string carClass, int skill, Action callback)
+    public static void SetPlayerSkill(string track, string carClass, float skill, Action callback)
     {
         var json = new GSRequestData();
         json.AddString("track", track);
         json.AddString("carClass", carClass);
-        SendCommandToServer("SetPlayerSkill", skill, string.Empty, json, response =>
+        json.AddNumber("skill", skill);
+        SendCommandToServer("SetPlayerSkill", 0, string.Empty, json, response =>
         {
             if (callback != null)
             {

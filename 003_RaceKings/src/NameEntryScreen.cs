@@ -17,6 +17,10 @@ public class NameEntryScreen : UIScreen
 
     public Action OnContinue { get; set; }
 
+    // The server has answered the name change.
+    public bool SyncCompleted { get { return NameSynced; } }
+    static bool NameSynced;
+
     protected override void Start()
     {
         base.Start();
@@ -107,9 +111,11 @@ public class NameEntryScreen : UIScreen
         profile.PlayerName = name;
         profile.Save();
 
+        NameSynced = false;
         ProfileManager.Request("ChangeDisplayName", false, new string[] { ProfileManager.PlayerProfile.PlayerName })
             .LogResponse((response) =>
             {
+                NameSynced = true;
                 if (response.HasErrors)
                     Debug.LogError(Topic.Session, "Couldn't update display name because: " + response.Errors);
                 else

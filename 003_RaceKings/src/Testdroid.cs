@@ -424,7 +424,7 @@ public static class Testdroid
 		{ 
 			if(success)
 			{
-				var request = ProfileManager.Request("nukeProfile");
+				var request = ProfileManager.Request("nukeProfile", false);
 
 				request.LogResponse(LogTopic, ResponseFlags.AllowEmpty, response => 
 				{

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using GameSparks.Api.Requests;
 
 public class TutorialCompleteScreen : UIScreen
 {

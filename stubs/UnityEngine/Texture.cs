@@ -64,6 +64,15 @@ namespace UnityEngine
 
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 
+        // Unity's Resize keeps the format and leaves the pixels undefined: here they start clear.
+        public bool Resize(int width, int height)
+        {
+            this.width = Math.Max(0, width);
+            this.height = Math.Max(0, height);
+            pixels = new Color[this.width * this.height];
+            return true;
+        }
+
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             if (x < 0 || y < 0 || x + blockWidth > width || y + blockHeight > height || colors.Length < blockWidth * blockHeight)

@@ -19,5 +19,10 @@ namespace GameSparks.Core
 		public static void Disconnect()
 		{
 		}
+
+		// No server to reconnect to.
+		public static void Reconnect()
+		{
+		}
 	}
 }

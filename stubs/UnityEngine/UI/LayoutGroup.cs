@@ -15,6 +15,14 @@ namespace UnityEngine.UI
 			set { m_Padding = value; }
 		}
 
+		[SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
+
+		public TextAnchor childAlignment
+		{
+			get { return m_ChildAlignment; }
+			set { m_ChildAlignment = value; }
+		}
+
 		protected RectTransform rectTransform { get { return transform as RectTransform; } }
 
 		// The active children that take part in the layout.
