@@ -5,8 +5,7 @@ using GameSparks.Core;
 using UnityEngine;
 using Xunit;
 
-// The economy's tests whose classes wait for the rest of the game (ProfileManager, Car, the server plumbing):
-// they move to tests/EconomyTests.cs once those compile.
+// The economy's tests that go through the rest of the game (ProfileManager, Car, the server plumbing).
 public partial class EconomyTests
 {
     // Runs a coroutine to its end, nested coroutines included (requests answer at once here).

@@ -2,9 +2,9 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Goes into tests/NetworkTests.cs once ServerClock (NetworkLogger -> AnalyticsManager) and NetProxy (CarController) compile.
+// ServerClock and NetProxy.
 // NetProxy's own write needs a GSRT session, which the GameSparks stand-in never opens: the packet is written here in its layout.
-public class NetworkPendingTests
+public class NetworkLinkTests
 {
     [Fact]
     public void ServerClockCountsOnFromTheServersTime()

@@ -5,7 +5,7 @@ using GameSparks.Core;
 using UnityEngine;
 using Xunit;
 
-// Goes into tests/ beside RaceEventTests.cs once the race event model compiles (it waits for Car, ProfileManager and ServerClock).
+// The race event model (with Car, ProfileManager and ServerClock).
 public partial class RaceEventTests
 {
     const string ServerEvents = @"[
