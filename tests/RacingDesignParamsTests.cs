@@ -1,6 +1,6 @@
 using Xunit;
 
-// Goes into tests/RacingTests.cs once DesignParams compiles (it waits for CarParams -> GlobalCarParams and the car cycle).
+// DesignParams (CarParams -> GlobalCarParams).
 public class RacingDesignParamsTests
 {
 	[Fact]

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using GameSparks.Core;
 
-// Waits in 003_RaceKings/pending for CarInventoryItem; moves to 003_RaceKings/src when it compiles.
+// The debug command that lists the blueprint cars (CarInventoryItem).
 public static partial class MongzsAwesomeServerHacks
 {
     public static void GetBlueprintCars(Action<List<CarInventoryItem>> callback)

@@ -5,7 +5,7 @@ using GameSparks.Core;
 using LitJson;
 
 // Debug commands that change the player's data on the server (also sent as DevsAwesomeServerHacks / TesterAwesomeServerHacks).
-// GetBlueprintCars is in 003_RaceKings/pending until CarInventoryItem compiles.
+// GetBlueprintCars is in MongzsAwesomeServerHacks.Blueprints.cs.
 public static partial class MongzsAwesomeServerHacks
 {
     public const string EventKey = "MongzsAwesomeServerHacks";

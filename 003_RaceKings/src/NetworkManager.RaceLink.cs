@@ -4,9 +4,7 @@ using GameSparks.Core;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-// NetworkManager's data exchange, GSRT session listener and dialogs: waits in 003_RaceKings/pending for NetExchangeData (Car),
-// NetworkDataExchanger (SocialManager), NetworkGSSessionListener (NetProxy -> CarController), ScreenManager/GenericDialogBoxes,
-// and GS.Reconnect in the GameSparks stand-in; it moves to 003_RaceKings/src when they compile.
+// NetworkManager's data exchange, GSRT session listener and dialogs.
 public static partial class NetworkManager
 {
     private static NetworkDataExchanger DataExchanger;

@@ -6,7 +6,7 @@ using GameSparks.RT;
 using UnityEngine;
 
 // The game's way to the server: logging in to GameSparks (NRT), matchmaking, the real-time race link (GSRT) and race results.
-// The data exchange, the GSRT session listener and the dialogs are in 003_RaceKings/pending/NetworkManager.RaceLink.cs until their classes compile.
+// The data exchange, the GSRT session listener and the dialogs are in NetworkManager.RaceLink.cs.
 public static partial class NetworkManager
 {
     private const float AvailableTimeout = 10.0f;
