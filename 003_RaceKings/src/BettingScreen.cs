@@ -17,8 +17,7 @@ public class BettingScreen : UIScreen
         WaitingForOpponent,
         LocalPlayerTurn,
         RemotePlayerTurn,
-        WagerAgreed,
-        NormalPlayerTurn = LocalPlayerTurn
+        WagerAgreed
     }
 
     #region Public

@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class BettingScreenAI : MonoBehaviour
 {
-    public enum eOpponentChoice { Undecided, Pass, Hold, Match, Raise, Unknown = Undecided }
+    public enum eOpponentChoice { Undecided, Pass, Hold, Match, Raise }
     public eOpponentChoice AIChoice = eOpponentChoice.Undecided;
 
     // In multiplayer, the players have agreement to rematch, and is displayed by a "gut" reading which raises to

@@ -26,7 +26,6 @@ public class UIDriftPercentage : MonoBehaviour
         PERFECT_EXIT = 1 << 10,
         SLOW_EXIT = 1 << 11,
         ALL = ACCELERATE | USE_HANDBRAKE | GREAT | PERFECT | LESS_GAS | PERFECT_CORNER | PERFECT_EXIT | SLOW_EXIT | HANDBRAKE_PERFECT | HANDBRAKE_TOO_EARLY | HANDBRAKE_TOO_LATE | HANDBRAKE_NONE,
-        NotDrifting = NONE,
     }
 
     public Image Banner;
