@@ -5,8 +5,8 @@ using GameSparks.Core;
 using UnityEngine;
 using Xunit;
 
-// The teams, leaderboard, rank, slam and betting tests whose classes wait for the rest of the game (ProfileManager,
-// the screen stack, RaceEvent): they move to tests/TeamsTests.cs once those compile.
+// The teams, leaderboard, rank, slam and betting tests that go through the rest of the game (ProfileManager,
+// the screen stack, RaceEvent).
 public partial class TeamsTests
 {
     // Runs a coroutine to its end, nested coroutines included (requests answer at once here).
