@@ -151,27 +151,21 @@ public class HutchSingleton<T> : MonoBehaviour where T : MonoBehaviour
 {
 	private static T s_Instance;
 
-	// The one made by Create(), or one made some other way (e.g. from a prefab); null if there is none.
+	// The one made by Create(), or one made some other way (e.g. from a prefab); made on first use, since the game
+	// reads some (the store, support) before Boot creates them.
 	public static T Get
 	{
-		get
-		{
-			if (s_Instance == null)
-			{
-				s_Instance = Object.FindObjectOfType<T>();
-			}
-			return s_Instance;
-		}
+		get { return Create(); }
 	}
 
 	public static bool Exists
 	{
-		get { return Get != null; }
+		get { return Find() != null; }
 	}
 
 	public static T Create()
 	{
-		if (Get == null)
+		if (Find() == null)
 		{
 			GameObject gameObject = new GameObject(typeof(T).Name);
 			Object.DontDestroyOnLoad(gameObject);
@@ -180,9 +174,18 @@ public class HutchSingleton<T> : MonoBehaviour where T : MonoBehaviour
 		return s_Instance;
 	}
 
+	private static T Find()
+	{
+		if (s_Instance == null)
+		{
+			s_Instance = Object.FindObjectOfType<T>();
+		}
+		return s_Instance;
+	}
+
 	public static void Destroy()
 	{
-		if (Get != null)
+		if (Find() != null)
 		{
 			Object.DestroyImmediate(s_Instance.gameObject);
 		}
