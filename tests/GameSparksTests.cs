@@ -1,7 +1,10 @@
 #pragma warning disable CS0649
 using System.Collections.Generic;
+using GameSparks.Api.Requests;
+using GameSparks.Api.Responses;
 using GameSparks.Core;
 using LitJson;
+using UnityEngine;
 using Xunit;
 
 public class GameSparksTests
@@ -43,5 +46,31 @@ public class GameSparksTests
         Assert.Equal("kept", costs.Skipped);
         Assert.Equal(7, costs.NotIncluded);
         Assert.Equal(12, data.GetGSData("Tracking").ToObject<MappedTracking>().Races);
+    }
+
+    [Fact]
+    public void ALogEventRequestComesBackAsATimeoutErrorWithNoServer()
+    {
+        EngineLoop.Reset();
+        LogEventResponse awaited = null;
+        IEnumerator<YieldInstruction> waiting = new LogEventRequest()
+            .SetEventKey("PlayerGetRank")
+            .SetEventAttribute("wantTeam", "True")
+            .SetMaxQueueTimeInSeconds(ServerRequestTimeouts.DefaultTimeout)
+            .AwaitResponse("rank query", response => awaited = response);
+        while (waiting.MoveNext())
+        {
+            EngineLoop.Frame(0.1f);
+        }
+
+        Assert.True(awaited.HasErrors);
+        Assert.True(awaited.IsTimeout());
+        Assert.Null(awaited.ScriptData);
+
+        LogEventResponse logged = null;
+        new LogEventRequest().SetEventKey("CurrencyHandler").SetEventAttribute("amount", 5).LogResponse(response => logged = response);
+
+        Assert.True(logged.HasErrors);
+        Assert.Equal("timeout", logged.Errors.GetString("error"));
     }
 }
