@@ -52,6 +52,7 @@ public class GameSparksTests
     public void ALogEventRequestComesBackAsATimeoutErrorWithNoServer()
     {
         EngineLoop.Reset();
+        GS.TestResponder = null;
         LogEventResponse awaited = null;
         IEnumerator<YieldInstruction> waiting = new LogEventRequest()
             .SetEventKey("PlayerGetRank")
