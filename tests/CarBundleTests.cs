@@ -68,4 +68,29 @@ public class CarBundleTests
         Assert.Equal("strings/en", BundleManager.BundleForAsset("TextAsset", "en"));
         Assert.True(BundleManager.Exists("cars/liveries/c"));
     }
+
+    // No bundle holds the common car assets: GetLoader takes its not-found branch and returns null, CarLoader (no
+    // check there) stops with the exception logged and never calls back, and the slot stays marked loading.
+    [Fact]
+    public void CarWhoseBundleIsAbsentStopsAtTheNotFoundBranch()
+    {
+        BundleManager manager = NewBundleManager();
+        var reference = new ManifestReference { Source = DataSource.BuiltIn, Hash = "m1" };
+        reference.SetManifest(Manifest(BuiltInJson));
+        manager.GetComponent<BundleManifestManager>().References.Add(reference);
+        var errors = new List<string>();
+        Application.LogCallback onLog = (message, stackTrace, type) => { if (type != LogType.Log) errors.Add(message); };
+        Application.logMessageReceived += onLog;
+
+        bool calledBack = false;
+        CoroutineHelper.StartCoroutine(CarLoader.LoadCoroutine(CarLoader.eSlot.PhotoStudio, "red/car_a", false, car => calledBack = true));
+        EngineLoop.Run(10, 1f / 30f);
+        Application.logMessageReceived -= onLog;
+
+        Assert.Equal("[AssetBundles] Load requested for unknown bundle \"cars/models/common_assets\"", errors[0]);
+        Assert.StartsWith("NullReferenceException", errors[1]);
+        Assert.Equal(2, errors.Count);
+        Assert.False(calledBack);
+        Assert.True(CarLoader.GetCarLoading(CarLoader.eSlot.PhotoStudio));
+    }
 }
