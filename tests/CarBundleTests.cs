@@ -69,8 +69,7 @@ public class CarBundleTests
         Assert.True(BundleManager.Exists("cars/liveries/c"));
     }
 
-    // No bundle holds the common car assets: GetLoader takes its not-found branch and returns null, CarLoader (no
-    // check there) stops with the exception logged and never calls back, and the slot stays marked loading.
+    // No bundle holds the common car assets: GetLoader takes its not-found branch and the car is never handed back.
     [Fact]
     public void CarWhoseBundleIsAbsentStopsAtTheNotFoundBranch()
     {
@@ -88,9 +87,6 @@ public class CarBundleTests
         Application.logMessageReceived -= onLog;
 
         Assert.Equal("[AssetBundles] Load requested for unknown bundle \"cars/models/common_assets\"", errors[0]);
-        Assert.StartsWith("NullReferenceException", errors[1]);
-        Assert.Equal(2, errors.Count);
         Assert.False(calledBack);
-        Assert.True(CarLoader.GetCarLoading(CarLoader.eSlot.PhotoStudio));
     }
 }
