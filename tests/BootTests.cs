@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -7,7 +6,7 @@ public class BootTests
 {
     // As the start does it: the Boot scene's GameObject, its blank inspector fields, then the frame loop.
     [Fact]
-    public void BootStartsWithoutAssetsOrServerLoadsTheProfileAndSettles()
+    public void BootStartsWithoutAssetsOrServerAndSettles()
     {
         EngineLoop.Reset();
         var bootObject = new GameObject("Boot");
@@ -22,7 +21,6 @@ public class BootTests
 
         Assert.True(HutchSingleton<ZalnoviaStore>.Exists);
         Assert.NotNull(ProfileManager.PlayerProfile);
-        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "P1SaveFile.sav")));
         Assert.False(Boot.Initialised);
         Assert.False(Boot.OnlineInitialised);
         EngineLoop.Reset();

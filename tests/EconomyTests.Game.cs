@@ -8,29 +8,6 @@ using Xunit;
 // The economy's tests that go through the rest of the game (ProfileManager, Car, the server plumbing).
 public partial class EconomyTests
 {
-    // Runs a coroutine to its end, nested coroutines included (requests answer at once here).
-    static void Run(IEnumerator routine)
-    {
-        var stack = new Stack<IEnumerator>();
-        stack.Push(routine);
-        while (stack.Count > 0)
-        {
-            IEnumerator top = stack.Peek();
-            if (!top.MoveNext())
-                stack.Pop();
-            else if (top.Current is IEnumerator nested)
-                stack.Push(nested);
-        }
-    }
-
-    // Answers the requests with this event key with the given script data.
-    static void Answer(string eventKey, string scriptDataJson)
-    {
-        GS.TestResponder = request => request.GetString("eventKey") == eventKey
-            ? new GSRequestData("{\"@class\":\".LogEventResponse\",\"scriptData\":" + scriptDataJson + "}")
-            : null;
-    }
-
     [Fact]
     public void BalancesUpdateFromACurrencyResponseWithTheCap()
     {
@@ -93,9 +70,9 @@ public partial class EconomyTests
         SlotCostManager slots = PersistentSingleton<SlotCostManager>.Create();
         Assert.Equal(-1, slots.GetCostOfSlot(3));
 
-        Answer("SlotCostsRequest", "{\"SlotCostData\":{\"MinCarsBeforeShowingPurchasableSlot\":2,\"FreeSlots\":2,\"CarSlotCosts\":[100,250]}}");
+        TestServer.Answer("SlotCostsRequest", "{\"SlotCostData\":{\"MinCarsBeforeShowingPurchasableSlot\":2,\"FreeSlots\":2,\"CarSlotCosts\":[100,250]}}");
         var status = new GenericStatus();
-        Run(slots.GetSlotCostsCoroutine(status));
+        TestServer.Run(slots.GetSlotCostsCoroutine(status));
         GS.TestResponder = null;
 
         Assert.True(status == eGenericStatus.Success);
@@ -121,8 +98,8 @@ public partial class EconomyTests
 
         BlueprintCostManager costs = PersistentSingleton<BlueprintCostManager>.Create();
         Assert.Equal(-1, costs.GetCostToComplete("v1", 3));
-        Answer("BlueprintCostRequest", "{\"blueprintCosts\":[{\"VariantID\":\"v1\",\"PiecesRequired\":3,\"Cost\":90}]}");
-        Run(costs.GetBlueprintCostsCoroutine(new GenericStatus()));
+        TestServer.Answer("BlueprintCostRequest", "{\"blueprintCosts\":[{\"VariantID\":\"v1\",\"PiecesRequired\":3,\"Cost\":90}]}");
+        TestServer.Run(costs.GetBlueprintCostsCoroutine(new GenericStatus()));
         GS.TestResponder = null;
 
         Assert.Equal(90, costs.GetCostToComplete("v1", 3));
@@ -172,7 +149,7 @@ public partial class EconomyTests
     {
         EngineLoop.Reset();
         ServerClock.Synchronise(1700000000, 0);
-        Answer("QueryCarDealer_v0150", "{\"numNewCars\":1,\"carList\":[{\"SlotIndex\":0,\"Car\":{\"CarVariantID\":\"v1\",\"InCarPool\":true,\"Rarity\":\"Rare\"}},"
+        TestServer.Answer("QueryCarDealer_v0150", "{\"numNewCars\":1,\"carList\":[{\"SlotIndex\":0,\"Car\":{\"CarVariantID\":\"v1\",\"InCarPool\":true,\"Rarity\":\"Rare\"}},"
             + "{\"SlotIndex\":1,\"Car\":{\"CarVariantID\":\"v2\",\"InCarPool\":true}}]}");
         List<DealerSlot> inventory = null;
         CarDealerManager.ForceRefreshOfDealerList();

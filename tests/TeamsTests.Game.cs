@@ -9,29 +9,6 @@ using Xunit;
 // the screen stack, RaceEvent).
 public partial class TeamsTests
 {
-    // Runs a coroutine to its end, nested coroutines included (requests answer at once here).
-    static void Run(IEnumerator routine)
-    {
-        var stack = new Stack<IEnumerator>();
-        stack.Push(routine);
-        while (stack.Count > 0)
-        {
-            IEnumerator top = stack.Peek();
-            if (!top.MoveNext())
-                stack.Pop();
-            else if (top.Current is IEnumerator nested)
-                stack.Push(nested);
-        }
-    }
-
-    // Answers the requests with this event key with the given script data.
-    static void Answer(string eventKey, string scriptDataJson)
-    {
-        GS.TestResponder = request => request.GetString("eventKey") == eventKey
-            ? new GSRequestData("{\"@class\":\".LogEventResponse\",\"scriptData\":" + scriptDataJson + "}")
-            : null;
-    }
-
     [Fact]
     public void TeamManagerTakesTheTeamFromTheServerAndKeepsItWhenAJoinFails()
     {
@@ -45,9 +22,9 @@ public partial class TeamsTests
         Assert.Equal("t1", TeamManager.TeamId);
         Assert.Equal("Night Riders", TeamManager.TeamName);
 
-        Answer("TeamJoin", "{\"teamMember\":\"t1\",\"teamIsFull\":true}");
+        TestServer.Answer("TeamJoin", "{\"teamMember\":\"t1\",\"teamIsFull\":true}");
         var result = new TeamManager.TeamResult();
-        Run(TeamManager.JoinTeam(result, "t2", string.Empty));
+        TestServer.Run(TeamManager.JoinTeam(result, "t2", string.Empty));
         GS.TestResponder = null;
 
         Assert.False(result.Success);
@@ -56,8 +33,8 @@ public partial class TeamsTests
         Assert.Equal("Night Riders", TeamManager.TeamName);
 
         var left = new TeamManager.TeamLeaveResult();
-        Answer("TeamLeave", "{\"teamMember\":null,\"team\":null}");
-        Run(TeamManager.LeaveTeam(left));
+        TestServer.Answer("TeamLeave", "{\"teamMember\":null,\"team\":null}");
+        TestServer.Run(TeamManager.LeaveTeam(left));
         GS.TestResponder = null;
 
         Assert.True(left.Success);
