@@ -7,14 +7,6 @@ public class GoalCloseRace : IGoal
 
 	public GoalCloseRace(RaceEvent raceEvent, PrizeBand goal)
 	{
-		EventGoalProgressData progress;
-		ProfileManager.PlayerProfile.EventGoalProgressData.TryGetValue(raceEvent.EventName, out progress);
-
-		float time;
-		int count;
-		float.TryParse(goal.GoalTarget, out time);
-		int.TryParse(goal.GoalTarget2, out count);
-		EventGoalProgressPerTrack track = progress == null ? null : progress.GetTrack(goal.TrackName);
-		IsComplete = track != null && track.GetCountForCloseRace(time) >= count;
+		IsComplete = GoalTimeUnder.IsCountReached(raceEvent, goal, (track, time) => track.GetCountForCloseRace(time));
 	}
 }

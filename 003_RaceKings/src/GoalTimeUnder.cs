@@ -7,6 +7,11 @@ public class GoalTimeUnder : IGoal
 
 	public GoalTimeUnder(RaceEvent raceEvent, PrizeBand goal)
 	{
+		IsComplete = IsCountReached(raceEvent, goal, (track, time) => track.GetCountForTimeUnder(time));
+	}
+
+	internal static bool IsCountReached(RaceEvent raceEvent, PrizeBand goal, System.Func<EventGoalProgressPerTrack, float, int> countFor)
+	{
 		EventGoalProgressData progress;
 		ProfileManager.PlayerProfile.EventGoalProgressData.TryGetValue(raceEvent.EventName, out progress);
 
@@ -15,6 +20,6 @@ public class GoalTimeUnder : IGoal
 		float.TryParse(goal.GoalTarget, out time);
 		int.TryParse(goal.GoalTarget2, out count);
 		EventGoalProgressPerTrack track = progress == null ? null : progress.GetTrack(goal.TrackName);
-		IsComplete = track != null && track.GetCountForTimeUnder(time) >= count;
+		return track != null && countFor(track, time) >= count;
 	}
 }
