@@ -72,7 +72,7 @@ public abstract class PersistentSingleton<T> : SingletonBehaviour<T> where T : M
 			Object.DontDestroyOnLoad(root);
 			DestroyableSingleton.Add(root);
 		}
-		PersistSubPathAttribute subPath = (PersistSubPathAttribute)Attribute.GetCustomAttribute(typeof(T), typeof(PersistSubPathAttribute));
+		PersistSubPathAttribute subPath = typeof(T).GetClassAttribute<PersistSubPathAttribute>();
 		string name = subPath != null ? subPath.Path : typeof(T).Name;
 		Transform child = root.transform.Find(name);
 		if (child == null)

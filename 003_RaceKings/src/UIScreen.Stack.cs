@@ -42,7 +42,7 @@ public abstract partial class UIScreen
 
 		foreach (FieldInfo field in GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 		{
-			KeyboardShortcut shortcut = (KeyboardShortcut)System.Attribute.GetCustomAttribute(field, typeof(KeyboardShortcut));
+			KeyboardShortcut shortcut = field.GetAttribute<KeyboardShortcut>();
 			if (shortcut == null)
 			{
 				continue;
