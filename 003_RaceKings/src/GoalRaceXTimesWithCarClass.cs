@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 /// <summary>
 /// Event goal: race a number of times with a car of a class
 /// </summary>
@@ -7,16 +9,21 @@ public class GoalRaceXTimesWithCarClass : IGoal
 
 	public GoalRaceXTimesWithCarClass(RaceEvent raceEvent, PrizeBand goal)
 	{
+		IsComplete = IsCountReached(raceEvent, goal, progress => progress.racesWithCarClass);
+	}
+
+	internal static bool IsCountReached(RaceEvent raceEvent, PrizeBand goal, System.Func<EventGoalProgressData, Dictionary<string, int>> counts)
+	{
 		EventGoalProgressData progress;
 		ProfileManager.PlayerProfile.EventGoalProgressData.TryGetValue(raceEvent.EventName, out progress);
 
 		int target;
 		int.TryParse(goal.GoalTarget, out target);
-		int races = 0;
-		if (progress != null && progress.racesWithCarClass != null)
+		int count = 0;
+		if (progress != null && counts(progress) != null)
 		{
-			progress.racesWithCarClass.TryGetValue(goal.GoalTarget2, out races);
+			counts(progress).TryGetValue(goal.GoalTarget2, out count);
 		}
-		IsComplete = races >= target;
+		return count >= target;
 	}
 }

@@ -7,16 +7,6 @@ public class GoalWinRacesWithUpgradeStage : IGoal
 
 	public GoalWinRacesWithUpgradeStage(RaceEvent raceEvent, PrizeBand goal)
 	{
-		EventGoalProgressData progress;
-		ProfileManager.PlayerProfile.EventGoalProgressData.TryGetValue(raceEvent.EventName, out progress);
-
-		int target;
-		int.TryParse(goal.GoalTarget, out target);
-		int wins = 0;
-		if (progress != null && progress.wonRacesWithUpgradeStage != null)
-		{
-			progress.wonRacesWithUpgradeStage.TryGetValue(goal.GoalTarget2, out wins);
-		}
-		IsComplete = wins >= target;
+		IsComplete = GoalRaceXTimesWithCarClass.IsCountReached(raceEvent, goal, progress => progress.wonRacesWithUpgradeStage);
 	}
 }
