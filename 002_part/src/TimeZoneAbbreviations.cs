@@ -33,7 +33,7 @@ public static class TimeZoneAbbreviations {
     int types = indices + timeCount;
     int chars = types + typeCount * 6;
 
-    long instant = (long)(zonedDateTime - zone.BaseUtcOffset - new DateTime(1970, 1, 1)).TotalSeconds;
+    long instant = (long)(zonedDateTime - zone.BaseUtcOffset - DateTimeExtensions.UnixEpoch).TotalSeconds;
     string found = null;
     for (int i = 0; i < timeCount; ++i) {
       long time = timeSize == 8 ? ((long)ReadInt(data, times + i * 8) << 32) | (uint)ReadInt(data, times + i * 8 + 4) : ReadInt(data, times + i * 4);
