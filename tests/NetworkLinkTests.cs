@@ -1,9 +1,11 @@
-using System.IO;
+using System.Collections.Generic;
+using System.Reflection;
+using GameSparks.RT;
 using UnityEngine;
 using Xunit;
 
 // ServerClock and NetProxy.
-// NetProxy's own write needs a GSRT session, which the GameSparks stand-in never opens: the packet is written here in its layout.
+// NetProxy's packets go through a GSRT session that the test connects (the stand-in's test server).
 public class NetworkLinkTests
 {
     [Fact]
@@ -26,28 +28,50 @@ public class NetworkLinkTests
     }
 
     [Fact]
-    public void ACarPositionPacketIsReadByTheOpponentsProxy()
+    public void ACarPositionPacketRoundTripsThroughNetProxysWriteAndRead()
     {
         EngineLoop.Reset();
-        var car = new GameObject("Opponent").AddComponent<CarController>();
-        var proxy = car.gameObject.AddComponent<NetProxy>();
-        proxy.Controller = car;
+        RTSession session = null;
+        RTSession.TestServer = s => { session = s; s.Connect(1, 1, 2); };
+        try
+        {
+            NetworkManager.Create();
+            NetworkManager.ManuallySetGSRTDetails("opponent", "token", "host", 1234, 1);
+            Assert.True(NetworkManager.IsRTConnectedToRival());
 
-        // Op code 101 as NetProxy writes it: race frame, spline distance, speed, drift angle, drift angular velocity.
-        var bytes = new byte[20];
-        uint offset = 0;
-        BytesConverter.ToBytes.Convert(bytes, offset, 12);
-        offset += NetworkCommands.CarPosition.DataSizes[0];
-        BytesConverter.ToBytes.Convert(bytes, offset, 345.5f);
-        offset += NetworkCommands.CarPosition.DataSizes[1];
-        BytesConverter.ToBytes.Convert(bytes, offset, 41.25f);
-        offset += NetworkCommands.CarPosition.DataSizes[2];
-        BytesConverter.ToBytes.Convert(bytes, offset, -12.5f);
-        offset += NetworkCommands.CarPosition.DataSizes[3];
-        BytesConverter.ToBytes.Convert(bytes, offset, 0.75f);
+            var ours = new GameObject("Ours").AddComponent<CarController>();
+            ours.SplineDistance = 345.5f;
+            ours.SpeedMS = 41.25f;
+            typeof(CarController).GetProperty("DriftAngle").SetValue(ours, -12.5f);
+            typeof(CarController).GetProperty("DriftAngVel").SetValue(ours, 0.75f);
+            var sender = ours.gameObject.AddComponent<NetProxy>();
+            sender.Sender = true;
+            sender.Controller = ours;
 
-        Assert.False(proxy.HasReceivedData);
-        proxy.OnReadGameSparksStream(NetworkCommands.CarPosition.Code, 2, new MemoryStream(bytes), bytes.Length);
-        Assert.True(proxy.HasReceivedData);
+            EngineLoop.Run(1, NetProxy.WriteInterval);
+            sender.DoUpdate(1000f, 12);
+            RTPacket packet = Assert.Single(session.Sent);
+
+            var theirs = new GameObject("Opponent").AddComponent<CarController>();
+            var proxy = theirs.gameObject.AddComponent<NetProxy>();
+            proxy.Controller = theirs;
+            proxy.OnReadGameSparksStream(packet.OpCode, packet.Sender, packet.Stream, packet.StreamLength);
+
+            var stored = (List<NetworkData>)typeof(NetProxy).GetField("NetworkDatasRaceFrame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+            NetworkData data = Assert.Single(stored);
+            Assert.Equal(12, data.RaceFrame);
+            Assert.Equal(345.5f, data.SplineDistance);
+            Assert.Equal(41.25f, data.SpeedMS);
+            Assert.Equal(-12.5f, data.DriftAngle);
+            Assert.Equal(0.75f, data.DriftAngVel);
+
+            NetworkManager.LeaveRace();
+            Assert.False(NetworkManager.IsRTConnected());
+        }
+        finally
+        {
+            RTSession.TestServer = null;
+            NetworkManager.Destroy();
+        }
     }
 }

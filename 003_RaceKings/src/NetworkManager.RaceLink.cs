@@ -21,6 +21,7 @@ public static partial class NetworkManager
             Betting = Betting,
             ReadyCallback = Matchmaker.OnReady,
         };
+        Matchmaker.SessionListener = SessionListener;
     }
 
     static partial void DestroyRaceLink()

@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
@@ -15,6 +14,7 @@ public class NetworkMatchmaker : MonoBehaviour
     public static string GSOpponentID { get; private set; }
 
     public IRTSession GsrtSession { get; private set; }
+    public IRTSessionListener SessionListener;
 
     private string AccessToken;
     private string Host;
@@ -22,7 +22,6 @@ public class NetworkMatchmaker : MonoBehaviour
     private int PeerID = -1;
     private bool Ready;
     private bool Cancelled;
-    private readonly List<int> Peers = new List<int>();
 
     public bool IsConnected
     {
@@ -31,7 +30,7 @@ public class NetworkMatchmaker : MonoBehaviour
 
     public int NumPeers
     {
-        get { return IsConnected ? Peers.Count : 0; }
+        get { return IsConnected ? GsrtSession.ActivePeers.Count : 0; }
     }
 
     public bool AreWeHost
@@ -41,7 +40,7 @@ public class NetworkMatchmaker : MonoBehaviour
             if (!IsConnected || PeerID < 0)
                 return false;
 
-            foreach (int peer in Peers)
+            foreach (int peer in GsrtSession.ActivePeers)
             {
                 if (peer < PeerID)
                     return false;
@@ -120,17 +119,12 @@ public class NetworkMatchmaker : MonoBehaviour
         Host = host;
         Port = port;
         PeerID = peerID;
-    }
 
-    public void OnPlayerConnect(int peerId)
-    {
-        if (!Peers.Contains(peerId))
-            Peers.Add(peerId);
-    }
-
-    public void OnPlayerDisconnect(int peerId)
-    {
-        Peers.Remove(peerId);
+        if (GsrtSession != null)
+            GsrtSession.Stop();
+        Ready = false;
+        GsrtSession = GameSparksRT.SessionBuilder().SetHost(host).SetPort(port).SetConnectToken(accessToken).SetListener(SessionListener).Build();
+        GsrtSession.Start();
     }
 
     public void OnReady(bool ready)
@@ -146,9 +140,10 @@ public class NetworkMatchmaker : MonoBehaviour
     public void Leave()
     {
         Cancelled = true;
+        if (GsrtSession != null)
+            GsrtSession.Stop();
         GsrtSession = null;
         Ready = false;
-        Peers.Clear();
         GSOpponentID = null;
         AccessToken = null;
         Host = null;
@@ -159,6 +154,6 @@ public class NetworkMatchmaker : MonoBehaviour
     public string DebugStatus()
     {
         return string.Format("session: {0}, ready: {1}, peers: [{2}], our peer: {3}, host: {4}:{5}, opponent: {6}",
-            GsrtSession != null, Ready, string.Join(", ", Peers), PeerID, Host, Port, GSOpponentID);
+            GsrtSession != null, Ready, GsrtSession != null ? string.Join(", ", GsrtSession.ActivePeers) : string.Empty, PeerID, Host, Port, GSOpponentID);
     }
 }

@@ -1,11 +1,17 @@
-// Stand-in for the GameSparks SDK's real-time API GameSparks.RT (no GameSparks server here, so no session ever starts): the names the game uses.
+// Stand-in for the GameSparks SDK's real-time API GameSparks.RT (no GameSparks server here, so no session ever connects): the names the game uses.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace GameSparks.RT
 {
 	public class GameSparksRT
 	{
+		public static RTSessionBuilder SessionBuilder()
+		{
+			return new RTSessionBuilder();
+		}
+
 		public enum DeliveryIntent
 		{
 			RELIABLE,
@@ -16,6 +22,8 @@ namespace GameSparks.RT
 
 	public interface IRTSession
 	{
+		List<int> ActivePeers { get; }
+		void Start();
 		int SendBytes(int opCode, GameSparksRT.DeliveryIntent intent, ArraySegment<byte> payload, params int[] targetPlayers);
 		void Stop();
 	}
