@@ -70,6 +70,8 @@ public class GameSparksTests
 
         LogEventResponse logged = null;
         new LogEventRequest().SetEventKey("CurrencyHandler").SetEventAttribute("amount", 5).LogResponse(response => logged = response);
+        Assert.Null(logged);
+        EngineLoop.Frame(0.1f);
 
         Assert.True(logged.HasErrors);
         Assert.Equal("timeout", logged.Errors.GetString("error"));

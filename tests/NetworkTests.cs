@@ -10,31 +10,22 @@ using Xunit;
 
 public class NetworkTests
 {
-    static bool RunToEnd(IEnumerator coroutine, int frames)
-    {
-        bool finished = false;
-        CoroutineHelper.StartCoroutine(Then(coroutine, () => finished = true));
-        for (int i = 0; i < frames && !finished; i++)
-            EngineLoop.Frame(1f / 30f);
-        return finished;
-    }
-
-    static IEnumerator Then(IEnumerator coroutine, Action done)
-    {
-        yield return CoroutineHelper.StartCoroutine(coroutine);
-        done();
-    }
-
     [Fact]
-    public void StartOnlineEndsInAFailedResultWithNoServer()
+    public void StartOnlineEndsInAFailedResultWithNoServerOrARefusal()
     {
         EngineLoop.Reset();
         NetworkManager.Create();
 
         var result = new GSAuthenticationResult();
-        Assert.True(RunToEnd(NetworkManager.StartOnlineCoroutine(result), 600));
+        Assert.True(TestServer.Run(NetworkManager.StartOnlineCoroutine(result), 600));
         Assert.NotEqual(eGameSparksResult.Success, result.Value);
         Assert.Null(result.AuthenticationResponse);
+        Assert.False(NetworkManager.IsNrtConnected());
+
+        GS.TestResponder = request => new GSRequestData("{\"@class\":\".AuthenticationResponse\",\"error\":{\"DETAILS\":\"UNRECOGNISED\"}}");
+        Assert.True(TestServer.Run(NetworkManager.StartOnlineCoroutine(result)));
+        GS.TestResponder = null;
+        Assert.NotEqual(eGameSparksResult.Success, result.Value);
         Assert.False(NetworkManager.IsNrtConnected());
 
         NetworkManager.Destroy();
@@ -48,17 +39,17 @@ public class NetworkTests
 
         var found = new WrappedValue<FindOrCreateRaceResult>(FindOrCreateRaceResult.FoundHuman);
         var criteria = new RaceCriteria(100, "Event", "Track", 2);
-        Assert.True(RunToEnd(NetworkManager.FindOrCreateRaceCoroutine(criteria, found, handleNoMatches: true, useAiIfNoMatches: true), 10));
+        Assert.True(TestServer.Run(NetworkManager.FindOrCreateRaceCoroutine(criteria, found, handleNoMatches: true, useAiIfNoMatches: true), 10));
         Assert.Equal(FindOrCreateRaceResult.Error, found.Value);
         Assert.False(NetworkManager.IsOpponentBot());
 
         var status = new GenericStatus();
-        Assert.True(RunToEnd(NetworkManager.ExchangeDataAndClockSyncCoroutine(criteria, status), 10));
+        Assert.True(TestServer.Run(NetworkManager.ExchangeDataAndClockSyncCoroutine(criteria, status), 10));
         Assert.NotEqual(eGenericStatus.Success, status.Value);
 
         NetworkManager.SetRaceControllerToStartState();
         var started = new RaceControllerResult();
-        Assert.True(RunToEnd(NetworkManager.StartRace(started), 10));
+        Assert.True(TestServer.Run(NetworkManager.StartRace(started), 10));
         Assert.Equal(eRaceControllerResult.Fail, started.Value);
 
         NetworkManager.LeaveRace();
@@ -78,7 +69,7 @@ public class NetworkTests
         UnityEngine.Object.FindObjectOfType<NetworkBetting>().OnReadGameSparksStream(NetworkCommands.Betting.BetAction.Code, 2, new System.IO.MemoryStream(bytes), bytes.Length);
 
         var action = new OpponentBetActionResult();
-        Assert.True(RunToEnd(NetworkManager.GetOpponentBetAction(action), 10));
+        Assert.True(TestServer.Run(NetworkManager.GetOpponentBetAction(action), 10));
         Assert.Equal(eOpponentBetAction.Raise, action.Action);
         Assert.Equal(2500, action.Amount);
 
@@ -97,10 +88,11 @@ public class NetworkTests
             NetworkManager.SetRaceControllerToStartState();
             NetworkManager.ForceIsOpponentBot(true);
             var started = new RaceControllerResult();
-            Assert.True(RunToEnd(NetworkManager.StartRace(started), 10));
+            Assert.True(TestServer.Run(NetworkManager.StartRace(started), 10));
             Assert.Equal(eRaceControllerResult.Success, started.Value);
 
             NetworkManager.LocalPlayerFinishedRace(60.25f, 0.5f, null);
+            EngineLoop.Frame(1f / 30f);
             float ourTime, opponentTime, opponentAvgCornerScore;
             Assert.Equal(eRaceResultState.Won, NetworkManager.GetRaceResult(out ourTime, out opponentTime, out opponentAvgCornerScore));
             Assert.Equal(60.25f, ourTime);
@@ -131,6 +123,7 @@ public class NetworkTests
                 total = count;
                 preview = isPreview;
             });
+            EngineLoop.Frame(1f / 30f);
         }
         finally
         {
@@ -146,6 +139,7 @@ public class NetworkTests
         Assert.Equal("Kings", entries[1].TeamName);
 
         NetworkLeaderboardManager.GetTopEntriesForEventLeaderboard("Event", 50, (results, count, isPreview) => entries = results);
+        EngineLoop.Frame(1f / 30f);
         Assert.Null(entries);
     }
 }

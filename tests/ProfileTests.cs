@@ -103,4 +103,32 @@ public class ProfileTests
             ProfileManager.Reload();
         }
     }
+
+    // The flag shows at once; the server's answer keeps it or, refused, takes it back.
+    [Fact]
+    public void AnOnboardingFlagTheServerRefusesIsNotKept()
+    {
+        EngineLoop.Reset();
+        GS.TestResponder = request => request.GetString("params1") == "ChosenCar"
+            ? new GSRequestData("{\"@class\":\".LogEventResponse\",\"scriptData\":{}}")
+            : new GSRequestData("{\"@class\":\".LogEventResponse\",\"error\":{\"setFTUEFlag\":\"refused\"}}");
+        try
+        {
+            var profile = ProfileManager.PlayerProfile;
+            profile.SetOnboardingFlag(eOnboardingFlag.ChosenCar);
+            profile.SetOnboardingFlag(eOnboardingFlag.ChosenName);
+            Assert.True(profile.IsOnboardingFlagSet(eOnboardingFlag.ChosenName));
+
+            EngineLoop.Frame(1f / 30f);
+
+            Assert.True(profile.IsOnboardingFlagSet(eOnboardingFlag.ChosenCar));
+            Assert.False(profile.IsOnboardingFlagSet(eOnboardingFlag.ChosenName));
+        }
+        finally
+        {
+            GS.TestResponder = null;
+            ProfileManager.Reload();
+            EngineLoop.Reset();
+        }
+    }
 }

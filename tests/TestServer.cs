@@ -1,23 +1,25 @@
+using System;
 using System.Collections;
-using System.Collections.Generic;
 using GameSparks.Core;
+using UnityEngine;
 
-// What the tests that go through the server plumbing share: running a request's coroutine, and a server answer.
+// What the tests that go through the server plumbing share: running a coroutine on the engine's loop, and a server answer.
 static class TestServer
 {
-    // Runs a coroutine to its end, nested coroutines included (requests answer at once here).
-    public static void Run(IEnumerator routine)
+    // Runs a coroutine on the engine's loop (answers come on a later frame); true if it ended within the frames.
+    public static bool Run(IEnumerator routine, int frames = 100)
     {
-        var stack = new Stack<IEnumerator>();
-        stack.Push(routine);
-        while (stack.Count > 0)
-        {
-            IEnumerator top = stack.Peek();
-            if (!top.MoveNext())
-                stack.Pop();
-            else if (top.Current is IEnumerator nested)
-                stack.Push(nested);
-        }
+        bool finished = false;
+        CoroutineHelper.StartCoroutine(Then(routine, () => finished = true));
+        for (int i = 0; i < frames && !finished; i++)
+            EngineLoop.Frame(1f / 30f);
+        return finished;
+    }
+
+    static IEnumerator Then(IEnumerator routine, Action done)
+    {
+        yield return CoroutineHelper.StartCoroutine(routine);
+        done();
     }
 
     // Answers the requests with this event key with the given script data.

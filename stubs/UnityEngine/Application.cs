@@ -81,7 +81,7 @@ namespace UnityEngine
 		public static bool isMobilePlatform { get { return false; } }
 		public static bool isConsolePlatform { get { return false; } }
 		public static bool isFocused { get { return true; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+		public static NetworkReachability internetReachability { get { return GameSparks.Core.GS.Available ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static string version { get { return "1.0"; } }
 		public static string bundleIdentifier { get { return identifier; } }

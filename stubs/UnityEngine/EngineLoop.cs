@@ -9,6 +9,13 @@ namespace UnityEngine
 		internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
 		static readonly List<(Object obj, float time)> s_pendingDestroy = new List<(Object, float)>();
 		static float s_fixedAccumulator;
+		static readonly List<System.Action> s_deliveries = new List<System.Action>();
+
+		// What the host hands in from outside (server answers, downloads): delivered at the start of the next frame.
+		internal static void Deliver(System.Action delivery)
+		{
+			s_deliveries.Add(delivery);
+		}
 
 		internal static void ScheduleDestroy(Object obj, float t)
 		{
@@ -19,6 +26,19 @@ namespace UnityEngine
 		public static void Frame(float deltaTime)
 		{
 			Time.Advance(deltaTime);
+			var deliveries = s_deliveries.ToArray();
+			s_deliveries.Clear();
+			foreach (var delivery in deliveries)
+			{
+				try
+				{
+					delivery();
+				}
+				catch (System.Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
 
 			s_fixedAccumulator += Time.deltaTime;
 			float frameTime = Time.time, frameDelta = Time.deltaTime;
@@ -71,6 +91,7 @@ namespace UnityEngine
 			Object.s_registered.Clear();
 			s_behaviours.Clear();
 			s_pendingDestroy.Clear();
+			s_deliveries.Clear();
 			Coroutine.ResetAll();
 			s_fixedAccumulator = 0f;
 			Time.Reset();

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.WWW and UnityEngine.Networking (no network here): every request finishes at once with an error.
+// Stand-in for Unity's UnityEngine.WWW and UnityEngine.Networking (no network here): every request fails, a WWW on the engine's next frame.
 using System;
 using System.Collections.Generic;
 
@@ -8,9 +8,12 @@ namespace UnityEngine
 	{
 		const string NoNetwork = "Cannot connect to destination host (no network in this build)";
 
+		bool m_done;
+
 		public WWW(string url)
 		{
 			this.url = url;
+			EngineLoop.Deliver(() => m_done = true);
 		}
 
 		public WWW(string url, byte[] postData) : this(url)
@@ -32,17 +35,17 @@ namespace UnityEngine
 		}
 
 		public string url { get; }
-		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
+		public bool isDone { get { return m_done; } }
+		public float progress { get { return m_done ? 1f : 0f; } }
 		public float uploadProgress { get { return 1f; } }
 		public int bytesDownloaded { get { return 0; } }
-		public string error { get { return NoNetwork; } }
+		public string error { get { return m_done ? NoNetwork : null; } }
 		public byte[] bytes { get { return new byte[0]; } }
 		public string text { get { return ""; } }
 		public AssetBundle assetBundle { get { return null; } }
 		public Texture2D texture { get { return null; } }
 		public Dictionary<string, string> responseHeaders { get { return new Dictionary<string, string>(); } }
-		public override bool keepWaiting { get { return false; } }
+		public override bool keepWaiting { get { return !m_done; } }
 
 		public static string EscapeURL(string s)
 		{

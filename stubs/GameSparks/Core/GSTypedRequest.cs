@@ -1,5 +1,5 @@
 // Stand-in for the GameSparks SDK's GameSparks.Core.GSTypedRequest (no GameSparks server here): builds the request's JSON;
-// Send answers at once with a "timeout" error response, as the SDK does when no server answers (unless a test answers).
+// Send's answer comes on the engine's next frame: a "timeout" error response, as the SDK gives when no server answers, unless a test answers.
 using System;
 using System.Collections.Generic;
 
@@ -49,24 +49,21 @@ namespace GameSparks.Core
 		public void Send(Action<TResponse> callback, Action<TResponse> errorCallback = null)
 		{
 			GSData answered = GS.TestResponder != null ? GS.TestResponder(request) : null;
-			if (answered != null)
+			if (answered == null)
 			{
-				TResponse testResponse = makeResponse(answered);
-				Action<TResponse> handler = testResponse.HasErrors ? (errorCallback ?? callback) : callback;
+				var error = new GSRequestData().AddString("error", "timeout");
+				answered = new GSRequestData().AddString("@class", ((string)request.BaseData["@class"]).Replace("Request", "Response")).AddObject("error", error);
+			}
+			TResponse response = makeResponse(answered);
+			UnityEngine.EngineLoop.Deliver(() =>
+			{
+				GS.Answered(response);
+				Action<TResponse> handler = response.HasErrors ? (errorCallback ?? callback) : callback;
 				if (handler != null)
 				{
-					handler(testResponse);
+					handler(response);
 				}
-				return;
-			}
-			var error = new GSRequestData().AddString("error", "timeout");
-			var data = new GSRequestData().AddString("@class", ((string)request.BaseData["@class"]).Replace("Request", "Response")).AddObject("error", error);
-			TResponse response = makeResponse(data);
-			Action<TResponse> answer = errorCallback ?? callback;
-			if (answer != null)
-			{
-				answer(response);
-			}
+			});
 		}
 	}
 }

@@ -16,6 +16,11 @@ namespace GameSparks.Api.Responses
 		public AuthenticationResponse(GSData data) : base(data)
 		{
 		}
+
+		public string UserId
+		{
+			get { return response.GetString("userId"); }
+		}
 	}
 
 	public class ChangeUserDetailsResponse : GSTypedResponse
