@@ -176,6 +176,10 @@ public static partial class NetworkManager
             yield break;
         }
 
+        ProfileManager.PlayerProfile.UserID = response.UserId;
+        ProfileManager.PlayerProfile.Save();
+        XPManager.StartListening();
+
         result.Set(eGameSparksResult.Success, response);
     }
 
