@@ -85,7 +85,7 @@ namespace UnityEngine
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static string version { get { return "1.0"; } }
 		public static string bundleIdentifier { get { return identifier; } }
-		public static string identifier { get { return "com.hutchgames.raceKings"; } }
+		public static string identifier { get { return "com.hutchgames.racingnext"; } }
 		public static string productName { get { return "Race Kings"; } }
 		public static string companyName { get { return "Hutch Games"; } }
 		public static string unityVersion { get { return "5.4.0f3"; } }
