@@ -104,7 +104,7 @@ public class ProPackTokensManager
 
     static void SendCommandToServer(GameSparks.Core.GSRequestData data)
     {
-        string eventKey = MongzsAwesomeServerHacks.EventKey;
+        string eventKey = "TesterAwesomeServerHacks";
         new GameSparks.Api.Requests.LogEventRequest()
             .SetEventKey(eventKey)
             .SetEventAttribute("action", "AddProPackTokens")

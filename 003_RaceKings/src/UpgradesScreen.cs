@@ -3233,7 +3233,7 @@ public class UpgradesScreen : UIScreen
  
   private static void SendCommandToServer(GSRequestData data)
   {
-    var eventKey = MongzsAwesomeServerHacks.EventKey;
+    var eventKey = "DevsAwesomeServerHacks";
  
     new LogEventRequest()
       .SetEventKey(eventKey)
