@@ -95,11 +95,6 @@ public class CoroutineLoop : IEnumerator
 		Callback(1f);
 	}
 
-	public static implicit operator Coroutine(CoroutineLoop loop)
-	{
-		return loop.Start();
-	}
-
 	object IEnumerator.Current
 	{
 		get { return Running == null ? null : Running.Current; }

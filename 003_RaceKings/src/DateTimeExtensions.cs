@@ -15,16 +15,6 @@ public static class DateTimeExtensions
 		return UnixEpoch.AddSeconds(timestamp);
 	}
 
-	public static DateTime FromUnixTimestamp(this long timestamp)
-	{
-		return UnixEpoch.AddSeconds(timestamp);
-	}
-
-	public static DateTime FromUnixTimestamp(this double timestamp)
-	{
-		return UnixEpoch.AddSeconds(timestamp);
-	}
-
 	public static int UnixUtcNow()
 	{
 		return DateTime.UtcNow.ToUnixTimestamp();

@@ -132,11 +132,6 @@ public class NetworkMatchmaker : MonoBehaviour
         Ready = ready;
     }
 
-    public void Cancel()
-    {
-        Cancelled = true;
-    }
-
     public void Leave()
     {
         Cancelled = true;
