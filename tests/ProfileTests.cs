@@ -28,7 +28,7 @@ public class ProfileTests
 
     static Car MakeCar(string variant, int id, int durability)
     {
-        var car = new Car();
+        var car = new Car(new CarInventoryInstance());
         car.CarInstance.Item.CarVariantID = variant;
         car.CarInstance.CarID = id;
         car.CarInstance.Status.Durability = durability;

@@ -98,7 +98,7 @@ public partial class RaceEventTests
     public void EnteringAnEventInAnIneligibleCarIsRefusedWithTheBrokenRestrictions()
     {
         ProfileManager.Reload();
-        var car = new Car();
+        var car = new Car(new CarInventoryInstance());
         car.CarInstance.Item.ModelData = new CarInventoryModel { Class = "C", Manufacturer = "Zeta" };
         car.CarInstance.Item.Rarity = Car.Rarity.Common.ToString();
         car.CarInstance.Status.CarUpgradeStatus = new CarUpgradeStatus();
