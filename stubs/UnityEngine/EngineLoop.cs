@@ -151,10 +151,5 @@ namespace UnityEngine
 		{
 			SendToAll("OnApplicationPause", paused, true);
 		}
-
-		public static void Focus(bool focused)
-		{
-			SendToAll("OnApplicationFocus", focused, true);
-		}
 	}
 }

@@ -9,10 +9,6 @@ namespace GameSparks.Core
 		{
 		}
 
-		public GSRequestData(IDictionary<string, object> data) : base(data)
-		{
-		}
-
 		public GSRequestData(string json) : base(GSJson.From(json) as IDictionary<string, object>)
 		{
 		}
@@ -30,12 +26,6 @@ namespace GameSparks.Core
 		}
 
 		public GSRequestData AddNumber(string key, double value)
-		{
-			_data[key] = value;
-			return this;
-		}
-
-		public GSRequestData AddBoolean(string key, bool value)
 		{
 			_data[key] = value;
 			return this;

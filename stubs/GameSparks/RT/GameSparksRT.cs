@@ -16,7 +16,6 @@ namespace GameSparks.RT
 		{
 			RELIABLE,
 			UNRELIABLE,
-			UNRELIABLE_SEQUENCED,
 		}
 	}
 
