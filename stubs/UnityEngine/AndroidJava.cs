@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public sealed class AndroidJavaException : Exception
 	{
-		public AndroidJavaException(string message) : base(message) { }
 	}
 
 	public class AndroidJavaObject : IDisposable
@@ -18,16 +17,10 @@ namespace UnityEngine
 			m_className = className;
 		}
 
-		public void Call(string methodName, params object[] args) { }
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Default<ReturnType>(); }
 		public void CallStatic(string methodName, params object[] args) { }
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Default<ReturnType>(); }
-		public FieldType Get<FieldType>(string fieldName) { return Default<FieldType>(); }
-		public void Set<FieldType>(string fieldName, FieldType val) { }
 		public FieldType GetStatic<FieldType>(string fieldName) { return Default<FieldType>(); }
-		public void SetStatic<FieldType>(string fieldName, FieldType val) { }
-		public IntPtr GetRawObject() { return IntPtr.Zero; }
-		public IntPtr GetRawClass() { return IntPtr.Zero; }
 		public void Dispose() { }
 
 		private static T Default<T>()

@@ -30,12 +30,8 @@ namespace UnityEngine.Assertions
 			Debug.LogAssertion(message + (userMessage != null ? "\n" + userMessage : ""));
 		}
 
-		public static void IsTrue(bool condition) { IsTrue(condition, null); }
 		public static void IsTrue(bool condition, string message) { if (!condition) Fail("Assertion failed. Value was False\nExpected: True", message); }
-		public static void IsFalse(bool condition) { IsFalse(condition, null); }
 		public static void IsFalse(bool condition, string message) { if (condition) Fail("Assertion failed. Value was True\nExpected: False", message); }
-
-		public static void AreEqual<T>(T expected, T actual) { AreEqual(expected, actual, null); }
 
 		public static void AreEqual<T>(T expected, T actual, string message)
 		{
@@ -43,25 +39,17 @@ namespace UnityEngine.Assertions
 				Fail("Assertion failure. Values are not equal.\nExpected: " + expected + " == " + actual, message);
 		}
 
-		public static void AreNotEqual<T>(T expected, T actual) { AreNotEqual(expected, actual, null); }
-
 		public static void AreNotEqual<T>(T expected, T actual, string message)
 		{
 			if (EqualityComparer<T>.Default.Equals(actual, expected))
 				Fail("Assertion failure. Values are equal.\nExpected: " + expected + " != " + actual, message);
 		}
 
-		public static void AreApproximatelyEqual(float expected, float actual) { AreApproximatelyEqual(expected, actual, 1e-5f, null); }
-		public static void AreApproximatelyEqual(float expected, float actual, string message) { AreApproximatelyEqual(expected, actual, 1e-5f, message); }
-		public static void AreApproximatelyEqual(float expected, float actual, float tolerance) { AreApproximatelyEqual(expected, actual, tolerance, null); }
-
 		public static void AreApproximatelyEqual(float expected, float actual, float tolerance, string message)
 		{
 			if (Math.Abs(actual - expected) > tolerance)
 				Fail("Assertion failure. Values are not close enough.\nExpected: " + expected + " == " + actual, message);
 		}
-
-		public static void IsNull<T>(T value) where T : class { IsNull(value, null); }
 
 		public static void IsNull<T>(T value, string message) where T : class
 		{

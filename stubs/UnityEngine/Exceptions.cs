@@ -5,26 +5,11 @@ namespace UnityEngine
 {
 	public class UnityException : Exception
 	{
-		public UnityException() { }
 		public UnityException(string message) : base(message) { }
-		public UnityException(string message, Exception innerException) : base(message, innerException) { }
 	}
 
 	public class MissingReferenceException : Exception
 	{
-		public MissingReferenceException() { }
 		public MissingReferenceException(string message) : base(message) { }
-	}
-
-	public class MissingComponentException : Exception
-	{
-		public MissingComponentException() { }
-		public MissingComponentException(string message) : base(message) { }
-	}
-
-	public class UnassignedReferenceException : Exception
-	{
-		public UnassignedReferenceException() { }
-		public UnassignedReferenceException(string message) : base(message) { }
 	}
 }

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : System.Exception
-	{
-		public PlayerPrefsException(string error) : base(error) { }
-	}
-
 	public sealed class PlayerPrefs
 	{
 		static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();
