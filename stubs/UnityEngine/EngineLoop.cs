@@ -112,7 +112,7 @@ namespace UnityEngine
 		// Set by Application.Quit (after OnApplicationQuit went to every script): the host ends its loop.
 		public static bool QuitRequested { get; internal set; }
 
-		// Application.Quit and the host's pause/focus: the messages Unity sends to every script.
+		// Application.Quit: the messages Unity sends to every script.
 		internal static void SendToAll(string message, object arg, bool hasArg)
 		{
 			foreach (var b in s_behaviours.ToArray())
@@ -124,16 +124,6 @@ namespace UnityEngine
 				else
 					ScriptMessages.Call(b, message);
 			}
-		}
-
-		public static void Pause(bool paused)
-		{
-			SendToAll("OnApplicationPause", paused, true);
-		}
-
-		public static void Focus(bool focused)
-		{
-			SendToAll("OnApplicationFocus", focused, true);
 		}
 	}
 }

@@ -12,13 +12,6 @@ namespace UnityEngine
 		internal bool m_enableCalled;
 		internal bool m_started;
 
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		internal override void Register()
 		{
 			EngineLoop.s_behaviours.Add(this);
@@ -84,11 +77,6 @@ namespace UnityEngine
 			return Coroutine.Start(this, routine, null);
 		}
 
-		public Coroutine StartCoroutine(string methodName)
-		{
-			return StartCoroutine(methodName, null);
-		}
-
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
 			var m = ScriptMessages.Find(GetType(), methodName, value != null ? 1 : 0) ?? ScriptMessages.Find(GetType(), methodName, 1);
@@ -114,19 +102,9 @@ namespace UnityEngine
 			Coroutine.Stop(this, c => c == routine);
 		}
 
-		public void StopCoroutine(string methodName)
-		{
-			Coroutine.Stop(this, c => c.m_methodName == methodName);
-		}
-
 		public void StopAllCoroutines()
 		{
 			Coroutine.StopAll(this);
-		}
-
-		public void Invoke(string methodName, float time)
-		{
-			InvokeRepeating(methodName, time, 0f);
 		}
 
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
@@ -148,21 +126,6 @@ namespace UnityEngine
 					yield return new WaitForSeconds(repeatRate);
 			}
 			while (repeatRate > 0f);
-		}
-
-		public void CancelInvoke()
-		{
-			Coroutine.Stop(this, c => c.m_invokeName != null);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			Coroutine.Stop(this, c => c.m_invokeName == methodName);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Coroutine.Any(this, c => c.m_invokeName == methodName);
 		}
 	}
 
@@ -191,11 +154,6 @@ namespace UnityEngine
 			}
 			s_cache[key] = found;
 			return found;
-		}
-
-		public static bool Has(Object target, string name)
-		{
-			return Find(target.GetType(), name, 0) != null;
 		}
 
 		// Calls a parameterless message; an exception is logged and the caller goes on, as in Unity.

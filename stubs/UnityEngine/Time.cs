@@ -20,7 +20,6 @@ namespace UnityEngine
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
-		public static int captureFramerate { get; set; }
 
 		// The simulated clock plus the real time spent inside the current frame, never going back.
 		public static float realtimeSinceStartup
