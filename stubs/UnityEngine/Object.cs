@@ -147,24 +147,9 @@ namespace UnityEngine
 			return (T)Instantiate((Object)original);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent, worldPositionStays);
-		}
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Instantiate((Object)original, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, position, rotation, parent);
 		}
 
 		public static T FindObjectOfType<T>() where T : Object
@@ -180,11 +165,6 @@ namespace UnityEngine
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			return FindAll(typeof(T), false).Cast<T>().ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return FindAll(type, false).ToArray();
 		}
 
 		// Live objects of a type: components of (active) GameObjects, GameObjects, ScriptableObjects and other registered objects.

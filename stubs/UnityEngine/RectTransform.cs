@@ -11,18 +11,6 @@ namespace UnityEngine
 			Vertical = 1
 		}
 
-		public enum Edge
-		{
-			Left = 0,
-			Right = 1,
-			Top = 2,
-			Bottom = 3
-		}
-
-		public delegate void ReapplyDrivenProperties(RectTransform driven);
-
-		public static event ReapplyDrivenProperties reapplyDrivenProperties;
-
 		Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
 		Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
 		Vector2 m_anchoredPosition;
@@ -66,12 +54,6 @@ namespace UnityEngine
 		{
 			get { return m_anchoredPosition; }
 			set { m_anchoredPosition = value; Changed(); }
-		}
-
-		public Vector3 anchoredPosition3D
-		{
-			get { return new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, m_localPosition.z); }
-			set { m_anchoredPosition = new Vector2(value.x, value.y); m_localPosition.z = value.z; Changed(); }
 		}
 
 		public Vector2 sizeDelta
@@ -158,20 +140,6 @@ namespace UnityEngine
 			sizeDelta = sd;
 		}
 
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int i = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			float anchor = end ? 1f : 0f;
-			var min = m_anchorMin; min[i] = anchor; m_anchorMin = min;
-			var max = m_anchorMax; max[i] = anchor; m_anchorMax = max;
-			var sd = m_sizeDelta; sd[i] = size; m_sizeDelta = sd;
-			var ap = m_anchoredPosition;
-			ap[i] = end ? -inset - size * (1f - m_pivot[i]) : inset + size * m_pivot[i];
-			m_anchoredPosition = ap;
-			Changed();
-		}
-
 		public void GetLocalCorners(Vector3[] fourCornersArray)
 		{
 			if (fourCornersArray == null || fourCornersArray.Length < 4)
@@ -196,10 +164,6 @@ namespace UnityEngine
 			GetLocalCorners(fourCornersArray);
 			for (int i = 0; i < 4; i++)
 				fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-		}
-
-		public void ForceUpdateRectTransforms()
-		{
 		}
 	}
 }

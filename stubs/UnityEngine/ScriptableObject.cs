@@ -5,18 +5,6 @@ namespace UnityEngine
 {
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(string className)
-		{
-			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				var t = asm.GetType(className);
-				if (t != null && typeof(ScriptableObject).IsAssignableFrom(t))
-					return CreateInstance(t);
-			}
-			Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-			return null;
-		}
-
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
