@@ -80,7 +80,6 @@ namespace UnityEngine
 	{
 		public AddComponentMenu(string menuName) { componentMenu = menuName; }
 		public string componentMenu { get; }
-		public int componentOrder { get; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]

@@ -49,11 +49,6 @@ namespace UnityEngine
 			Stop(owner, c => true);
 		}
 
-		internal static bool Any(MonoBehaviour owner, Func<Coroutine, bool> match)
-		{
-			return s_running.Any(c => c.m_owner == (object)owner && match(c));
-		}
-
 		internal static void ResetAll()
 		{
 			s_running.Clear();

@@ -42,12 +42,6 @@ namespace UnityEngine
 			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
 		}
 
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition)
-				Write(LogType.Assert, Str(message), null);
-		}
-
 		public static void LogAssertion(object message)
 		{
 			Write(LogType.Assert, Str(message), null);

@@ -77,21 +77,6 @@ namespace UnityEngine
 			return Coroutine.Start(this, routine, null);
 		}
 
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			var m = ScriptMessages.Find(GetType(), methodName, value != null ? 1 : 0) ?? ScriptMessages.Find(GetType(), methodName, 1);
-			if (m == null)
-			{
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-				return null;
-			}
-			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
-			var c = StartCoroutine(routine);
-			if (c != null)
-				c.m_methodName = methodName;
-			return c;
-		}
-
 		public void StopCoroutine(IEnumerator routine)
 		{
 			Coroutine.Stop(this, c => c.m_root == routine);
@@ -105,11 +90,6 @@ namespace UnityEngine
 		public void StopAllCoroutines()
 		{
 			Coroutine.StopAll(this);
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			StartCoroutine(InvokeRoutine(methodName, time, repeatRate)).m_invokeName = methodName;
 		}
 
 		IEnumerator InvokeRoutine(string methodName, float time, float repeatRate)

@@ -122,24 +122,9 @@ namespace UnityEngine
 			return Cloner.Clone(original, null, false, Vector3.zero, Quaternion.identity, false);
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Cloner.Clone(original, parent, false, Vector3.zero, Quaternion.identity, false);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloner.Clone(original, parent, instantiateInWorldSpace, Vector3.zero, Quaternion.identity, false);
-		}
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return Cloner.Clone(original, null, false, position, rotation, true);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Cloner.Clone(original, parent, false, position, rotation, true);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object

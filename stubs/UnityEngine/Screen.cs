@@ -1,29 +1,12 @@
 // Stand-in for Unity's UnityEngine.Screen (no Unity here): a fixed 1280x720 landscape screen.
 namespace UnityEngine
 {
-	public struct Resolution
-	{
-		public int width { get; set; }
-		public int height { get; set; }
-		public int refreshRate { get; set; }
-
-		public override string ToString()
-		{
-			return width + " x " + height + " @ " + refreshRate + "Hz";
-		}
-	}
-
 	public sealed class Screen
 	{
 		public static int width { get; private set; } = 1280;
 		public static int height { get; private set; } = 720;
 		public static float dpi { get { return 96f; } }
 		public static bool fullScreen { get; set; }
-
-		public static Resolution currentResolution
-		{
-			get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
-		}
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
