@@ -8,10 +8,7 @@ namespace UnityEngine
 	{
 		None = 0,
 		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
 		NotEditable = 8,
-		DontSaveInBuild = 16,
 		DontUnloadUnusedAsset = 32,
 		DontSave = 52,
 		HideAndDontSave = 61
@@ -31,11 +28,6 @@ namespace UnityEngine
 
 	public enum PrimitiveType
 	{
-		Sphere = 0,
-		Capsule = 1,
-		Cylinder = 2,
-		Cube = 3,
-		Plane = 4,
 		Quad = 5
 	}
 }

@@ -3,11 +3,5 @@ namespace UnityEngine
 {
 	public class LODGroup : Component
 	{
-		public bool enabled { get; set; } = true;
-		public int lodCount { get { return 0; } }
-		public float size { get; set; } = 1f;
-		public Vector3 localReferencePoint { get; set; }
-		public void ForceLOD(int index) { }
-		public void RecalculateBounds() { }
 	}
 }

@@ -100,7 +100,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) { SetFloat(name, value); }
         public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
         public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
 
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { values[nameID] = value; }

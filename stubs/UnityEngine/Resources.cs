@@ -7,10 +7,8 @@ namespace UnityEngine
 	public static class Resources
 	{
 		public static Object Load(string path) { return null; }
-		public static Object Load(string path, Type systemTypeInstance) { return null; }
 		public static T Load<T>(string path) where T : Object { return null; }
 
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 
 		public static ResourceRequest LoadAsync(string path, Type type)
@@ -20,8 +18,6 @@ namespace UnityEngine
 			return r;
 		}
 
-		public static Object[] LoadAll(string path) { return new Object[0]; }
-		public static Object[] LoadAll(string path, Type systemTypeInstance) { return new Object[0]; }
 		public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
 
 		public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindAll(type, true).ToArray(); }
@@ -33,7 +29,5 @@ namespace UnityEngine
 			op.Complete();
 			return op;
 		}
-
-		public static void UnloadAsset(Object assetToUnload) { }
 	}
 }

@@ -19,12 +19,6 @@ namespace UnityEngine.SceneManagement
 		public string name { get { return m_name; } }
 		public int buildIndex { get { return m_index; } }
 		public bool isLoaded { get { return m_name != null; } }
-		public bool IsValid() { return m_name != null; }
-
-		public GameObject[] GetRootGameObjects()
-		{
-			return GameObject.s_all.Where(g => g.transform.parent == null && !g.m_dontDestroyOnLoad).ToArray();
-		}
 	}
 
 	public static class SceneManager
@@ -37,9 +31,6 @@ namespace UnityEngine.SceneManagement
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 		public static event Action<Scene> sceneUnloaded;
 		public static event Action<Scene, Scene> activeSceneChanged;
-
-		public static int sceneCount { get { return s_active.isLoaded ? 1 : 0; } }
-		public static int sceneCountInBuildSettings { get { return s_names.Count; } }
 
 		internal static Scene Named(string name)
 		{
@@ -55,19 +46,6 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetActiveScene()
 		{
 			return s_active;
-		}
-
-		public static bool SetActiveScene(Scene scene)
-		{
-			var old = s_active;
-			s_active = scene;
-			activeSceneChanged?.Invoke(old, scene);
-			return true;
-		}
-
-		public static Scene GetSceneByName(string name)
-		{
-			return s_active.name == name ? s_active : default(Scene);
 		}
 
 		public static void LoadScene(string sceneName)
@@ -95,13 +73,6 @@ namespace UnityEngine.SceneManagement
 			var op = new AsyncOperation();
 			op.progress = 0.9f;
 			s_pending.Add((sceneName, mode, op));
-			return op;
-		}
-
-		public static AsyncOperation UnloadSceneAsync(string sceneName)
-		{
-			var op = new AsyncOperation();
-			op.Complete();
 			return op;
 		}
 

@@ -13,19 +13,10 @@ namespace UnityEngine
 			public Shader shader;
 			public PassType passType;
 			public string[] keywords;
-
-			public ShaderVariant(Shader shader, PassType passType, params string[] keywords)
-			{
-				this.shader = shader;
-				this.passType = passType;
-				this.keywords = keywords;
-			}
 		}
 
 		readonly List<ShaderVariant> m_variants = new List<ShaderVariant>();
 
-		public int shaderCount { get { return m_variants.Select(v => v.shader).Distinct().Count(); } }
-		public int variantCount { get { return m_variants.Count; } }
 		public bool isWarmedUp { get; private set; }
 
 		public bool Add(ShaderVariant variant)
@@ -36,19 +27,9 @@ namespace UnityEngine
 			return true;
 		}
 
-		public bool Remove(ShaderVariant variant)
-		{
-			return m_variants.RemoveAll(v => Same(v, variant)) > 0;
-		}
-
 		public bool Contains(ShaderVariant variant)
 		{
 			return m_variants.Any(v => Same(v, variant));
-		}
-
-		public void Clear()
-		{
-			m_variants.Clear();
 		}
 
 		public void WarmUp()

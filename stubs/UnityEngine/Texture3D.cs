@@ -3,14 +3,6 @@ namespace UnityEngine
 {
     public sealed class Texture3D : Texture
     {
-        public Texture3D(int width, int height, int depth, TextureFormat format, bool mipmap)
-        {
-            this.width = width;
-            this.height = height;
-            this.depth = depth;
-            this.format = format;
-        }
-
         public int depth { get; private set; }
 
         public TextureFormat format { get; private set; }
