@@ -16,10 +16,6 @@ namespace Fabric
 
 	public enum EventNotificationType
 	{
-		OnFinished,
-		OnRegionSet,
-		OnRegionQueued,
-		OnRegionEnd
 	}
 
 	public delegate void OnEventNotify(EventNotificationType type, string eventName, object info, GameObject gameObject, object userData);

@@ -9,8 +9,7 @@ namespace UnityEngine.UI
 		public enum ScaleMode
 		{
 			ConstantPixelSize,
-			ScaleWithScreenSize,
-			ConstantPhysicalSize
+			ScaleWithScreenSize
 		}
 
 		[SerializeField] protected ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;

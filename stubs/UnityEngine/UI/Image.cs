@@ -49,8 +49,6 @@ namespace UnityEngine.UI
 
 		public virtual float minWidth { get { return 0f; } }
 		public virtual float minHeight { get { return 0f; } }
-		public virtual float flexibleWidth { get { return -1f; } }
-		public virtual float flexibleHeight { get { return -1f; } }
 		public virtual int layoutPriority { get { return 0; } }
 
 		// A sprite's own size in pixels.

@@ -20,7 +20,6 @@ namespace UnityEngine.UI
 		public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
 		public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
 		public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
-		public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
 		public virtual int layoutPriority { get { return 1; } }
 
 		public virtual void CalculateLayoutInputHorizontal() { }

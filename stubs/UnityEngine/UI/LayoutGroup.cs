@@ -58,10 +58,8 @@ namespace UnityEngine.UI
 
 		public virtual float minWidth { get { return GetSize(0, false); } }
 		public virtual float preferredWidth { get { return GetSize(0, true); } }
-		public virtual float flexibleWidth { get { return -1f; } }
 		public virtual float minHeight { get { return GetSize(1, false); } }
 		public virtual float preferredHeight { get { return GetSize(1, true); } }
-		public virtual float flexibleHeight { get { return -1f; } }
 		public virtual int layoutPriority { get { return 0; } }
 	}
 
