@@ -17,7 +17,6 @@ namespace UnityEngine
 		internal MonoBehaviour m_owner;
 		internal IEnumerator m_root;
 		internal string m_methodName;
-		internal string m_invokeName;
 		readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
 		object m_wait;
 		int m_waitFrame;

@@ -22,8 +22,7 @@ namespace UnityEngine
 
 	public enum SendMessageOptions
 	{
-		RequireReceiver = 0,
-		DontRequireReceiver = 1
+		RequireReceiver = 0
 	}
 
 	public enum PrimitiveType

@@ -216,17 +216,6 @@ namespace UnityEngine
 			return SelfAndDescendants(includeInactive).SelectMany(g => g.Components(typeof(T))).Cast<T>().ToArray();
 		}
 
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponentsInChildren<T>(includeInactive));
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			return SelfAndDescendants(includeInactive).SelectMany(g => g.Components(type)).ToArray();
-		}
-
 		public T GetComponentInParent<T>()
 		{
 			return (T)(object)GetComponentInParent(typeof(T));
@@ -274,12 +263,6 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			foreach (var go in SelfAndDescendants(false).ToArray())
-				go.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-		}
-
 		public static GameObject Find(string name)
 		{
 			if (string.IsNullOrEmpty(name))
@@ -298,11 +281,6 @@ namespace UnityEngine
 					return t.gameObject;
 			}
 			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return s_all.Where(g => IsAlive(g) && g.activeInHierarchy && g.tag == tag).ToArray();
 		}
 
 		public static GameObject CreatePrimitive(PrimitiveType type)

@@ -91,22 +91,6 @@ namespace UnityEngine
 		{
 			Coroutine.StopAll(this);
 		}
-
-		IEnumerator InvokeRoutine(string methodName, float time, float repeatRate)
-		{
-			if (time > 0f)
-				yield return new WaitForSeconds(time);
-			else
-				yield return null;
-			do
-			{
-				if (isActiveAndEnabled || repeatRate <= 0f)
-					ScriptMessages.Call(this, methodName);
-				if (repeatRate > 0f)
-					yield return new WaitForSeconds(repeatRate);
-			}
-			while (repeatRate > 0f);
-		}
 	}
 
 	// Finds and calls script messages (Awake, Update, SendMessage targets, ...) by name, any access, walking base types.

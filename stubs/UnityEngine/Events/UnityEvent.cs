@@ -14,11 +14,6 @@ namespace UnityEngine.Events
 				m_Calls.Add(call);
 		}
 
-		protected void RemoveCall(Delegate call)
-		{
-			m_Calls.Remove(call);
-		}
-
 		// A copy, so listeners may add or remove listeners while the event runs.
 		protected Delegate[] GetCalls()
 		{

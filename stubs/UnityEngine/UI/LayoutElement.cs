@@ -12,7 +12,6 @@ namespace UnityEngine.UI
 		[SerializeField] float m_PreferredWidth = -1f;
 		[SerializeField] float m_PreferredHeight = -1f;
 		[SerializeField] float m_FlexibleWidth = -1f;
-		[SerializeField] float m_FlexibleHeight = -1f;
 
 		public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
 		public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
