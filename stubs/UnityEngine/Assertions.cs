@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.Assertions (no Unity here): real checks that throw AssertionException.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Assertions
 {

@@ -1,6 +1,4 @@
 // Stand-in for Unity's UnityEngine.Component and Behaviour (no Unity here): the link to the GameObject and the forwarding helpers.
-using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

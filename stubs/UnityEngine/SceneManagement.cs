@@ -1,7 +1,6 @@
 // Stand-in for Unity's scene loading (no Unity here, no scene files): a load destroys the scene's objects, keeps DontDestroyOnLoad ones and sends OnLevelWasLoaded.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {

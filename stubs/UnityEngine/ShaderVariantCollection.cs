@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.ShaderVariantCollection (no Unity here, no shaders to compile): a set of variants; WarmUp does nothing.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Rendering;
