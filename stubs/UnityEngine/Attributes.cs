@@ -56,11 +56,6 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class ExecuteAlways : Attribute
-	{
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
 	public sealed class DisallowMultipleComponent : Attribute
 	{
 	}
@@ -80,11 +75,6 @@ namespace UnityEngine
 	{
 		public AddComponentMenu(string menuName) { componentMenu = menuName; }
 		public string componentMenu { get; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class SelectionBaseAttribute : Attribute
-	{
 	}
 }
 
