@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -17,7 +16,6 @@ namespace UnityEngine
 		internal MonoBehaviour m_owner;
 		internal IEnumerator m_root;
 		internal string m_methodName;
-		internal string m_invokeName;
 		readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
 		object m_wait;
 		int m_waitFrame;
@@ -47,11 +45,6 @@ namespace UnityEngine
 		internal static void StopAll(MonoBehaviour owner)
 		{
 			Stop(owner, c => true);
-		}
-
-		internal static bool Any(MonoBehaviour owner, Func<Coroutine, bool> match)
-		{
-			return s_running.Any(c => c.m_owner == (object)owner && match(c));
 		}
 
 		internal static void ResetAll()
@@ -171,31 +164,6 @@ namespace UnityEngine
 		public virtual void Reset() { }
 	}
 
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		float m_WaitUntil = -1f;
-
-		public WaitForSecondsRealtime(float time)
-		{
-			waitTime = time;
-		}
-
-		public float waitTime { get; set; }
-
-		public override bool keepWaiting
-		{
-			get
-			{
-				if (m_WaitUntil < 0f)
-					m_WaitUntil = Time.realtimeSinceStartup + waitTime;
-				bool wait = Time.realtimeSinceStartup < m_WaitUntil;
-				if (!wait)
-					m_WaitUntil = -1f;
-				return wait;
-			}
-		}
-	}
-
 	public sealed class WaitUntil : CustomYieldInstruction
 	{
 		readonly Func<bool> m_Predicate;
@@ -208,18 +176,6 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return !m_Predicate(); } }
 	}
 
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			m_Predicate = predicate;
-		}
-
-		public override bool keepWaiting { get { return m_Predicate(); } }
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		bool m_isDone;
@@ -227,20 +183,7 @@ namespace UnityEngine
 
 		public bool isDone { get { return m_isDone; } }
 		public float progress { get; internal set; }
-		public int priority { get; set; }
 		public bool allowSceneActivation { get; set; } = true;
-
-		public event Action<AsyncOperation> completed
-		{
-			add
-			{
-				if (m_isDone)
-					value(this);
-				else
-					m_completed += value;
-			}
-			remove { m_completed -= value; }
-		}
 
 		// Finishes the operation; the stand-ins finish theirs at once (no loading here).
 		internal void Complete()

@@ -122,24 +122,9 @@ namespace UnityEngine
 			return Cloner.Clone(original, null, false, Vector3.zero, Quaternion.identity, false);
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Cloner.Clone(original, parent, false, Vector3.zero, Quaternion.identity, false);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloner.Clone(original, parent, instantiateInWorldSpace, Vector3.zero, Quaternion.identity, false);
-		}
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return Cloner.Clone(original, null, false, position, rotation, true);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Cloner.Clone(original, parent, false, position, rotation, true);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object
@@ -147,24 +132,9 @@ namespace UnityEngine
 			return (T)Instantiate((Object)original);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent, worldPositionStays);
-		}
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Instantiate((Object)original, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, position, rotation, parent);
 		}
 
 		public static T FindObjectOfType<T>() where T : Object
@@ -180,11 +150,6 @@ namespace UnityEngine
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			return FindAll(typeof(T), false).Cast<T>().ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return FindAll(type, false).ToArray();
 		}
 
 		// Live objects of a type: components of (active) GameObjects, GameObjects, ScriptableObjects and other registered objects.
