@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Networking;
 
 [PersistSubPath("Bundle Manager")]
 public class BundleManager : PersistentSingleton<BundleManager>

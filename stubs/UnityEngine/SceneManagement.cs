@@ -6,8 +6,7 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single = 0,
-		Additive = 1
+		Single = 0
 	}
 
 	public struct Scene
@@ -55,11 +54,6 @@ namespace UnityEngine.SceneManagement
 		public static void LoadScene(string sceneName, LoadSceneMode mode)
 		{
 			s_pending.Add((sceneName, mode, null));
-		}
-
-		public static void LoadScene(int sceneBuildIndex)
-		{
-			LoadScene(sceneBuildIndex < s_names.Count ? s_names[sceneBuildIndex] : "Scene" + sceneBuildIndex);
 		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName)

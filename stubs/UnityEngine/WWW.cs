@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.WWW and UnityEngine.Networking (no network here): every request fails, a WWW on the engine's next frame.
+// Stand-in for Unity's UnityEngine.WWW (no network here): every download fails, on the engine's next frame.
 using System;
 
 namespace UnityEngine
@@ -29,46 +29,6 @@ namespace UnityEngine
 		public AssetBundle assetBundle { get { return null; } }
 		public Texture2D texture { get { return null; } }
 		public override bool keepWaiting { get { return !m_done; } }
-
-		public void Dispose()
-		{
-		}
-	}
-}
-
-namespace UnityEngine.Networking
-{
-	public class UnityWebRequestAsyncOperation : AsyncOperation
-	{
-		public UnityWebRequest webRequest { get; internal set; }
-	}
-
-	public class UnityWebRequest : IDisposable
-	{
-		public UnityWebRequest(string url, string method)
-		{
-			this.url = url;
-			this.method = method;
-		}
-
-		public static UnityWebRequest Get(string uri)
-		{
-			return new UnityWebRequest(uri, "GET");
-		}
-
-		public string url { get; set; }
-		public string method { get; set; }
-		public bool isDone { get; private set; }
-		public string error { get; private set; }
-
-		public UnityWebRequestAsyncOperation SendWebRequest()
-		{
-			isDone = true;
-			error = "Cannot connect to destination host (no network in this build)";
-			var op = new UnityWebRequestAsyncOperation { webRequest = this };
-			op.Complete();
-			return op;
-		}
 
 		public void Dispose()
 		{
