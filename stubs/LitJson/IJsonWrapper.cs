@@ -6,12 +6,7 @@ namespace LitJson
 	public interface IJsonWrapper : IList, IDictionary
 	{
 		bool IsArray { get; }
-		bool IsBoolean { get; }
-		bool IsDouble { get; }
-		bool IsInt { get; }
-		bool IsLong { get; }
 		bool IsObject { get; }
-		bool IsString { get; }
 
 		string ToJson();
 		void ToJson(JsonWriter writer);

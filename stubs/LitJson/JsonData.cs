@@ -57,11 +57,6 @@ namespace LitJson
 
 		public bool IsObject { get { return kind == Kind.Object; } }
 		public bool IsArray { get { return kind == Kind.Array; } }
-		public bool IsString { get { return kind == Kind.String; } }
-		public bool IsInt { get { return kind == Kind.Int; } }
-		public bool IsLong { get { return kind == Kind.Long; } }
-		public bool IsDouble { get { return kind == Kind.Double; } }
-		public bool IsBoolean { get { return kind == Kind.Boolean; } }
 
 		// -- Containers --
 
@@ -174,48 +169,6 @@ namespace LitJson
 		}
 
 		// -- Conversions --
-
-		public static implicit operator JsonData(bool data) { return new JsonData(data); }
-		public static implicit operator JsonData(int data) { return new JsonData(data); }
-		public static implicit operator JsonData(long data) { return new JsonData(data); }
-		public static implicit operator JsonData(double data) { return new JsonData(data); }
-		public static implicit operator JsonData(string data) { return new JsonData(data); }
-
-		public static explicit operator bool(JsonData data)
-		{
-			if (data == null || data.kind != Kind.Boolean)
-			{
-				throw new InvalidCastException("Instance of JsonData doesn't hold a boolean");
-			}
-			return data.boolValue;
-		}
-
-		public static explicit operator int(JsonData data)
-		{
-			if (data == null || (data.kind != Kind.Int && data.kind != Kind.Long))
-			{
-				throw new InvalidCastException("Instance of JsonData doesn't hold an int");
-			}
-			return checked((int)data.longValue);
-		}
-
-		public static explicit operator long(JsonData data)
-		{
-			if (data == null || (data.kind != Kind.Int && data.kind != Kind.Long))
-			{
-				throw new InvalidCastException("Instance of JsonData doesn't hold a long");
-			}
-			return data.longValue;
-		}
-
-		public static explicit operator double(JsonData data)
-		{
-			if (data == null || (data.kind != Kind.Double && data.kind != Kind.Int && data.kind != Kind.Long))
-			{
-				throw new InvalidCastException("Instance of JsonData doesn't hold a double");
-			}
-			return data.kind == Kind.Double ? data.doubleValue : data.longValue;
-		}
 
 		// The game's fork reads numbers and booleans saved as such through (string) too (PlayerProfile "mrms", "hwbl", "rtac").
 		public static explicit operator string(JsonData data)

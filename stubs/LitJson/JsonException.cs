@@ -5,10 +5,6 @@ namespace LitJson
 {
 	public class JsonException : Exception
 	{
-		public JsonException()
-		{
-		}
-
 		public JsonException(string message) : base(message)
 		{
 		}

@@ -41,8 +41,6 @@ namespace LitJson
 		private const int MaxNestingDepth = 100;
 
 		private static readonly Dictionary<Type, List<Member>> MemberCache = new Dictionary<Type, List<Member>>();
-		private static readonly Dictionary<Type, ExporterFunc> CustomExporters = new Dictionary<Type, ExporterFunc>();
-		private static readonly Dictionary<Type, Dictionary<Type, ImporterFunc>> CustomImporters = new Dictionary<Type, Dictionary<Type, ImporterFunc>>();
 
 		// -- Public API --
 
@@ -61,28 +59,6 @@ namespace LitJson
 		public static T ToObject<T>(string json)
 		{
 			return (T)ReadValue(typeof(T), Parse(json));
-		}
-
-		public static void RegisterExporter<T>(ExporterFunc<T> exporter)
-		{
-			lock (CustomExporters)
-			{
-				CustomExporters[typeof(T)] = (obj, writer) => exporter((T)obj, writer);
-			}
-		}
-
-		public static void RegisterImporter<TJson, TValue>(ImporterFunc<TJson, TValue> importer)
-		{
-			lock (CustomImporters)
-			{
-				Dictionary<Type, ImporterFunc> table;
-				if (!CustomImporters.TryGetValue(typeof(TJson), out table))
-				{
-					table = new Dictionary<Type, ImporterFunc>();
-					CustomImporters[typeof(TJson)] = table;
-				}
-				table[typeof(TValue)] = input => importer((TJson)input);
-			}
 		}
 
 		// -- Writing --
@@ -114,17 +90,6 @@ namespace LitJson
 			}
 
 			var type = obj.GetType();
-			ExporterFunc exporter;
-			lock (CustomExporters)
-			{
-				CustomExporters.TryGetValue(type, out exporter);
-			}
-			if (exporter != null)
-			{
-				exporter(obj, writer);
-				return;
-			}
-
 			if (obj is string) { writer.Write((string)obj); return; }
 			if (obj is bool) { writer.Write((bool)obj); return; }
 			if (obj is int) { writer.Write((int)obj); return; }
@@ -305,20 +270,6 @@ namespace LitJson
 			if (type.IsAssignableFrom(valueType))
 			{
 				return value;
-			}
-
-			ImporterFunc importer = null;
-			lock (CustomImporters)
-			{
-				Dictionary<Type, ImporterFunc> table;
-				if (CustomImporters.TryGetValue(valueType, out table))
-				{
-					table.TryGetValue(type, out importer);
-				}
-			}
-			if (importer != null)
-			{
-				return importer(value);
 			}
 
 			var isIntegral = value is int || value is long;

@@ -24,7 +24,6 @@ namespace LitJson
 
 		public bool PrettyPrint { get; set; }
 		public int IndentValue { get; set; }
-		public TextWriter TextWriter { get { return writer; } }
 
 		public JsonWriter() : this(new StringBuilder())
 		{
