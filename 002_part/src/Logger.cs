@@ -14,16 +14,19 @@ public static class Logger {
 
   public static void Log(Severity severity, UnityEngine.Object context, List<string> lines) {
     Lock.WaitOne();
-    string method = severity.ToString();
-    LogLine(method, "," + Divider);
-    foreach (string line in lines) {
-      LogLine(method, "| " + line);
+    try {
+      string method = severity.ToString();
+      LogLine(method, "," + Divider);
+      foreach (string line in lines) {
+        LogLine(method, "| " + line);
+      }
+
+      Callstack.Dump(line => { LogLine(method, "| " + line); }, 3, CallstackFormat.Unity);
+
+      LogLine(method, "`" + Divider);
+    } finally {
+      Lock.Release();
     }
-
-    Callstack.Dump(line => { LogLine(method, "| " + line); }, 3, CallstackFormat.Unity);
-
-    LogLine(method, "`" + Divider);
-    Lock.Release();
   }
 
   public static void Raw(string format, params object[] args) {
