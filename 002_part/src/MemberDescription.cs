@@ -118,7 +118,8 @@ public static class MemberDescription {
   }
 
   public static string Field(FieldInfo field, bool fullname = true) {
-    string protection = field.IsPublic ? "public" : field.IsPrivate ? "private" : "protected";
+    string protection = field.IsPublic ? "public" : field.IsPrivate ? "private" :
+        field.IsAssembly ? "internal" : field.IsFamilyOrAssembly ? "protected internal" : "protected";
     string qualifiers = string.Empty;
     if (field.IsLiteral) {
       qualifiers = " const";
@@ -299,9 +300,9 @@ public static class MemberDescription {
       ref bool isProtected, ref bool isStatic) {
     var result = new string[] { string.Empty, string.Empty };
     if (accessor != null) {
-      isPublic = accessor.IsPublic;
-      isProtected = !isPublic && !accessor.IsPrivate;
-      isStatic = accessor.IsStatic;
+      isPublic |= accessor.IsPublic;
+      isProtected |= !accessor.IsPublic && !accessor.IsPrivate;
+      isStatic |= accessor.IsStatic;
       result[0] = $"{MethodProtection(accessor)} ";
       result[1] = $"{name}; ";
     }
