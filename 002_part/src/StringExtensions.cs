@@ -412,7 +412,7 @@ public static class StringExtensions
 				// NOTE: can't use string index since original
 				// may contain characters requiring surrogate
 				// pairs!
-				--rawLength;
+				rawLength -= ((utf8bytes[i + 1] & 0xF8) == 0xF0) ? 2 : 1;
 				
 				if (i < byteLimit)
 					break;
@@ -429,7 +429,7 @@ public static class StringExtensions
 			int byteCount = ((octet & 0x80) == 0) ? 1
 				: ((octet & 0xE0) == 0xC0) ? 2
 				: ((octet & 0xF0) == 0xE0) ? 3
-				: ((octet & 0xF1) == 0xF0) ? 4
+				: ((octet & 0xF8) == 0xF0) ? 4
 				: 0;
 			
 			Debug.AssertNotEqual(byteCount, 0);
@@ -440,7 +440,7 @@ public static class StringExtensions
 				break;
 			}
 			
-			rawLength++;
+			rawLength += (byteCount == 4) ? 2 : 1;
 		}
 			
 		return original.Substring(0, rawLength);
