@@ -48,7 +48,7 @@ public static class SystemObjectExtensions
 		
 		IComparable comparable = lhs as IComparable;
 		if (comparable != null)
-			return comparable.CompareTo(rhs) == 0;
+			return lhs.GetType() == rhs.GetType() && comparable.CompareTo(rhs) == 0;
 		
 		// struct myself!
 		ValueType valueType = lhs as ValueType;
