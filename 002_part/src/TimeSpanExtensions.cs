@@ -4,7 +4,7 @@ public static class TimeSpanExtensions
 {
 	public static TimeSpan FromMilliseconds(double value)
 	{
-		long ticks = (long)(value * System.Diagnostics.Stopwatch.Frequency);
+		long ticks = (long)(value * TimeSpan.TicksPerMillisecond);
 		return TimeSpan.FromTicks(ticks);
 	}
 	
