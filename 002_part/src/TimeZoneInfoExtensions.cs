@@ -79,12 +79,12 @@ public static class TimeZoneInfoExtensions
     {
         var rules = zone.GetAdjustmentRules();
         var count = rules.Length;
-        var index = Int32Extensions.NextPowerOfTwo(count + 1) >> 1;
-        var next = index >> 1;
+        var index = (Int32Extensions.NextPowerOfTwo(count + 1) >> 1) - 1;
+        var next = (index + 1) >> 1;
 
         while (true)
         {
-            if (index >= count)
+            if (index < 0 || index >= count)
             {
                 index -= next;
             }
