@@ -12,7 +12,7 @@ public static class TypeExtensions
     public static TTarget ConvertTo<TTarget>(this Type sourceType, object value)
     {
         if (sourceType.IsAssignableTo<TTarget>())
-            return (TTarget)Convert.ChangeType(value, typeof(TTarget));
+            return (TTarget)value;
 
         var converter = sourceType.GetImplicitConverter(typeof(TTarget));
         if (converter == null)
