@@ -44,6 +44,7 @@ public class AudioManager : PersistentSingleton<AudioManager>
 	public static void StartMusic()
 	{
 		MusicShouldBePlaying = true;
+		CurrentMusic = SFX.Music.BGM;
 		PlaySfx(SFX.Music.BGM);
 	}
 
@@ -56,9 +57,14 @@ public class AudioManager : PersistentSingleton<AudioManager>
 	public static void StartRaceMusic()
 	{
 		MusicShouldBePlaying = true;
+		CurrentMusic = SFX.Music.Race;
 		PlaySfx(SFX.Music.Race);
 	}
-	public static void StopRaceMusic() { StopSfx(SFX.Music.Race); }
+	public static void StopRaceMusic()
+	{
+		StopSfx(SFX.Music.Race);
+		if (CurrentMusic == SFX.Music.Race) MusicShouldBePlaying = false;
+	}
 
 	public static void StartWinSting() { PlaySfx(SFX.Music.WinSting); }
 	public static void StartLoseSting() { PlaySfx(SFX.Music.LoseSting); }
@@ -204,11 +210,11 @@ public class AudioManager : PersistentSingleton<AudioManager>
 			{
 				if (value)
 				{
-					PlaySfx(SFX.Music.BGM);
+					PlaySfx(CurrentMusic);
 				}
 				else
 				{
-					StopSfx(SFX.Music.BGM);
+					StopSfx(CurrentMusic);
 				}
 			}
 		}
@@ -233,6 +239,7 @@ public class AudioManager : PersistentSingleton<AudioManager>
 	static AudioFader RaceSfx;
 	static Fabric.GroupComponent SfxGroup, MusicGroup;
 	static bool MusicShouldBePlaying = false;
+	static SFX.Music CurrentMusic = SFX.Music.BGM;
 	static Func<Enum, string> GetFabricEvent = FuncExtensions.Memoise((Enum eventName) =>
 		"{0}_{1}".Args(eventName.GetType().Name, eventName));
 	#endregion
