@@ -79,7 +79,7 @@ public static class BankBoxManager
 			.SetMaxResponseTimeInSeconds(ServerResponseTimeouts.Bank_Synchronise)
 			.LogResponse((LogEventResponse response) =>
 			{
-				if (response.ScriptData.ContainsKey("bankBoxKeys"))
+				if (response.ScriptData != null && response.ScriptData.ContainsKey("bankBoxKeys"))
 				{
 					ProfileManager.UpdateBankBoxKeys(response.ScriptData);
 
@@ -110,7 +110,7 @@ public static class BankBoxManager
 			.SetMaxResponseTimeInSeconds(ServerResponseTimeouts.Bank_AddKey)
 			.LogResponse((LogEventResponse response) =>
 			{
-				if (response.ScriptData.ContainsKey("bankBoxKeys"))
+				if (response.ScriptData != null && response.ScriptData.ContainsKey("bankBoxKeys"))
 				{
 					ProfileManager.UpdateBankBoxKeys(response.ScriptData);
 
