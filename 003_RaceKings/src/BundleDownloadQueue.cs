@@ -145,6 +145,8 @@ public class BundleDownloadQueue : MonoBehaviour
             if (StopDownloading)
             {
                 download.Finish(false);
+                CurrentBytes = 0;
+                TotalBytes -= bundle.Size;
                 Insert(0, download);
                 
                 yield break;
@@ -173,6 +175,8 @@ public class BundleDownloadQueue : MonoBehaviour
             download.Finish(false);
             
             // Circular queue: put error’d bundle at the very end.
+            CurrentBytes = 0;
+            TotalBytes -= bundle.Size;
             Add(download);
         }
         else
