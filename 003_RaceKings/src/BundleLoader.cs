@@ -182,7 +182,7 @@ public class BundleLoader : IDisposable
                 
         Info("Successfully loaded all {0} assets from bundle {1}", TypeUtils.Name<T>(true), Loader.url);
         
-        success(request.allAssets as T[]);
+        success(Array.ConvertAll(request.allAssets, asset => asset as T));
 
         if (AutoDispose)
         {
