@@ -57,6 +57,9 @@ public class ButtonGlow : MonoBehaviour
       return;
     }
 
+    if (SweeperXform == null)
+      return;
+
     float sweeperPosition = SweepPosition.Evaluate(SweepPos);
     SweepPos += Time.unscaledDeltaTime * SweepSpeed;
 
