@@ -2898,12 +2898,12 @@ public class CarController : ReloadableBehaviour
 
             if (braking)
             {
-                speedMS -= GetStraightZoneAccelerationForce(speedMS * MathUtils.MS2MPH) * timeStep;
+                speedMS -= GetStraightZoneBrakingForce() * timeStep;
                 speedMS = Mathf.Max(speedMS, 0);
             }
             else
             {
-                speedMS += GetStraightZoneBrakingForce() * timeStep;
+                speedMS += GetStraightZoneAccelerationForce(speedMS * MathUtils.MS2MPH) * timeStep;
             }
 
             float speedMPH = speedMS * MathUtils.MS2MPH;
@@ -2970,7 +2970,7 @@ public class CarController : ReloadableBehaviour
 
             if (driftAng > perfectAngleEnd)
             {
-                DriftAngVel = -1.0f;
+                driftAngVel = -1.0f;
                 break; // No need to simulate anymore as we're already past where we need to be and the drifting code can take care of it
             }
 
