@@ -69,7 +69,7 @@ public class CarBundleTests
         Assert.True(BundleManager.Exists("cars/liveries/c"));
     }
 
-    // No bundle holds the common car assets: GetLoader takes its not-found branch and the car is never handed back.
+    // No bundle holds the common car assets: GetLoader takes its not-found branch and the load ends with no car.
     [Fact]
     public void CarWhoseBundleIsAbsentStopsAtTheNotFoundBranch()
     {
@@ -87,6 +87,18 @@ public class CarBundleTests
         Application.logMessageReceived -= onLog;
 
         Assert.Equal("[AssetBundles] Load requested for unknown bundle \"cars/models/common_assets\"", errors[0]);
-        Assert.False(calledBack);
+        Assert.True(calledBack);
+    }
+
+    // An empty variant id is refused at once, and the load still ends with no car.
+    [Fact]
+    public void CarWithEmptyVariantIdIsHandedBackAsNull()
+    {
+        EngineLoop.Reset();
+        bool calledBack = false;
+        CoroutineHelper.StartCoroutine(CarLoader.LoadCoroutine(CarLoader.eSlot.Opponent, "", false, car => calledBack = car == null));
+        EngineLoop.Run(10, 1f / 30f);
+
+        Assert.True(calledBack);
     }
 }

@@ -15,6 +15,10 @@ public class CarLoader
 		if (string.IsNullOrEmpty(carVariantId))
 		{
 			Error("Requested load of empty/null car variant ID");
+			if (callback != null)
+			{
+				callback(null);
+			}
 			return;
 		}
 		if (LoadingCar[(int)slot])
@@ -164,6 +168,11 @@ public class CarLoader
 	private void StartCommonAssetsLoad()
 	{
 		CarCommonAssetsLoader loader = BundleManager.GetLoader<CarCommonAssetsLoader>("cars/models/common_assets");
+		if (loader == null)
+		{
+			LoadAbortCleanup();
+			return;
+		}
 		Info("Starting asynchronous load from bundle {0} into '{1}' slot", "cars/models/common_assets".Quote(), CarSlot);
 		loader.StartLoad(CommonAssetsLoadSucceeded, LoadFailed);
 	}
@@ -190,11 +199,13 @@ public class CarLoader
 		if (loader == null)
 		{
 			Error("Failed to load bundle for {0} because the BundleLoader was null!");
+			LoadAbortCleanup();
 			return;
 		}
 		if (bundleName == null)
 		{
 			Error("Failed to load bundle for {0}!");
+			LoadAbortCleanup();
 			return;
 		}
 		Info("Starting asynchronous load of variant {0} from bundle {1} into '{2}' slot", VariantId.Quote(), bundleName.Quote(), CarSlot);
