@@ -118,7 +118,7 @@ public class CarModelLoader : BundleLoader
 	private void FixRendererMaterial(Renderer renderer, int materialIndex)
 	{
 		string fieldName = string.Format("m_Materials[{0}]", materialIndex);
-		string fieldPath = Path.Combine(renderer.Path(), renderer.GetType().Name, fieldName);
+		string fieldPath = string.Format("{0}/{1}/{2}", renderer.Path(), renderer.GetType().Name, fieldName);
 		for (int i = 0; i < References.Count; i++)
 		{
 			AssetReference assetReference = References[i];
@@ -149,7 +149,7 @@ public class CarModelLoader : BundleLoader
 	private void FixMonoBehaviour(GameObject gameObj, MonoBehaviour monoBehaviour)
 	{
 		Type type = monoBehaviour.GetType();
-		string pathPrefix = Path.Combine(gameObj.Path(), type.Name, string.Empty);
+		string pathPrefix = string.Format("{0}/{1}/", gameObj.Path(), type.Name);
 		Info(gameObj, "{0}: {1} MonoBehaviour", gameObj.Path().Quote(), type.Name);
 		Depth++;
 		for (int i = 0; i < References.Count; i++)
