@@ -771,6 +771,11 @@ public class CarVisuals : MonoBehaviour
 
 			foreach ( GameObject pos in ExhaustPoints )
 			{
+				if ( pos == null )
+				{
+					continue;
+				}
+
 				Vector3 gapOffsets = pos.transform.localPosition;
 
 				if ( gapOffsets.z < 0.0f )
