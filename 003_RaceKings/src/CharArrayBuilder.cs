@@ -100,7 +100,7 @@ public class CharArrayBuilder
 	public void Append(char[] value, int width=0)	//!< Appends the given string (assumed null-terminated if shorter than its actual length) to the end of the builder contents. Optionally left/right justified in a field of given character width.
 	{	int len = GetLength(value);
 		int lefts = width<=0 ? 0 : Math.Max(width-len, 0);
-		int rights = width>=0 ? 0 : Math.Max(width+len, 0);
+		int rights = width>=0 ? 0 : Math.Max(-width-len, 0);
 		int copy = lefts + len + rights;			// No point if the given string is empty and unjustifed.
 		if( copy == 0 )								// Even an empty string might be forced to tab across but keep it simple.
 			return;
@@ -118,7 +118,7 @@ public class CharArrayBuilder
 	public void Append(string value, int width=0)	//!< Appends the given string to the end of the builder contents. Optionally left/right justified in a field of given character width.
 	{	int len = value.Length;
 		int lefts = width<=0 ? 0 : Math.Max(width-len, 0);
-		int rights = width>=0 ? 0 : Math.Max(width+len, 0);
+		int rights = width>=0 ? 0 : Math.Max(-width-len, 0);
 		int copy = lefts + len + rights;			// No point if the given string is empty and unjustifed.
 		if( copy == 0 )								// Even an empty string might be forced to tab across but keep it simple.
 			return;
@@ -199,7 +199,7 @@ public class CharArrayBuilder
 			case 'e':	int exp = GetExponent(value);
 						double mantissa = value * Math.Pow(10f, -exp);
 						mantissa = RoundDouble(mantissa, precision);
-						if( mantissa >= 10f )
+						if( Math.Abs(mantissa) >= 10f )
 						{	mantissa /= 10f;
 							exp++;
 						}
@@ -216,12 +216,13 @@ public class CharArrayBuilder
 			case 'g':	int exp2 = GetExponent(value);
 						if( exp2 > -5 && exp2 < precision )
 						{	AppendDouble(value, precision - exp2 - 1, false, true);
-							StripZeroes();
+							if( precision - exp2 - 1 > 0 )
+								StripZeroes();
 						}
 						else
 						{	double mantissa2 = value * Math.Pow(10f, -exp2);
 							mantissa2 = RoundDouble(mantissa2, precision-1);
-							if( mantissa2 >= 10f )
+							if( Math.Abs(mantissa2) >= 10f )
 							{	mantissa2 /= 10f;
 								exp2++;
 							}
@@ -265,7 +266,7 @@ public class CharArrayBuilder
 	
 	private int GetExponent(float value)
 	{	int exp = 0;
-		if( float.IsInfinity(value) || float.IsNegativeInfinity(value) || Single.IsNaN(value) )
+		if( float.IsInfinity(value) || float.IsNegativeInfinity(value) || Single.IsNaN(value) || value == 0f )
 			return exp;												// These values could go more negative but don't step the exponent.
 		value = Mathf.Abs(value);									// Since we're finding a magnitude.
 		while( value < 1f )
@@ -288,7 +289,9 @@ public class CharArrayBuilder
 		value *= sign;												// not just rounding to a specific decimal digit, we only succeed if we round the value correctly first.
 		long pred = (long)value;
 		long pmod = (long)((value - pred) * Math.Pow(10f, precision));	// Precision is truncated to maximum of 99 in ParsePrecision().
-		Append(pred * sign, 0, grouped);
+		if( sign < 0 )
+			Append('-');
+		Append(pred, 0, grouped);
 		if( precision > 0 )
 		{	Append(DecimalSeparator);
 			Append(pmod, precision);
@@ -365,7 +368,7 @@ public class CharArrayBuilder
 		while( bitPosition > 0 )
 		{	bitPosition--;
 			int indx = (int)((value & hexMask) >> (bitPosition*4));
-			if( anything || indx!=0 || bitPosition<precision )
+			if( anything || indx!=0 || bitPosition<precision || bitPosition==0 )
 			{	Append(uppercase ? HexCharsUpper[indx] : HexCharsLower[indx]);
 				anything = true;
 			}
