@@ -57,8 +57,9 @@ public class DebuggableClass
 					case MemberTypes.Property:
 						var prop = (PropertyInfo)member;
 						if (editAllProps) {
-							var accessors = prop.GetAccessors();
-							if (accessors[0] != null && accessors[0].IsPublic && accessors[1] != null && accessors[1].IsPublic) {
+							var getMethod = prop.GetGetMethod();
+							var setMethod = prop.GetSetMethod();
+							if (getMethod != null && getMethod.IsPublic && setMethod != null && setMethod.IsPublic) {
 								members.Add(new KeyValuePair<MemberInfo, bool>(member, true));
 							}
 						}
