@@ -1215,7 +1215,8 @@ public class DebuggableClassRenderer : PersistentSingleton<DebuggableClassRender
             return callRenderer.Edit(instance, memberInfo, ref value);
         }
 
-        for (var t = value.GetType(); t != null; t = t.BaseType)
+        var valueType = value != null ? value.GetType() : entry.GetMemberType();
+        for (var t = valueType; t != null; t = t.BaseType)
         {
             TypeControl control = null;
             if (TypeControls.TryGetValue(t, out control))
@@ -1224,7 +1225,7 @@ public class DebuggableClassRenderer : PersistentSingleton<DebuggableClassRender
             }
         }
 
-        GUILayout.Label("Don't know how to edit {0} value!".Args(value.GetType()), ErrorLabel);
+        GUILayout.Label("Don't know how to edit {0} value!".Args(valueType), ErrorLabel);
 
         return false;
     }
