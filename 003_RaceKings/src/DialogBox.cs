@@ -124,7 +124,7 @@ public class DialogBox: UIScreen
                     {
                         var layoutPrice = layout.transform.GetComponentInChildren<CurrencyLozenge>(true);
                         if (settings.ButtonCost != null
-                            && settings.ButtonCost.Length > 0
+                            && settings.ButtonCost.Length > i
                             && layoutPrice != null)
                         {
                             layoutPrice.DisplayCurrency(settings.ButtonCost[i].Cost, settings.ButtonCost[i].Type, settings.ButtonCost[i].Scale);
@@ -160,7 +160,7 @@ public class DialogBox: UIScreen
                     }
 
                     if (settings.ButtonCost != null
-                        && settings.ButtonCost.Length > 0)
+                        && settings.ButtonCost.Length > i)
                     {
                         CurrentNavPanel.NavPanelButtons[i].SetButtonCost(
                             settings.ButtonCost[i].Cost, settings.ButtonCost[i].Type, settings.ButtonCost[i].Scale);
@@ -314,7 +314,7 @@ public class DialogBox: UIScreen
         if (string.IsNullOrEmpty(text)) { return string.Empty; }
         string translatedText = (Settings.DisableAutoTranslate || target == null) ? text : Language.Get(text);
 
-        if ((translatedText.IndexOfAny(new[] { '{', '}' }) >= 0) && !Settings.DisableAutoTranslate)
+        if ((translatedText.IndexOfAny(new[] { '{', '}' }) >= 0) && !Settings.DisableAutoTranslate && target != null)
         {
             var builder = new StringBuilder();
             int valueStart = -1,
