@@ -50,6 +50,8 @@ public class DriftZoneUtility : MonoBehaviour
 				message += CheckDriftZone(DriftZones[D], T);
 			}
 		}
+
+		Debug.LogWarning(message);
 	}
 
 	private List<DriftZone> GetDriftZonesFromTrack(TrackData Track)
