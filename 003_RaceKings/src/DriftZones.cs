@@ -40,7 +40,7 @@ public class DriftZones
 
     public DriftZone GetPreviousDriftZone(float dist)
     {
-        if (Zones == null)
+        if (Zones == null || Zones.Length == 0)
             return null;
 
         for (var i = Zones.Length - 1; i >= 0; --i)
@@ -56,7 +56,7 @@ public class DriftZones
 
     public DriftZone GetNextDriftZone(float dist)
     {
-        if (Zones == null)
+        if (Zones == null || Zones.Length == 0)
             return null;
 
         for (var i = Zones.Length - 1; i >= 0; --i)
@@ -100,6 +100,9 @@ public class DriftZones
             zoneArrow = GameObject.Instantiate<GameObject>(prefab as GameObject);
         }
         
+        if (zoneArrow == null)
+            return;
+
         zoneArrow.transform.parent = parent;
         zoneArrow.transform.position = position;
         zoneArrow.transform.rotation = rotation;
