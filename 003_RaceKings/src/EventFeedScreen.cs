@@ -356,7 +356,7 @@ public class EventFeedScreen : UIScreen
 
     private static Tuple<CarDealerCalendarEntry, RaceEvent> GetRunningEntryWithTag(string desiredTag, RaceEvent raceEvent)
     {
-        long currentUnixTime = ServerClock.ServerUnixTime * 1000;
+        long currentUnixTime = (long)ServerClock.ServerUnixTime * 1000;
 
         if (raceEvent != null && raceEvent.Tag != desiredTag)
         {
