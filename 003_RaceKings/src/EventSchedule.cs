@@ -235,13 +235,13 @@ public class EventSchedule
 			}
 			else
 			{
-				var today = ServerClock.ServerTime;
+				var today = ServerClock.ServerUnixTime < timeStart.RepeatingTimeFrame.Start ? DateTimeExtensions.FromUnixTimestamp(timeStart.RepeatingTimeFrame.Start) : ServerClock.ServerTime;
 				var todayStart = new DateTime(today.Year, today.Month, today.Day, 0, 0, 0, DateTimeKind.Utc);
 				var todayStartUnix = todayStart.ToUnixTimestamp();
 				var todaysDailyEnd = todayStartUnix + dailyEnd;
 
 				// once todays daily end occurs, we search tomorrow
-				if (ServerClock.ServerUnixTime >= todaysDailyEnd)
+				if (Math.Max(ServerClock.ServerUnixTime, timeStart.RepeatingTimeFrame.Start) >= todaysDailyEnd)
 				{
 					todayStart = todayStart.AddDays(1);
 				}
