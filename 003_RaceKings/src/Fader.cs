@@ -14,6 +14,11 @@ public class Fader : MonoBehaviour
 
 	public bool Fading { get; private set; }
 
+	void OnDisable ()
+	{
+		Fading = false;
+	}
+
 
 	public void StartFade (float targetValue, float delay = 0.0f)
 	{
