@@ -170,6 +170,8 @@ public class HubScreen : UIScreen
 
 	private bool ShowingHubScreenPopups;
 
+	private bool W2EOfferDeclined;
+
 	private bool ShownDialog;
 
 	private bool IsRefreshingEvents;
@@ -305,6 +307,7 @@ public class HubScreen : UIScreen
 			if (CurrentScreenFocusedCoroutine != null)
 			{
 				StopCoroutine(CurrentScreenFocusedCoroutine);
+				ShowingHubScreenPopups = false;
 			}
 			return;
 		}
@@ -685,11 +688,12 @@ public class HubScreen : UIScreen
 		{
 			yield break;
 		}
+		W2EOfferDeclined = false;
 		DeferredAction.InvokeNextFrame(delegate
 		{
 			ShowW2EOfferDialog(LosingStreakVideoItem, sRewardCurrency, nRewardQuantity);
 		});
-		while (!AdsManager.Get.IsAdShowing)
+		while (!AdsManager.Get.IsAdShowing && !W2EOfferDeclined)
 		{
 			yield return null;
 		}
@@ -715,6 +719,7 @@ public class HubScreen : UIScreen
 		DialogBoxSettings dialogBoxSettings2 = dialogBoxSettings;
 		dialogBoxSettings2.AddButton("TEXT_ADS_AFTERRACE_OFFER_NO", delegate
 		{
+			W2EOfferDeclined = true;
 			AudioManager.PlaySfx(SFX.UI.Back);
 		});
 		dialogBoxSettings2.AddButton("TEXT_ADS_AFTERRACE_OFFER_YES", delegate
@@ -990,6 +995,10 @@ public class HubScreen : UIScreen
 			if (raceEvent != null)
 			{
 				RaceEventManager.EnterEvent(raceEvent, finished, finished);
+			}
+			else
+			{
+				finished();
 			}
 		}
 		else
