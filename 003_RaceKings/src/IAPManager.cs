@@ -537,11 +537,11 @@ public class IAPManager : HutchSingleton<IAPManager>
 			{
 				if (IAP.m_sGameItem == "Gold")
 				{
-					sRewardQuantityFormatted = Currency.Hard(IAP.m_nQuantity);
+					sRewardQuantityFormatted = Currency.Hard(IAP.IsOfferActiveNow ? IAP.m_nOfferQuantity : IAP.m_nQuantity);
 				}
 				else if (IAP.m_sGameItem == "Cash")
 				{
-					sRewardQuantityFormatted = Currency.Soft(IAP.m_nQuantity);
+					sRewardQuantityFormatted = Currency.Soft(IAP.IsOfferActiveNow ? IAP.m_nOfferQuantity : IAP.m_nQuantity);
 				}
 
 				break;
