@@ -199,7 +199,7 @@ public class InteractiveGraphic : Graphic, IDragHandler, IPointerDownHandler, IP
             if(rotation != 0.0f)
             {
                 // Rotatate around the current centre of the vectors
-                ApplyRotation(rotation, currentCentre);
+                ApplyRotation(rotation, currentCentre - PixelOrigin);
                 Log("2 touch rotation: {0}", rotation);
             }
         }
