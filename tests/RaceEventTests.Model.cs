@@ -122,6 +122,23 @@ public partial class RaceEventTests
     }
 
     [Fact]
+    public void ALadderWithNoClassRestrictionHasNoDifficulty()
+    {
+        ProfileManager.Reload();
+        var car = new Car(new CarInventoryInstance());
+        car.CarInstance.Item.ModelData = new CarInventoryModel { Class = "B" };
+        car.CarInstance.Status.CarUpgradeStatus = new CarUpgradeStatus();
+        ProfileManager.PlayerProfile.OwnedCars.Clear();
+        ProfileManager.PlayerProfile.OwnedCars.Add(car);
+        ProfileManager.PlayerProfile.ActiveCarIndex = 0;
+        var ladderEvent = new LadderRaceEvent { EventName = "LadderOpen", Ladder = new Ladder() };
+        ladderEvent.Ladder.LadderRaces.Add(new LadderRace { OpponentName = "Rival" });
+        RaceEventManager.SetCurrentRaceEvent(ladderEvent);
+
+        Assert.Equal(eDifficulty.NotAvailable, SimpleSingleton<LadderDifficulty>.Instance.CalculateDifficulty());
+    }
+
+    [Fact]
     public void UnawardedPrizesAreFoundInTheServersAnswer()
     {
         EngineLoop.Reset();

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 public class LadderDifficulty : SimpleSingleton<LadderDifficulty>
@@ -52,7 +53,7 @@ public class LadderDifficulty : SimpleSingleton<LadderDifficulty>
 		}
 		
 		// check that the car's class is valid for the challenge
-		if (playerClass != challengeInfo.Restrictions[0].Condition1)
+		if (!challengeInfo.Restrictions.Any() || playerClass != challengeInfo.Restrictions[0].Condition1)
 		{
 			return eDifficulty.NotAvailable;
 		}
