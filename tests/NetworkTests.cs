@@ -142,4 +142,28 @@ public class NetworkTests
         EngineLoop.Frame(1f / 30f);
         Assert.Null(entries);
     }
+
+    [Fact]
+    public void AnExpiredEventsWholeLeaderboardIsReadIntoItsEntries()
+    {
+        EngineLoop.Reset();
+        NetworkManager.Create();
+        var leaderboards = PersistentSingleton<LeaderboardManager>.Create();
+        var expired = new ExpiredRaceEvent { EventName = "WeekendA", ChallengeID = "c1", PartitionSize = 50 };
+        var result = new WrappedValue<eLeaderboardQueryResult>();
+        GS.TestResponder = request => new GSData(GSJson.From("{\"scriptData\": {\"leaderboard\": {\"totalEntries\": 2, \"data\": ["
+            + "{\"rank\": 1, \"userName\": \"Ace\", \"userId\": \"u1\", \"value\": 1200}, {\"rank\": 2, \"userName\": \"Bo\", \"userId\": \"u2\", \"value\": 980}]}}}") as IDictionary<string, object>);
+        try
+        {
+            Assert.True(TestServer.Run(leaderboards.QueryEntireLeaderboard(result, expired)));
+        }
+        finally
+        {
+            GS.TestResponder = null;
+            NetworkManager.Destroy();
+        }
+
+        Assert.Equal(eLeaderboardQueryResult.Success, result.Value);
+        Assert.Equal(2, leaderboards.GetEntriesForEvent(expired).Count);
+    }
 }

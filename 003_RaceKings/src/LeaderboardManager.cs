@@ -334,7 +334,14 @@ public class LeaderboardManager : PersistentSingleton<LeaderboardManager>
             yield break;
         }
 
-        EnsureLeaderboardKeyExistsForRaceEvent(raceEventBase, true);
+        if (expiredRaceEvent != null)
+        {
+            EnsureLeaderboardKeyExistsForExpiredRaceEvent(expiredRaceEvent, true);
+        }
+        else
+        {
+            EnsureLeaderboardKeyExistsForRaceEvent(raceEventBase, true);
+        }
 
         float queryTime = 0f;
         bool working = true;
