@@ -168,7 +168,7 @@ public class LeaderboardScreen : UIScreen
 			{
 				PrizeBand prizeBand2 = prizeBand;
 				AddEntry(LeaderboardAssembler.eEntryType.TopDown, string.Empty, string.Empty, 0f, prizeBand2);
-				topDownEntriesPlaced++;
+				topDownEntriesPlaced = i + 1;
 				num++;
 			}
 		}
