@@ -55,7 +55,7 @@ public class MessageBubble : MonoBehaviour
 					Instance.Message.text = words[ words.Count - 1 ] + " " + currentWord;
 					if( (int)Instance.Message.preferredWidth > maxLineWidth )
 					{
-						if( !lastWordFitted )
+						if( !lastWordFitted || words[ words.Count - 1 ] != string.Empty )
 						{
 							words.Add( currentWord );
 							currentWord = string.Empty;
@@ -209,6 +209,7 @@ public class MessageBubble : MonoBehaviour
 			TimeActive += Time.unscaledDeltaTime;
 			if( TimeActive > AutoDismissTime )
 			{
+				AutoDismissTime = -1f;
 				Remove();
 			}
 		}
