@@ -50,7 +50,6 @@ public class MinimalCollider {
 
         InAirCount = 0;
         LastYVelocity = 0f;
-        SuspensionTravel = 0f;
 
         RaycastHit raycastHit;
         if (Physics.Raycast(raycastPoint, -Vector3.up, out raycastHit, 70f, LayerMaskValue)) {
@@ -109,6 +108,9 @@ public class MinimalCollider {
             LastYPosition_ = predictedYPosition;
             LastYVelocity = predictedYVelocity;
             wheelPosition.y = LastYPosition_;
+        }
+        else {
+            InAirCount++;
         }
 
         return IsInAir;
