@@ -221,6 +221,11 @@ public class MyCarsScreen : UIScreen
 
 	private void RemoveAllSnapshotRequests()
 	{
+		if (OccupiedCarSlots == null || BlueprintSlots == null)
+		{
+			return;
+		}
+
 		foreach (MyCarsCarSlot carSlot in OccupiedCarSlots)
 		{
 			string variantId = carSlot.GetVariantId();
@@ -1182,6 +1187,7 @@ public class MyCarsScreen : UIScreen
     public void UI_ReallyConfirmSellCar()
     {
         bool logAsCheat = true;
+        RequestInProgress = true;
         ProfileManager.Request("sellCarAtIndex", logAsCheat, CarSlotInContext.Index.ToString(), CarSlotInContext.GetVariantId(), CarSlotInContext.CarData.CarInstance.CarID.ToString())
             .LogResponse(Topic.Cars, (response) =>
             {
