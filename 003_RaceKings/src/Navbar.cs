@@ -220,7 +220,7 @@ public class Navbar : MonoBehaviour
 		HardCurrency.text = LastHardCurrencyAmount.Scale(false, 4);
 
 		// These aren't really event related anymore.
-		RaceEventChanged(RaceEventManager.CurrentRaceEvent);
+		RaceEventChanged(RaceEventManager.CurrentRaceEventBase);
 		OnSessionChanged();
 
 		UpdateAvatarSprite(true);
