@@ -73,6 +73,8 @@ public class NetworkDataExchanger : MonoBehaviour
         if (success == false)
         {
             Debug.LogError(Topic.Networking, "Failed to serialise NetExchangeData");
+            CurrentlyExchangingData = false;
+            result.ResetToFail();
             yield break;
         }
 
@@ -126,7 +128,10 @@ public class NetworkDataExchanger : MonoBehaviour
         while (CurrentlyExchangingData)
             yield return null;
 
-        status.Set(eGenericStatus.Success);
+        if (OpponentData != null)
+            status.Set(eGenericStatus.Success);
+        else
+            status.ResetToFail();
     }
 
     private void ReceiveExchangeDataFromHost(IDictionary<string, object> data)
