@@ -30,6 +30,8 @@ public class NetworkGSSessionListener : IRTSessionListener {
         LogGSRT(Severity.Low, "OnPlayerDisconnect: peerId {0}: {1}", peerId, NetworkManager.DebugRTSessionStatus());
 
         if (!CheckConnections()) return;
+
+        if (OnPlayerDisconnectedCallback != null) OnPlayerDisconnectedCallback(peerId);
     }
 
 
