@@ -38,7 +38,11 @@ public class NewsTicker : MonoBehaviour {
         System.Array.Clear(PotentialNews, 0, PotentialNews.Length);
         PotentialNews = news.ToArray();
 
+        for (int i = 0; i < TickerItems.Count; i++) {
+            Destroy(TickerItems[i].gameObject);
+        }
         TickerItems.Clear();
+        CurrentTextWidth = 0;
         PopulateTicker();
     }
 
