@@ -85,7 +85,7 @@ public class NotificationsManager : HutchSingleton<NotificationsManager>
 							var startDateTime = t.Start.FromUnixTimestamp().ToLocalTime();							
 							
 							stage = "startDate";
-							var startDate = Language.Get("TEXT_" + startDateTime.ToString("dddd").ToUpper());
+							var startDate = Language.Get("TEXT_" + startDateTime.ToString("dddd", System.Globalization.CultureInfo.InvariantCulture).ToUpperInvariant());
 							
 							stage = "startTime";
 							var startTime = startDateTime.ToString("HH:mm");
@@ -94,7 +94,7 @@ public class NotificationsManager : HutchSingleton<NotificationsManager>
 							var endDateTime = t.End.FromUnixTimestamp().ToLocalTime();
 							
 							stage = "endDate";
-							var endDate = Language.Get("TEXT_" + endDateTime.ToString("dddd").ToUpper());
+							var endDate = Language.Get("TEXT_" + endDateTime.ToString("dddd", System.Globalization.CultureInfo.InvariantCulture).ToUpperInvariant());
 							
 							stage = "endTime";
 							var endTime = endDateTime.ToString("HH:mm");
