@@ -696,7 +696,7 @@ public class OnboardingLogic : MonoBehaviour
         // Pausing
         if (paused)
         {
-            OriginalTimeScale = Time.timeScale;
+            OriginalTimeScale = Time.timeScale > 0f ? Time.timeScale : OriginalTimeScale;
         }
         else // Unpausing
         {
