@@ -110,7 +110,7 @@ public class PixelRegion
 
     public void Clear(Color colour)
     {
-        this.Fill(this.Area, colour);
+        this.Fill(colour);
     }
 
     public void Text(char[] text, int x, int y, Color fg, Color bg, bool blend = false)
