@@ -104,6 +104,31 @@ public class ProfileTests
         }
     }
 
+    // An old profile's fix-up sets every flag, also over an all-complete flag the profile already has.
+    [Fact]
+    public void SettingAllOnboardingFlagsOverAllCompleteKeepsThemSet()
+    {
+        EngineLoop.Reset();
+        GS.TestResponder = request => new GSRequestData("{\"@class\":\".LogEventResponse\",\"scriptData\":{}}");
+        try
+        {
+            var profile = ProfileManager.PlayerProfile;
+            profile.SetOnboardingFlag(eOnboardingFlag.AllFTUEComplete);
+            EngineLoop.Frame(1f / 30f);
+
+            profile.SetAllOnboardingFlags();
+            EngineLoop.Frame(1f / 30f);
+
+            Assert.True(profile.IsOnboardingFlagSet(eOnboardingFlag.ChosenCar));
+        }
+        finally
+        {
+            GS.TestResponder = null;
+            ProfileManager.Reload();
+            EngineLoop.Reset();
+        }
+    }
+
     // The flag shows at once; the server's answer keeps it or, refused, takes it back.
     [Fact]
     public void AnOnboardingFlagTheServerRefusesIsNotKept()

@@ -580,6 +580,7 @@ public class PlayerProfile
     {
         // exclude checking if all ftue flags are set
         UnsetOnboardingFlag(eOnboardingFlag.AllFTUEComplete);
+        OnboardingFlags.Remove(eOnboardingFlag.AllFTUEComplete);
         var values = EnumUtils.GetValues<eOnboardingFlag>().Where(x => x != eOnboardingFlag.AllFTUEComplete);
         foreach (var flag in values)
         {
