@@ -112,6 +112,13 @@ public abstract class ProfilerReporter<TSample, TTime> : ProfilerReporter where 
         if (this.SupportedPlatform)
         {
             this.EndOfFrameCoroutine = this.StartCoroutine(this.EndOfFrame());
+
+            if (this.RenderThread != null && !this.RenderThread.IsAlive)
+            {
+                this.RenderThreadDie = false;
+                this.RenderThread = new Thread(this.RenderWorker);
+                this.RenderThread.Start();
+            }
         }
     }
 
@@ -126,6 +133,7 @@ public abstract class ProfilerReporter<TSample, TTime> : ProfilerReporter where 
             }
             this.RenderThreadDie = true;
             this.RenderThreadWake.Set();
+            this.RenderThread.Join();
         }
     }
 
