@@ -187,7 +187,7 @@ public class RankPositionInEventObjective : BaseRankObjective
 			return;
 		}
 
-		Tag = serverData.GoalTarget2.ToUpper();
+		Tag = serverData.GoalTarget2 != null ? serverData.GoalTarget2.ToUpper() : null;
 		if( string.IsNullOrEmpty( Tag ) ) { Tag = "ANY"; }
 
 		// Find out what game mode we're looking for
@@ -212,7 +212,7 @@ public class AchieveGoalsInTaggedEventsObjective : BaseRankObjective
 
 	public AchieveGoalsInTaggedEventsObjective( eRankObjectiveType type, ServerRankObjective serverData ) : base( type, serverData, false, false )
 	{
-		Tag = serverData.GoalTarget.ToUpper();
+		Tag = serverData.GoalTarget != null ? serverData.GoalTarget.ToUpper() : null;
 		if( string.IsNullOrEmpty( Tag ) ) { Tag = "ANY"; }
 
 		bool plural = Count > 1;
