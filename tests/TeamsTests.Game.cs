@@ -83,6 +83,17 @@ public partial class TeamsTests
     }
 
     [Fact]
+    public void ARankUpdateAtTheSameStageIsStoredWithoutRankMetadata()
+    {
+        ProfileManager.Reload();
+        RankManager.Reset();
+        RankManager.SetRank(new GSRequestData("{\"playerRank\":{\"Rank\":3,\"Stage\":2,\"ObjectivesAchieved\":[1,0,0]}}"), true, true);
+
+        Assert.True(RankManager.SetRank(new GSRequestData("{\"playerRank\":{\"Rank\":3,\"Stage\":2,\"ObjectivesAchieved\":[2,0,0]}}"), true));
+        Assert.Equal(2, RankManager.GetObjectiveAchieved(0));
+    }
+
+    [Fact]
     public void SlamDataGivesTheMatchesOfARound()
     {
         var data = new GSRequestData("{\"slamId\":\"s1\",\"slamData\":{\"CurrentRound\":2,\"FinalRound\":3,\"ParticipantsCount\":8,\"Rounds\":["

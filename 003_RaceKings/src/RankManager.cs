@@ -281,7 +281,7 @@ public static class RankManager
 				for (int i = 0; i < NumObjectives; i++)
 				{
 					BaseRankObjective currObj = GetObjectiveData(i);
-					bool wasPrevComplete = myRank.ObjectivesAchieved[i] >= currObj.Count;
+					bool wasPrevComplete = currObj != null && myRank.ObjectivesAchieved[i] >= currObj.Count;
 					if (wasPrevComplete)
 					{
 						eventIndex++;
@@ -291,8 +291,8 @@ public static class RankManager
 				for (int i = 0; i < NumObjectives; i++)
 				{
 					BaseRankObjective currObj = GetObjectiveData(i);
-					bool wasPrevComplete = myRank.ObjectivesAchieved[i] >= currObj.Count;
-					bool isNowComplete = serverRank.ObjectivesAchieved[i] >= currObj.Count;
+					bool wasPrevComplete = currObj != null && myRank.ObjectivesAchieved[i] >= currObj.Count;
+					bool isNowComplete = currObj != null && serverRank.ObjectivesAchieved[i] >= currObj.Count;
 
 					if (isNowComplete && !wasPrevComplete)
 					{
