@@ -499,6 +499,7 @@ public class RankScreen : UIScreen
         }
 
         SetupObjectives(RankManager.GetCurrentRankData());
+        ShowingRankUpAnimation = false;
     }
 
     private IEnumerator DoFtue()
@@ -524,6 +525,7 @@ public class RankScreen : UIScreen
 
     public void UI_Collect()
     {
+        ShowingRankUpAnimation = true;
         StartCoroutine(StageIncreaseCoroutine());
         WaitingForServerResponse = true;
 
