@@ -34,6 +34,10 @@ public class RankScreen_BlueprintPrize : RankScreen_BasePrize {
 		{
 			Debug.LogWarning(Topic.Svelte, "Couldn't cancel small snapshot of {0}!", VariantID);
 		}
+		else
+		{
+			WaitingForSnapshot = false;
+		}
 	}
 	
     void OnSnapshotGenerated(bool success, Texture2D snapshot)
