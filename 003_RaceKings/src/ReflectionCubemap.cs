@@ -147,7 +147,7 @@ public class ReflectionCubemap : MonoBehaviour
             {
                 Material material = materials[i];
                 Material fixedMat = null;
-                if (materialMap.TryGetValue(material, out fixedMat))
+                if (material != null && materialMap.TryGetValue(material, out fixedMat))
                 {
                     Info(renderer, "{0}: {1} → {2}", node.Path(), ValueUtils.ToString(material), ValueUtils.ToString(fixedMat));
                     materials[i] = fixedMat;
