@@ -49,8 +49,17 @@ public class SHA1 : Hasher<SHA1CryptoServiceProvider>
     }
 
     // Attempt to match git behaviour.
-    string text = File.ReadAllText(path);
-    return GitStringNormalisedHash(text);
+    byte[] bytes = File.ReadAllBytes(path);
+    List<byte> normalised = new List<byte>(bytes.Length);
+    for (int i = 0; i < bytes.Length; i++)
+    {
+      if ((bytes[i] == 13) && (i + 1 < bytes.Length) && (bytes[i + 1] == 10))
+      {
+        continue;
+      }
+      normalised.Add(bytes[i]);
+    }
+    return GitBytesHash(normalised.ToArray());
   }
 
   [PublicAPI]
