@@ -79,7 +79,9 @@ public class ScreenBlanker : MonoBehaviour
         {
             StopCoroutine(FadeCoroutine);
             FadeCoroutine = null;
+            IsFading = false;
         }
+        if(visible && !Visible) { Visible = true; }
         SetAlpha(visible ? BackgroundAlpha : 0.0f);
     }
 
