@@ -62,6 +62,23 @@ public class ScreenStackTests
     }
 
     [Fact]
+    public void AllScreensGoEvenWhenTheTopOneWasDestroyedElsewhere()
+    {
+        EngineLoop.Reset();
+        PersistentSingleton<ScreenManager>.Create();
+        EngineLoop.Frame(0.02f);
+        ScreenManager.NewScreen(ScreenPrefab("First"));
+        ScreenManager.NewScreen(ScreenPrefab("Second"));
+        EngineLoop.Frame(0.02f);
+        Object.Destroy(ScreenManager.TopScreen.gameObject);
+        EngineLoop.Frame(0.02f);
+
+        Assert.True(System.Threading.Tasks.Task.Run(ScreenManager.RemoveAllScreens).Wait(5000));
+        Assert.Equal(0, ScreenManager.ScreenCount);
+        EngineLoop.Reset();
+    }
+
+    [Fact]
     public void ANameMustHaveSomethingInItAndAtMostThirtyCharacters()
     {
         Assert.True(NameEntryScreen.IsNameValid("Speedy Gonzales"));

@@ -694,7 +694,7 @@ public class ScreenManager : PersistentSingleton<ScreenManager>
         var result = new List<T>();
         foreach (UIScreen screen in ScreenStack)
         {
-            if (screen.GetType().IsAssignableFrom(typeof(T)))
+            if (typeof(T).IsAssignableFrom(screen.GetType()))
             {
                 result.Add((T)screen);
             }
@@ -1232,7 +1232,14 @@ public class ScreenManager : PersistentSingleton<ScreenManager>
 
         while (ScreenCount > 0)
         {
-            RemoveScreen(TopScreen);
+            if (TopScreen == null)
+            {
+                ScreenStack.RemoveAt(ScreenCount - 1);
+            }
+            else
+            {
+                RemoveScreen(TopScreen);
+            }
         }
 
         Info("after RemoveAllScreens() stack is:\n{0}", StackString());
@@ -1242,7 +1249,14 @@ public class ScreenManager : PersistentSingleton<ScreenManager>
     {
         while (ScreenCount > 1)
         {
-            RemoveScreen(ScreenStack.First());
+            if (ScreenStack.First() == null)
+            {
+                ScreenStack.RemoveAt(0);
+            }
+            else
+            {
+                RemoveScreen(ScreenStack.First());
+            }
         }
 
         Info("after RemoveAllButTopScreen() stack is:\n{0}", StackString());
