@@ -806,6 +806,11 @@ public class SelreMex : HutchSingleton<SelreMex>
     /// </summary>
     public void FuseCacheAd()
     {
+        if (!m_bUseFuse)
+        {
+            return;
+        }
+
         if (!IsZoneCached(CurrentAdZone))  // we haven't yet cached for this ad zone
         {
             if (m_pendingPreloadedZone >= -1) // there is something else going on, let it finish
@@ -829,7 +834,7 @@ public class SelreMex : HutchSingleton<SelreMex>
     /// </summary>
     public bool IsFuseAdCached()
     {
-        bool adCached = IsZoneCached(CurrentAdZone);
+        bool adCached = m_bUseFuse && IsZoneCached(CurrentAdZone);
         return m_bUseFuse ? adCached : false;
     }
 
