@@ -669,7 +669,7 @@ public class ServicingScreen : UIScreen
 				if (status == eGenericStatus.Success) {
 					yield return StartCoroutine(ServiceStartCoroutine(status, newPrice.Value));
 				}
-			} else {
+			} else if (status == eGenericStatus.Success) {
 				AnalyticsManager.OnServiceStarted((int)expectedPrice);
 				int num = ActiveCar.CarInstance.Timers.ServiceCompletionTime - LastUTCNow;
 				HutchSingleton<NotificationsManager>.Get.SetupServiceCompleteNotification(ActiveCar, num);
