@@ -237,7 +237,7 @@ public static class SlamManager
             });
             if (finishedRaceContenders.Count == 0)
             {
-                return;
+                continue;
             }
             float lastContenderTime = finishedRaceContenders[0].Time;
             int numContendersWithTimeX = 0;
@@ -317,7 +317,8 @@ public static class SlamManager
                 neverPlayedRace = (matches[m].Winner.Time < 0.0f);
             }
 
-            return playerWon && isMatchFinished != false && (isBye || neverPlayedRace);
+            if (playerWon && isMatchFinished != false && (isBye || neverPlayedRace))
+                return true;
         }
         return false;
     }
@@ -507,6 +508,7 @@ public static class SlamManager
         CurrentQueryResult = queryResult;
         CurrentQueryResult.Set(eQueryResult.Failure);
         MatchFoundMessageReceived = false;
+        SlamDataError = false;
 
         yield return coroutineHost.StartCoroutine(LoadTrack());
 
@@ -528,7 +530,7 @@ public static class SlamManager
         SlamRequest(eSlamMessageType.Join, additionalData,
                     delegate(LogEventResponse response)
                     {
-                        if (!response.HasErrors)
+                        if (response != null && !response.HasErrors)
                         {
                             CurrentQueryResult.Set(eQueryResult.Success);
                         }
@@ -730,7 +732,7 @@ public static class SlamManager
                 SlamRequest(eSlamMessageType.QueryOpponentStatus, null,
                             delegate(LogEventResponse response)
                             {
-                                bool? boolean = response.ScriptData.GetBoolean("opponentLeft");
+                                bool? boolean = response != null && response.ScriptData != null ? response.ScriptData.GetBoolean("opponentLeft") : null;
                                 opponentLeft = boolean != null ? (bool)boolean : false;
                                 processing = false;
                             }
@@ -824,6 +826,8 @@ public static class SlamManager
         if (!GS.Available || !GS.Authenticated)
         {
             Debug.LogWarning("SlamRequest Failure: GS.Available {0} GS.Authenticated {1}", GS.Available, GS.Authenticated);
+            if (callback != null)
+                callback(null);
             return;
         }
 
@@ -842,7 +846,7 @@ public static class SlamManager
 
     static void MatchFound(MatchFoundMessage message)
     {
-        if (CurrentSlam == null)
+        if (CurrentSlam == null && CurrentQueryResult == null)
             return;
 
         ProcessMessageData("MatchFound", message.ScriptData);
