@@ -452,12 +452,12 @@ public partial class SlamScreen : UIScreen
 		List<MatchData> matches = SlamManager.GetMatchesForRound(SlamManager.GetCurrentRoundNumber());
 		for (int i = 0; i < matches.Count; i++)
 		{
-			SlamSlots[i * 2].NameText.text = matches[i].Contender1.Name;
+			SlamSlots[i * 2].NameText.text = (matches[i].Contender1 == null) ? "???" : matches[i].Contender1.Name;
 			SlamSlots[i * 2].NameBackground.color = EnabledColor;
 			SlamSlots[i * 2].TimeBackground.color = EnabledColor;
 			SlamSlots[i * 2].TimeText.text = string.Empty;
 			SlamSlots[i * 2].gameObject.SetActive(value: true);
-			SlamSlots[i * 2 + 1].NameText.text = matches[i].Contender2.Name;
+			SlamSlots[i * 2 + 1].NameText.text = (matches[i].Contender2 == null) ? "???" : matches[i].Contender2.Name;
 			SlamSlots[i * 2 + 1].NameBackground.color = EnabledColor;
 			SlamSlots[i * 2 + 1].TimeBackground.color = EnabledColor;
 			SlamSlots[i * 2 + 1].TimeText.text = string.Empty;
