@@ -34,7 +34,7 @@ public class SplineMarker : MonoBehaviour
         if (Spline != null && Spline.Length != 0)
         {
             var tangent = Tangent();
-            return new Vector3(tangent.z, tangent.y, -tangent.x);
+            return new Vector3(tangent.z, 0f, -tangent.x);
         }
 
         return Vector3.zero;
