@@ -92,7 +92,7 @@ public class SplineSignUpdater : MonoBehaviour
 
     private void Update()
     {
-        if (Car == null)
+        if (Car == null || Car.SplineSegment == null)
             return;
 
         float position = Car.SplineSegment.SegmentIndex + Car.SplineSegmentFraction;
