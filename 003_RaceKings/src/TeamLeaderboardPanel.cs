@@ -44,6 +44,7 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
     private bool RefreshQueued;
     private bool Refreshing;
     private DateTime LastRefresh;
+    private Coroutine RefreshRoutine;
 
     private void Awake()
     {
@@ -77,11 +78,11 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
                 // Queue another refresh, to happen later.
                 if (TabIndexFocused == 0)
                 {
-                    StopCoroutine(PopulateLeaderboard(true));
+                    if (RefreshRoutine != null) StopCoroutine(RefreshRoutine);
                 }
                 else
                 {
-                    StopCoroutine(PopulateLeaderboard(false));
+                    if (RefreshRoutine != null) StopCoroutine(RefreshRoutine);
                 }
                 Refreshing = false;
                 RefreshQueued = true;
@@ -99,11 +100,11 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
             {
                 if (TabIndexFocused == 0)
                 {
-                    StartCoroutine(PopulateLeaderboard(true));
+                    RefreshRoutine = StartCoroutine(PopulateLeaderboard(true));
                 }
                 else
                 {
-                    StartCoroutine(PopulateLeaderboard(false));
+                    RefreshRoutine = StartCoroutine(PopulateLeaderboard(false));
                 }
             }
             else
@@ -146,6 +147,9 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
     {
         using (var guard = new GenericGuard(() => { LastRefresh = DateTime.UtcNow; Refreshing = false; }))
         {
+            RefreshQueued = false;
+            Refreshing = true;
+
             TeamManager.TeamResult currentTeamResult = new TeamManager.TeamResult();
             yield return StartCoroutine(TeamManager.GetMyTeamAndGlobalConfig(currentTeamResult));
             if (!currentTeamResult.Success
@@ -155,9 +159,6 @@ public class TeamLeaderboardPanel : TabbedLayoutGroupPanel
                 yield break;
             }
 
-            RefreshQueued = false;
-            Refreshing = true;
-            
             GameTimer timeout = new GameTimer(TimeSpan.FromSeconds(10));
             timeout.Start();
 
