@@ -30,6 +30,7 @@ public class TeamPrizePanel : TabbedLayoutGroupPanel
     private Section ActiveSection;
     private bool Refreshing;
     private bool RefreshQueued;
+    private Coroutine PrizeListCoroutine;
 
     private List<GameObject> PrizeObjectList = new List<GameObject>();
 
@@ -58,7 +59,7 @@ public class TeamPrizePanel : TabbedLayoutGroupPanel
             {
                 // We've got a refresh in progress but not focusing this panel.
                 // Queue another refresh, to happen later.
-                StopCoroutine(PopulatePrizeList());
+                StopCoroutine(PrizeListCoroutine);
                 Refreshing = false;
                 RefreshQueued = true;
             }
@@ -73,7 +74,7 @@ public class TeamPrizePanel : TabbedLayoutGroupPanel
         {
             if (isActiveAndEnabled)
             {
-                StartCoroutine(PopulatePrizeList());
+                PrizeListCoroutine = StartCoroutine(PopulatePrizeList());
             }
             else
             {
@@ -135,6 +136,7 @@ public class TeamPrizePanel : TabbedLayoutGroupPanel
         else
         {
             ActiveSection = Section.Error;
+            Refreshing = false;
             yield break;
         }
 
