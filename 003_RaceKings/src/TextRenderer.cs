@@ -157,7 +157,7 @@ public class TextRenderer : PersistentSingleton< TextRenderer > {
 
     private void FillBackground( Texture2D texture, Color colour, Vector2 padding, TextGenerator generator, UILineInfo line, int endCharIdx ) {
         IList< UIVertex > verts = generator.verts;
-        Vector3 bl = verts[ 0 ].position;
+        Vector3 bl = verts[ line.startCharIdx * 4 ].position;
         float minX = bl.x, minY = bl.y;
         Vector3 tr = verts[ ( endCharIdx - 1 ) * 4 + 2 ].position;
         float maxX = tr.x, maxY = tr.y;
