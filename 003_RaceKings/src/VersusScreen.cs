@@ -58,6 +58,8 @@ public class VersusScreen : UIScreen
 	
 	private static Texture2D CachedLocalCarSnapshot;
 	private static Texture2D CachedOpponentCarSnapshot;
+	private static bool LocalCarSnapshotDone;
+	private static bool OpponentCarSnapshotDone;
 
 	protected override void Start()
 	{
@@ -215,6 +217,11 @@ public class VersusScreen : UIScreen
 
 	private void SetupCarSnapshotImage(Image image, Texture2D texture)
 	{
+		if (texture == null)
+		{
+			image.enabled = false;
+			return;
+		}
 		image.sprite = Sprite.Create(	texture,
 										new Rect(0.0f, 0.0f, texture.width, texture.height),
 										image.rectTransform.pivot, 100);
@@ -234,6 +241,7 @@ public class VersusScreen : UIScreen
 		{
 			// Texture can be delayed for several frames so cache it statically
 			if (success) CachedLocalCarSnapshot = texture;
+			LocalCarSnapshotDone = true;
 		});
 
 		// Opponent
@@ -242,6 +250,7 @@ public class VersusScreen : UIScreen
 		{
 			// Texture can be delayed for several frames so cache it statically
 			if (success) CachedOpponentCarSnapshot = texture;
+			OpponentCarSnapshotDone = true;
 		});
 	}
 
@@ -407,10 +416,12 @@ public class VersusScreen : UIScreen
 
 		CachedLocalCarSnapshot = null;
 		CachedOpponentCarSnapshot = null;
+		LocalCarSnapshotDone = false;
+		OpponentCarSnapshotDone = false;
 		GenerateCarSnapshots();
 
 		// Wait for both snapshots
-		while (CachedLocalCarSnapshot == null || CachedOpponentCarSnapshot == null)
+		while (!LocalCarSnapshotDone || !OpponentCarSnapshotDone)
 		{
 			yield return null;
 		}
