@@ -582,7 +582,7 @@ public class RankScreen : UIScreen
         }
 
         base.OnDestroy();
-		NavbarManager.Navbar.RaceEventChanged(RaceEventManager.CurrentRaceEvent);
+		NavbarManager.Navbar.RaceEventChanged(RaceEventManager.CurrentRaceEventBase);
 
 		NavbarManager.Navbar.RankButton.GetComponent<CanvasGroup>().alpha = 1;
 

@@ -96,7 +96,7 @@ public class TeamsScreen : UIScreen
 
     protected override void OnDestroy()
     {
-        NavbarManager.Navbar.RaceEventChanged(RaceEventManager.CurrentRaceEvent);
+        NavbarManager.Navbar.RaceEventChanged(RaceEventManager.CurrentRaceEventBase);
         base.OnDestroy();
     }
 
