@@ -1335,8 +1335,8 @@ public class BettingScreen : UIScreen
                                                SetupCarSnapshotImage(RematchLocalCarSnapshot, texture);
 
                                                LocalSegmentCarSnapshot.texture = texture;
-                                               LocalCarsSnapshotted = true;
                                            }
+                                           LocalCarsSnapshotted = true;
                                        });
 
         CarPhotoStudio.RequestSnapshot(CarPhotoStudio.eSnapshotSize.Large,
@@ -1357,8 +1357,8 @@ public class BettingScreen : UIScreen
                                                SetupCarSnapshotImage(RematchOpponentCarSnapshot, texture);
 
                                                RemoteSegmentCarSnapshot.texture = texture;
-                                               OpponentCarsSnapshotted = true;
                                            }
+                                           OpponentCarsSnapshotted = true;
                                        });
     }
 
