@@ -499,6 +499,7 @@ public class RankScreen : UIScreen
         }
 
         SetupObjectives(RankManager.GetCurrentRankData());
+        ShowingRankUpAnimation = false;
     }
 
     private IEnumerator DoFtue()
@@ -524,6 +525,7 @@ public class RankScreen : UIScreen
 
     public void UI_Collect()
     {
+        ShowingRankUpAnimation = true;
         StartCoroutine(StageIncreaseCoroutine());
         WaitingForServerResponse = true;
 
@@ -580,7 +582,7 @@ public class RankScreen : UIScreen
         }
 
         base.OnDestroy();
-		NavbarManager.Navbar.RaceEventChanged(RaceEventManager.CurrentRaceEvent);
+		NavbarManager.Navbar.RaceEventChanged(RaceEventManager.CurrentRaceEventBase);
 
 		NavbarManager.Navbar.RankButton.GetComponent<CanvasGroup>().alpha = 1;
 
