@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 
 public class LadderDifficulty : SimpleSingleton<LadderDifficulty>
@@ -53,7 +52,7 @@ public class LadderDifficulty : SimpleSingleton<LadderDifficulty>
 		}
 		
 		// check that the car's class is valid for the challenge
-		if (!challengeInfo.Restrictions.Any() || playerClass != challengeInfo.Restrictions[0].Condition1)
+		if (challengeInfo.Restrictions.Count == 0 || playerClass != challengeInfo.Restrictions[0].Condition1)
 		{
 			return eDifficulty.NotAvailable;
 		}
