@@ -22,7 +22,7 @@ public class Boot : MonoBehaviour
     bool LogosDone;
 
     static DateTime StartTime;
-    static Action<Dictionary<string, object>, List<string>> aar;
+    static Action<Dictionary<string, object>, List<string>> AddSpenderTags;
 
     enum eSocialSignInResult
     {
@@ -271,8 +271,8 @@ public class Boot : MonoBehaviour
         zalnoviaSupportGO.name = "ZalnoviaSupport";
 
         var zalnoviaSupport = HutchSupport.Get;
-        if (aar == null)
-            aar = (metadata, tags) =>
+        if (AddSpenderTags == null)
+            AddSpenderTags = (metadata, tags) =>
             {
                 PlayerProfile profile = ProfileManager.PlayerProfile;
                 if (profile.LifetimeRealMoneySpend >= 50f)
@@ -286,7 +286,7 @@ public class Boot : MonoBehaviour
                 }
             };
 
-        zalnoviaSupport.UpdateMetadata += aar;
+        zalnoviaSupport.UpdateMetadata += AddSpenderTags;
     }
 
     static string ActionMessage(char marker, string colour, string action)

@@ -307,9 +307,9 @@ public class BundleManifestManager : MonoBehaviour {
 
 	private IEnumerator<YieldInstruction> LoadBuiltInManifest() {
 		// Get basic info about the manifest bundle in the APK/IPA.
-		using (var bih = new BundleLoader("manifest", BundleManager.LocalManifestPath)) {
+		using (var loader = new BundleLoader("manifest", BundleManager.LocalManifestPath)) {
 			Action<BundleManifest> success = manifest => {
-				AddReference(DataSource.BuiltIn, bih.GitHash(), BuildInfo.BundleManifestTimestamp, manifest);
+				AddReference(DataSource.BuiltIn, loader.GitHash(), BuildInfo.BundleManifestTimestamp, manifest);
 			};
 			Action<string, string> failure = (error, url) => {
 				AddReference(DataSource.BuiltIn, info: "ERROR: " + error);
@@ -317,7 +317,7 @@ public class BundleManifestManager : MonoBehaviour {
 			var asset = "Manifest_Android";
 
 			// Wait for the bundle to be loaded.
-			yield return StartCoroutine(bih.DoLoad(asset, success, failure));
+			yield return StartCoroutine(loader.DoLoad(asset, success, failure));
 		}
 	}
 

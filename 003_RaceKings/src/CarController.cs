@@ -1105,7 +1105,7 @@ public class CarController : ReloadableBehaviour
                 {
                     StartQuality = eStartQuality.OK;
                 }
-                string smything = string.Format("start dt: {0}, ai mul: {1}, count: {2}:{3}, dist: {4}, ang: {5}, InAir? {6}, {7} mph", CurrentLapTime, AIDriftAngleErrorMultiplier(), UpdateCount, FixedUpdateCount, SplineDistance, DriftAngle, IsInAir(), SpeedMPH);
+                string startInfo = string.Format("start dt: {0}, ai mul: {1}, count: {2}:{3}, dist: {4}, ang: {5}, InAir? {6}, {7} mph", CurrentLapTime, AIDriftAngleErrorMultiplier(), UpdateCount, FixedUpdateCount, SplineDistance, DriftAngle, IsInAir(), SpeedMPH);
 
                 if (InstantChauffeur)
                 {

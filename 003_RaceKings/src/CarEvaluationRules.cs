@@ -458,17 +458,17 @@ public class CarEvaluationRules : IDisposable
     private static int GetPackFitted(int zPowerPip, int zHandlingPip, int zWeightPip, int zBrakesPip, eTuningPackModes zTuningPackMode)
     {
         bool proPackFitted = false;
-        bool propropack = false;
+        bool tuningPackFitted = false;
 
         proPackFitted = zPowerPip >= ((int)CarPerformanceParams.eTuningPackNumberOfBars.PROPACK) ||
                         zHandlingPip >= ((int)CarPerformanceParams.eTuningPackNumberOfBars.PROPACK) ||
                         zWeightPip >= ((int)CarPerformanceParams.eTuningPackNumberOfBars.PROPACK) ||
                         zBrakesPip >= ((int)CarPerformanceParams.eTuningPackNumberOfBars.PROPACK);
 
-        propropack = zWeightPip >= ((int)CarPerformanceParams.eTuningPackNumberOfBars.POWERPACK) ||
+        tuningPackFitted = zWeightPip >= ((int)CarPerformanceParams.eTuningPackNumberOfBars.POWERPACK) ||
                      zBrakesPip >= ((int)CarPerformanceParams.eTuningPackNumberOfBars.POWERPACK);
 
-        if (propropack)
+        if (tuningPackFitted)
         {
             if (zTuningPackMode == eTuningPackModes.POWERPACK)
             {

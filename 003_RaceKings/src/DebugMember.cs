@@ -51,13 +51,13 @@ public abstract class DebugMember<TClass, TData, TValue> : DebugMember<TClass, T
 
 	private TData GetData(TClass instance, TValue value)
 	{
-		TData dtat = (TData)((object)null);
+		TData data = (TData)((object)null);
 		int hashCode = instance.GetHashCode();
-		if (!this.InstanceData.TryGetValue(hashCode, out dtat))
+		if (!this.InstanceData.TryGetValue(hashCode, out data))
 		{
-			this.InstanceData[hashCode] = (dtat = this.MakeData(instance, value));
+			this.InstanceData[hashCode] = (data = this.MakeData(instance, value));
 		}
-		return dtat;
+		return data;
 	}
 
 	private Dictionary<int, TData> InstanceData;

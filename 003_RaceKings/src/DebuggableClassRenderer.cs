@@ -163,16 +163,16 @@ public class DebuggableClassRenderer : PersistentSingleton<DebuggableClassRender
                 }
             }
 
-            var wereked = Instances;
+            var oldInstances = Instances;
             Instances = new List<object>();
 
             foreach (var instance in foundInstances)
             {
                 Instances.Add(instance);
 
-                if (wereked.Contains(instance))
+                if (oldInstances.Contains(instance))
                 {
-                    wereked.Remove(instance);
+                    oldInstances.Remove(instance);
                 }
                 else
                 {
@@ -180,7 +180,7 @@ public class DebuggableClassRenderer : PersistentSingleton<DebuggableClassRender
                 }
             }
 
-            foreach (var instance in wereked)
+            foreach (var instance in oldInstances)
             {
                 Info("Old instance went away: {0}", TypeUtils.Name(TargetType, true), ValueUtils.ToString(instance));
             }

@@ -1042,10 +1042,10 @@ public class PlayerProfile
         {
             return false;
         }
-        var jsontData = tempData.ToJson();
+        var json = tempData.ToJson();
         try
         {
-            target = LitJson.JsonMapper.ToObject<T>(jsontData);
+            target = LitJson.JsonMapper.ToObject<T>(json);
         }
         catch (Exception e)
         {

@@ -19,15 +19,15 @@ public class ServicingCountdown : MonoBehaviour, IServicingPanel
             return;
         }
 
-        var travesedServiceTime = activeCar.CarInstance.Timers.ServiceCompletionTime - servicingScreen.LastUTCNow;
-        travesedServiceTime = System.Math.Max(0, travesedServiceTime);
+        var remainingServiceTime = activeCar.CarInstance.Timers.ServiceCompletionTime - servicingScreen.LastUTCNow;
+        remainingServiceTime = System.Math.Max(0, remainingServiceTime);
 
         if (ProgressBar)
         {
             ProgressBar.value = servicingLevel;
         }
 
-        var span = System.TimeSpan.FromSeconds(travesedServiceTime);
+        var span = System.TimeSpan.FromSeconds(remainingServiceTime);
         if (TimeDisplay)
         {
             TimeDisplay.text = string.Format("{0}:{1:00}:{2:00}",

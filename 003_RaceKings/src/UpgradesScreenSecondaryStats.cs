@@ -181,15 +181,15 @@ public class UpgradesScreenSecondaryStats : MonoBehaviour
             bar.DownArrow = downArrow.GetComponent<Image>();
         }
 
-        Transform bara = child.transform.FindChild("Bar");
+        Transform barTransform = child.transform.FindChild("Bar");
 
-        if (bara == null)
+        if (barTransform == null)
         {
             Debug.LogError("Couldn't find child with name \"Bar\"");
             return;
         }
 
-        Transform progressfill = bara.transform.FindChild("Prog Fill");
+        Transform progressfill = barTransform.transform.FindChild("Prog Fill");
 
         if (progressfill == null)
         {
@@ -219,7 +219,7 @@ public class UpgradesScreenSecondaryStats : MonoBehaviour
 
         bar.PlusPerformance = plusPerformance.gameObject.GetComponent<Image>();
 
-        Transform maxFill = bara.transform.FindChild("Max Fill");
+        Transform maxFill = barTransform.transform.FindChild("Max Fill");
 
         if (maxFill == null)
         {
