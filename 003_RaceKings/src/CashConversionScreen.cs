@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Debugger = Debug;
 
 /// <summary>
 /// Unity UI Screen with components required to display and perform functionality
@@ -298,7 +297,7 @@ public class CashConversionScreen : UIScreen {
                 // -- SERVER REPORTS BAD REQUEST --
                 if (response.HasErrors) {
 
-                    Debug.LogError(Debugger.Topic.PlayerData, "ARG; there was a server error when converting gold to cash! Full error: {0}", response.Errors.JSON);
+                    Debug.LogError(Topic.PlayerData, "ARG; there was a server error when converting gold to cash! Full error: {0}", response.Errors.JSON);
 
                 } else {
 
@@ -318,7 +317,7 @@ public class CashConversionScreen : UIScreen {
 
                         long actualCashReceived = data.GetNumber("actualCashReceived") ?? 0;
 
-                        Debug.LogWarning(Debugger.Topic.PlayerData, "WAT: player expected ${0} for converting {1}G, but the server says they're supposed to receive ${2}",
+                        Debug.LogWarning(Topic.PlayerData, "WAT: player expected ${0} for converting {1}G, but the server says they're supposed to receive ${2}",
                             expectedCashReceived, goldToExchange, actualCashReceived);
 
                         // inform the player that the exchange rate changed while they were on the screen
@@ -432,12 +431,12 @@ public class CashConversionScreen : UIScreen {
         RankData rank = RankManager.GetCurrentRankData();
 
         if (rank == null) {
-            Debug.LogError(Debugger.Topic.Trading, "CurrentRankData is null?! Return exchange rate: 1");
+            Debug.LogError(Topic.Trading, "CurrentRankData is null?! Return exchange rate: 1");
             return 1;
         }
 
         if (rank.CashPerGold <= 0) {
-            Debug.LogError(Debugger.Topic.Trading, "CashPerGold: [{0}] <= 0. Eh?!", rank.CashPerGold);
+            Debug.LogError(Topic.Trading, "CashPerGold: [{0}] <= 0. Eh?!", rank.CashPerGold);
             return 1;			
         }
 
