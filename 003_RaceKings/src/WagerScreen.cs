@@ -625,7 +625,7 @@ public class WagerScreen : UIScreen
         // Return our prepaid bet
         if (RaceInfo.FreeBet)
         {
-            FreeBetManager.RefundFreeBet((int)RaceInfo.CurrentBet);
+            FreeBetManager.RefundFreeBet(RaceInfo.CurrentBet);
         }
         RaceInfo.FreeBet = false;
     }
