@@ -129,8 +129,7 @@ public class NetworkClockSynchroniser : MonoBehaviour
 
             double clientTime = BitConverter.Int64BitsToDouble(BytesConverter.FromBytes.ToLong(ReadBytes, 0));
             byte sequence = BytesConverter.FromBytes.ToByte(ReadBytes, sizes[0]);
-            double now = Now();
-            double roundTrip = now - SentTime;
+            double roundTrip = Now() - SentTime;
             if (roundTrip < BestRoundTrip)
             {
                 BestRoundTrip = roundTrip;

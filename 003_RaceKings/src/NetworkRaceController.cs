@@ -158,8 +158,8 @@ public class NetworkRaceController : MonoBehaviour
             .SetEventAttribute("messageType", messageType)
             .SetEventAttribute("targetID", NetworkManager.GetOpponentGSID() ?? string.Empty)
             .SetEventAttribute("isBot", NetworkManager.IsOpponentBot() ? 1 : 0)
-            .SetEventAttribute("time", (double)time)
-            .SetEventAttribute("avgCornerScore", (double)avgCornerScore)
+            .SetEventAttribute("time", time)
+            .SetEventAttribute("avgCornerScore", avgCornerScore)
             .SetMaxQueueTimeInSeconds(requestTimeout)
             .SetMaxResponseTimeInSeconds(responseTimeout)
             .Send(OnRaceResultResponse);
