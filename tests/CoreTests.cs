@@ -45,6 +45,16 @@ public class CoreTests
     }
 
     [Fact]
+    public void ExtensionsChangeTheCallersColourAndReplaceEveryOccurrence()
+    {
+        Color colour = Color.white;
+        colour.Alpha(0.5f);
+        Assert.Equal(0.5f, colour.a);
+
+        Assert.Equal("<>a<><>b<>", ",a,;b;".Replace(new[] { ",", ";" }, "<>"));
+    }
+
+    [Fact]
     public void LocalSettingsAreKeptPerCategory()
     {
         var audio = new LocalSettings("Options", "Audio");

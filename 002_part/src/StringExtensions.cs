@@ -492,7 +492,7 @@ public static class StringExtensions
 	
 	public static string Replace(this string original, string[] oldValues, string newValue)
 	{
-		string[] splitted = original.Split(oldValues, StringSplitOptions.RemoveEmptyEntries);
+		string[] splitted = original.Split(oldValues, StringSplitOptions.None);
 		return string.Join(newValue, splitted);
 	}
 }
