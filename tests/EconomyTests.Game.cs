@@ -164,6 +164,20 @@ public partial class EconomyTests
         Assert.Equal(1, inventory[1].SlotIndex);
         Assert.Equal(1, CarDealerManager.NumNewCarsInInventory);
         Assert.Same(inventory, CarDealerManager.DealerInventory);
+
+        // A response with no car list is no parse failure.
+        var errors = new List<string>();
+        Application.LogCallback onLog = (message, stackTrace, type) => errors.Add(message);
+        Application.logMessageReceived += onLog;
+        TestServer.Answer("QueryCarDealer_v0150", "{\"numNewCars\":0}");
+        CarDealerManager.ForceRefreshOfDealerList();
+        CarDealerManager.GetDealerInventory(list => inventory = list);
+        EngineLoop.Run(5, 0.1f);
+        GS.TestResponder = null;
+        Application.logMessageReceived -= onLog;
+
+        Assert.Null(CarDealerManager.DealerInventory);
+        Assert.DoesNotContain(errors, message => message.Contains("Failed to parse"));
         EngineLoop.Reset();
     }
 

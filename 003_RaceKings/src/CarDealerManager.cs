@@ -99,9 +99,8 @@ public class CarDealerManager
                                     }
 
                                     Info("Got {0} back from [{1}] request", DealerInventory.Count.Item("car"), functionName);
+                                    UpdateNextSensibleQueryTime();
                                 }
-
-                                UpdateNextSensibleQueryTime();
 
                             }
                             catch (Exception ex)
