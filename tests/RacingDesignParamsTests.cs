@@ -19,4 +19,16 @@ public class RacingDesignParamsTests
 		Assert.Equal(5.0f, DesignParams.Formulae.EvaluatePipDriftZoneBrakingForce(53), 3);
 		Assert.Equal(5000.0f, DesignParams.Formulae.EvaluatePipHandbrakeForce(53), 1);
 	}
+
+	[Fact]
+	public void AFasterUpgradeSpeedCutsMoreStraightZoneTime()
+	{
+		var fast = new DesignParams { Acc0_60_mph = 5f, Class = CarPerformanceParams.CarClass.C,
+			BaseToPropackUpgradeSpeed = DesignParams.UpgradeSpeed.VERY_FAST, PropackToTuningPackUpgradeSpeed = DesignParams.UpgradeSpeed.VERY_FAST };
+		var slow = new DesignParams { Acc0_60_mph = 5f, Class = CarPerformanceParams.CarClass.C,
+			BaseToPropackUpgradeSpeed = DesignParams.UpgradeSpeed.VERY_SLOW, PropackToTuningPackUpgradeSpeed = DesignParams.UpgradeSpeed.VERY_SLOW };
+
+		Assert.True(fast.GetStraightZoneSpeedToTime(DesignParams.Statuses.PROPACK) < slow.GetStraightZoneSpeedToTime(DesignParams.Statuses.PROPACK));
+		Assert.True(fast.GetStraightZoneSpeedToTime(DesignParams.Statuses.TUNINGPACK) < slow.GetStraightZoneSpeedToTime(DesignParams.Statuses.TUNINGPACK));
+	}
 }

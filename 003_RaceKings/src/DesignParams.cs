@@ -438,12 +438,12 @@ public class DesignParams
 
 		if (BaseToPropackUpgradeSpeed == UpgradeSpeed.VERY_FAST)
 		{
-			iXth = 1;
+			iXth = 5;
 		}
 		else
 		if (BaseToPropackUpgradeSpeed == UpgradeSpeed.FAST)
 		{
-			iXth = 2;
+			iXth = 4;
 		}
 		else
 		if (BaseToPropackUpgradeSpeed == UpgradeSpeed.NORMAL)
@@ -453,12 +453,12 @@ public class DesignParams
 		else
 		if (BaseToPropackUpgradeSpeed == UpgradeSpeed.SLOW)
 		{
-			iXth = 4;
+			iXth = 2;
 		}
 		else
 		if (BaseToPropackUpgradeSpeed == UpgradeSpeed.VERY_SLOW)
 		{
-			iXth = 5;
+			iXth = 1;
 		}
 
 		float flMinValuePro = flMinValue + iXth*((flMaxValue-flMinValue)/5);
@@ -472,12 +472,12 @@ public class DesignParams
 		
 		if (PropackToTuningPackUpgradeSpeed == UpgradeSpeed.VERY_FAST)
 		{
-			iXth2 = 1;
+			iXth2 = 5;
 		}
 		else
 		if (PropackToTuningPackUpgradeSpeed == UpgradeSpeed.FAST)
 		{
-			iXth2 = 2;
+			iXth2 = 4;
 		}
 		else
 		if (PropackToTuningPackUpgradeSpeed == UpgradeSpeed.NORMAL)
@@ -487,12 +487,12 @@ public class DesignParams
 		else
 		if (PropackToTuningPackUpgradeSpeed == UpgradeSpeed.SLOW)
 		{
-			iXth2 = 4;
+			iXth2 = 2;
 		}
 		else
 		if (PropackToTuningPackUpgradeSpeed == UpgradeSpeed.VERY_SLOW)
 		{
-			iXth2 = 5;
+			iXth2 = 1;
 		}
 
 		float flMinValueTuning = flMinValue2 + iXth2*((flMaxValue2-flMinValue2)/5);
