@@ -22,21 +22,15 @@ public class DebugPanel : SingletonBehaviour<DebugPanel>
 	private const int Margin = 10;
 	private const int ButtonWidth = 200;
 
-	public static GUIStyle TitleStyle { get; private set; }
-	public static GUIStyle OpenButtonStyle { get; private set; }
-	public static GUIStyle CloseButtonStyle { get; private set; }
+	// Made at first use, inside a GUI callback: GUI.skin can only be read there.
+	private static GUIStyle titleStyle, openButtonStyle, closeButtonStyle;
+	public static GUIStyle TitleStyle { get { return titleStyle ?? (titleStyle = new GUIStyle(GUI.skin.label) { fontStyle = FontStyle.Bold }); } }
+	public static GUIStyle OpenButtonStyle { get { return openButtonStyle ?? (openButtonStyle = new GUIStyle(GUI.skin.button)); } }
+	public static GUIStyle CloseButtonStyle { get { return closeButtonStyle ?? (closeButtonStyle = new GUIStyle(GUI.skin.box)); } }
 
 	public static bool IsOpen { get; private set; }
 
 	public static event Action<bool> VisibilityChanged;
-
-	static DebugPanel()
-	{
-		TitleStyle = new GUIStyle(GUI.skin.label);
-		TitleStyle.fontStyle = FontStyle.Bold;
-		OpenButtonStyle = new GUIStyle(GUI.skin.button);
-		CloseButtonStyle = new GUIStyle(GUI.skin.box);
-	}
 
 	public static float ContentWidth
 	{
