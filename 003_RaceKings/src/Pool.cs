@@ -18,11 +18,11 @@ public class Pool<T> where T : class, IPoolable
 	private Quaternion Rotation = Quaternion.identity;
 
 	// |name| names the pool; for a component it is also the prefab resource, made under a GameObject called |parentName|.
-	public void Preallocate(int count, string name, string parentName = null, Vector3 position = default(Vector3), Quaternion rotation = default(Quaternion))
+	public void Preallocate(int count, string name, string parentName = null, Vector3 position = default(Vector3), Quaternion? rotation = null)
 	{
 		Name = name;
 		Position = position;
-		Rotation = rotation;
+		Rotation = rotation ?? Quaternion.identity;
 		if (parentName != null)
 		{
 			Parent = new GameObject(parentName + " " + name + " pool").transform;
