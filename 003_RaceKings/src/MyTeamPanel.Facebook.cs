@@ -37,14 +37,14 @@ public partial class MyTeamPanel
                     yield break;
                 }
 
-                if (!www.isDone || www.error != null || www.texture == null)
+                if (!www.isDone || www.error != null || (texture = www.texture) == null)
                 {
                     Debug.LogWarning(Topic.Facebook, "Facebook profile image download failed for: {0} with {1}", facebookId, www.error ?? string.Empty);
                     continue;
                 }
 
-                byte[] asPng = cache.SavePngToCache(www.texture, facebookId);
-                Destroy(www.texture);
+                byte[] asPng = cache.SavePngToCache(texture, facebookId);
+                Destroy(texture);
                 texture = FileCache.TextureFromPngBytes(asPng, facebookId, false);
             }
 
