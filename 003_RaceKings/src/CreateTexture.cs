@@ -48,7 +48,7 @@ public static class CreateTexture
 		{
 			System.Array.Copy(pixels, (minY + y) * width + minX, cropped, y * cropWidth, cropWidth);
 		}
-		Texture2D texture = new Texture2D(cropWidth, cropHeight, source.format, false);
+		Texture2D texture = new Texture2D(cropWidth, cropHeight, TextureFormat.RGBA32, false);
 		texture.SetPixels(0, 0, cropWidth, cropHeight, cropped);
 		texture.Apply();
 		return texture;
