@@ -102,9 +102,11 @@ public class ScreenTests
         EngineLoop.Reset();
         var button = new GameObject("Increment").AddComponent<HeldButton>();
         var pointer = new UnityEngine.EventSystems.PointerEventData(null);
+        var events = new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 
-        button.OnPointerDown(pointer);
+        ((UnityEngine.EventSystems.IPointerDownHandler)button).OnPointerDown(pointer);
         Assert.True(button.Held);
+        Assert.Same(button.gameObject, events.currentSelectedGameObject);
         button.OnPointerUp(pointer);
         Assert.False(button.Held);
 

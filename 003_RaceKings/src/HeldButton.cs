@@ -6,13 +6,15 @@ public class HeldButton : Button, IPointerDownHandler, IPointerUpHandler
 {
 	public bool Held { get; private set; }
 
-	public void OnPointerDown(PointerEventData eventData)
+	public override void OnPointerDown(PointerEventData eventData)
 	{
+		base.OnPointerDown(eventData);
 		Held = interactable;
 	}
 
-	public void OnPointerUp(PointerEventData eventData)
+	public override void OnPointerUp(PointerEventData eventData)
 	{
+		base.OnPointerUp(eventData);
 		Held = false;
 	}
 

@@ -32,7 +32,7 @@ namespace UnityEngine.UI
 		public Sprite disabledSprite { get; set; }
 	}
 
-	public class Selectable : UIBehaviour
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
 	{
 		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
 		[SerializeField] SpriteState m_SpriteState;
@@ -68,6 +68,17 @@ namespace UnityEngine.UI
 		{
 			if (EventSystem.current != null)
 				EventSystem.current.SetSelectedGameObject(gameObject);
+		}
+
+		// A press selects the widget, as in Unity; there is no pressed look to show.
+		public virtual void OnPointerDown(PointerEventData eventData)
+		{
+			if (interactable)
+				Select();
+		}
+
+		public virtual void OnPointerUp(PointerEventData eventData)
+		{
 		}
 	}
 }
