@@ -2,7 +2,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // A button that knows whether it is being held down (e.g. to keep stepping a value).
-public class HeldButton : Button, IPointerDownHandler, IPointerUpHandler
+public class HeldButton : Button
 {
 	public bool Held { get; private set; }
 
